@@ -1,0 +1,11 @@
+namespace CoreLib
+{
+    public class FormatChanges
+    {
+        /// <summary>
+        /// Does nothing.
+        /// </summary>
+        public void GetFormatting()
+        { }
+    }
+}

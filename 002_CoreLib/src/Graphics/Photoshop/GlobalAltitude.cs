@@ -1,0 +1,29 @@
+using CoreLib.Io;
+
+namespace CoreLib.Graphics.Photoshop
+{
+    /// <summary>
+    /// One four-byte big-endian integer.
+    /// </summary>
+    public sealed class GlobalAltitude : Resource
+    {
+        /// <summary>
+        /// Hides the base Length; code reading GlobalAltitude.Length gets 4, not the measured
+        /// value.
+        /// </summary>
+        public const int Length = 4;
+        public const short ResourceId = 1049;
+        public const string ResourceName = "Global Altitude";
+
+        public int Value;
+
+        /// <summary>
+        /// Fixed size, so nothing needs to be recounted before writing.
+        /// </summary>
+        public override int MeasureLength() { return 4; }
+        public GlobalAltitude(ByteReader stream) : base(stream) { Value = stream.ReadInt32BigEndian(); }
+        public override void WriteDataInternal(BinaryStream stream) { stream.WriteInt32BigEndian(Value); }
+        public override string ToString() { return ResourceName; }
+        public override short Id { get { return ResourceId; } }
+    }
+}

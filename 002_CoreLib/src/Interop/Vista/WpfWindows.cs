@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace CoreLib.Interop.Vista {
+	public static class WpfWindows {
+		public static void Try(Window w) {
+		}
+	}
+}

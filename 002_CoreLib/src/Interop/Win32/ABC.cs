@@ -1,0 +1,29 @@
+using System.Runtime.InteropServices;
+
+namespace CoreLib.Interop.Win32
+{
+    /// <summary>From WinGdi.h (include windows.h)</summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public partial struct ABC
+    {
+        /// <summary>
+        /// These three ints are read in sequence by native code; their order and int width must not
+        /// change.
+        /// </summary>
+        public int abcA;
+        public int abcB;
+        public int abcC;
+    }
+
+    /// <summary>From WinGdi.h (include windows.h)</summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public partial struct ABCFLOAT
+    {
+        /// <summary>
+        /// Fields are double (8 bytes), so the layout is 24 bytes in total.
+        /// </summary>
+        public double abcfA;
+        public double abcfB;
+        public double abcfC;
+    }
+}

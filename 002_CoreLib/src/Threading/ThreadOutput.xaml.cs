@@ -1,0 +1,9 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace CoreLib.Threading
+{
+	public partial class ThreadOutput : UserControl
+	{
+	}
+}
