@@ -16,7 +16,7 @@ namespace CoreLib
         /// <typeparam name="ENUM">A value derived from Enum.</typeparam>
         /// <param name="item">The value which Enum type is.</param>
         /// <returns>Returns the Attribute object if the attribute programmed to the Enum, null otherwise.</returns>
-        public static ATTR GetEnumAttribute<ATTR, ENUM>(ENUM item)
+        public static ATTR GetEnumAttribute<ATTR, ENUM>(this ENUM item)
            where ATTR : Attribute
            where ENUM : struct
         {

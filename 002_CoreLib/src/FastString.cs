@@ -11,8 +11,7 @@ namespace CoreLib
         static char[] WhitespaceChars = new char[] { '\t', '\n', '\v', '\f', '\r', ' ', '\x0085', '\x00a0', '\u1680', '\u2000', '\u2001', '\u2002','\u2003', '\u2004', '\u2005', '\u2006', '\u2007', '\u2008', '\u2009', '\u200a', '\u200b', '\u2028', '\u2029', '\u3000', '\ufeff' };
 
         /// <summary>
-        /// Reads the int two slots before the first character. SetLength uses this value as the
-        /// upper bound for a new length.
+        /// Reads the int two slots before the first character.
         /// </summary>
         public unsafe static int GetCapacity(this string s)
         {
@@ -37,17 +36,20 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Changes the string object itself, so every reference to it sees the new length. A zero
-        /// is written just after the last kept character so that scanning loops stop there.
+        /// Changes the string object itself, so every reference to it sees the new length. The
+        /// string can only shrink: the characters from the new length to the old end are zeroed, so
+        /// scanning loops stop there and the runtime's heap walk (Mono's) skips the freed tail.
         /// </summary>
         public unsafe static void SetLength(this string s, int length)
         {
             fixed (char* ptr = s)
             {
                 int* p = (int*)ptr;
-                // The new length must be between 0 and the value GetCapacity reads, inclusive.
-                if (length < 0 || length > *(p - 2))
+                // The new length must be between 0 and the current length, inclusive.
+                if (length < 0 || length > *(p - 1))
                     throw new ArgumentOutOfRangeException("length");
+                for (int i = length; i < *(p - 1); i++)
+                    ptr[i] = '\0';
                 *(p - 1) = length;
                 ptr[length] = '\0';
             }

@@ -222,7 +222,7 @@ namespace CoreLib.Io
 		}
 
 		[DebuggerHidden]
-		public void Dispose(bool disposing)
+		public virtual void Dispose(bool disposing)
 		{
 			// Null data means the writer is already disposed, so repeated Close or Dispose calls
 			// do nothing.

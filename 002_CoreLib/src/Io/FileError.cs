@@ -1,0 +1,9 @@
+namespace CoreLib.Io
+{
+    public enum FileError
+    {
+        Success,
+        FileNotFound,
+        UnknownError
+    }
+}
