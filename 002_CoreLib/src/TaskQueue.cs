@@ -17,15 +17,14 @@ namespace CoreLib {
 		private Thread[] workers;
 		private Task[] currentTasks;
 		/// <summary>
-		/// Doubles only once, so neededSize may exceed capacity by at most one doubling. Add's
-		/// usage+1 always fits.
+		/// Doubles the capacity, or grows it to neededSize where doubling is not enough (as from 0).
 		/// </summary>
 		public void CheckResize(int neededSize) {
 			if (neededSize > capacity) {
 				Task[] oldList = taskList;
-				taskList = new Task[capacity*2];
+				taskList = new Task[Math.Max(capacity*2, neededSize)];
 				Array.Copy(oldList, 0, taskList, 0, capacity);
-				capacity *= 2;
+				capacity = taskList.Length;
 			}
 		}
 		public TaskQueue() : this(DefaultSize) {}

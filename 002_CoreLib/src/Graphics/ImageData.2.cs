@@ -196,7 +196,7 @@ namespace CoreLib.Graphics
             }
             else
             {
-                if (x < 0 || y < 0 || width > Width || height > Height) throw new ArgumentOutOfRangeException();
+                if (x < 0 || y < 0 || x + width > Width || y + height > Height) throw new ArgumentOutOfRangeException();
                 for (int j = y; j < height + y; j++)
                 {
                     for (int i = 0; i < width; i++)
@@ -219,21 +219,34 @@ namespace CoreLib.Graphics
 
             this.BitmapPointer = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(this.data, 0);
 
-            // The stride is Width * PixelWidth, i.e. rows packed with no padding: Width 10 at 3
-            // bytes per pixel gives 30 bytes per row.
-            var map = new System.Drawing.Bitmap(
-                this.Width,
-                this.Height,
-                this.Width * this.PixelWidth,
-                this.PixelFormat,
-                this.BitmapPointer
-                );
+            System.Drawing.Bitmap map;
+            if (this.PixelWidth == 4)
+            {
+                // 32bpp rows need no padding, so the bitmap works on this image's own pixels, which
+                // stay pinned until Dispose: later changes to the data show in the bitmap.
+                map = new System.Drawing.Bitmap(
+                    this.Width,
+                    this.Height,
+                    this.Width * this.PixelWidth,
+                    this.PixelFormat,
+                    this.BitmapPointer
+                    );
+            }
+            else
+            {
+                // GDI+ pads each row to 4 bytes (and libgdiplus reads wrapped 24bpp memory as
+                // 32bpp), so the rows are copied into a bitmap of its own.
+                map = new System.Drawing.Bitmap(this.Width, this.Height, this.PixelFormat);
+                var bits = map.LockBits(new System.Drawing.Rectangle(0, 0, Width, Height), ImageLockMode.WriteOnly, this.PixelFormat);
+                for (int j = 0; j < Height; j++)
+                    CoreLib.Interop.Win32.Kernel.CopyMemory(bits.Scan0 + j * bits.Stride, this.BitmapPointer + j * Width * PixelWidth, Width * PixelWidth);
+                map.UnlockBits(bits);
+                this.Bitmaphandle.Free();
+            }
 
             // Indexed 8bpp bitmaps need the grey palette assigned or they show with the default
             // palette.
             if (this.ColorType == ColorType.Grayscale) map.Palette = grayPalette;
-            
-            this.Bitmaphandle.Free();
 
             return map;
             
@@ -273,7 +286,10 @@ namespace CoreLib.Graphics
             if (x < 0 || y < 0 || width > this.Width || height > this.Height) throw new ArgumentOutOfRangeException();
             if (x + width > this.Width || y + height > this.Height) throw new ArgumentOutOfRangeException();
 
-            var ptr = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(this.data, (width * y + x) * this.PixelWidth);
+            // The view shares this image's pixels, so they stay pinned until Dispose.
+            if (!this.Bitmaphandle.IsAllocated)
+                this.Bitmaphandle = System.Runtime.InteropServices.GCHandle.Alloc(this.data, System.Runtime.InteropServices.GCHandleType.Pinned);
+            var ptr = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(this.data, this.Width * y + x);
 
             PixelFormat format = PixelFormat.Format32bppArgb;
 
@@ -293,7 +309,7 @@ namespace CoreLib.Graphics
 
 
 
-            var map = new System.Drawing.Bitmap(width, height, width * this.PixelWidth, format, ptr);
+            var map = new System.Drawing.Bitmap(width, height, this.Width * this.PixelWidth, format, ptr);
 
             if (this.ColorType == ColorType.Grayscale)
             {
@@ -400,9 +416,9 @@ namespace CoreLib.Graphics
 
             var pixelsArray = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(image.data, 0);
 
-            // Copies Width * Height * PixelWidth bytes as one block from the bitmap's first scan
-            // line.
-            CoreLib.Interop.Win32.Kernel.CopyMemory(pixelsArray, originalPixels, b.Width * b.Height * image.PixelWidth);
+            // Copies row by row, as the bitmap's rows are padded to bits.Stride bytes.
+            for (int j = 0; j < b.Height; j++)
+                CoreLib.Interop.Win32.Kernel.CopyMemory(pixelsArray + j * b.Width * image.PixelWidth, originalPixels + j * bits.Stride, b.Width * image.PixelWidth);
             b.UnlockBits(bits);         
             imageHandle.Free();
             return image;

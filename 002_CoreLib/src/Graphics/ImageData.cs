@@ -39,6 +39,8 @@ namespace CoreLib.Graphics
 				{
 					InternalBitmap.Data.Dispose();
 				}
+				if (Bitmaphandle.IsAllocated)
+					Bitmaphandle.Free();
 			}
 			GC.SuppressFinalize(this);
 		}

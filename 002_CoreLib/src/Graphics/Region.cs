@@ -70,14 +70,13 @@ namespace CoreLib.Graphics
 
 		void UpdateBounds(Point newPoint)
 		{
-			if (newPoint.X < bounds.Left)
-				bounds.X = newPoint.X;
-			if (newPoint.X > bounds.Right)
-				bounds.Width = newPoint.X - bounds.X;
-			if (newPoint.Y < bounds.Top)
-				bounds.Y = newPoint.Y;
-			if (newPoint.Y > bounds.Bottom)
-				bounds.Height = newPoint.Y - bounds.Y;
+			// The first point sets the bounds, later ones widen them; Right and Bottom lie one past
+			// the last point, as Rectangle.Contains expects.
+			if (data.Count == 1)
+				bounds = new Rectangle(newPoint.X, newPoint.Y, 1, 1);
+			else
+				bounds = Rectangle.FromLTRB(Math.Min(bounds.Left, newPoint.X), Math.Min(bounds.Top, newPoint.Y),
+					Math.Max(bounds.Right, newPoint.X + 1), Math.Max(bounds.Bottom, newPoint.Y + 1));
 		}
 
 		public int Area { [DebuggerHidden]get { return data.Count; } }

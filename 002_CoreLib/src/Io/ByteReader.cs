@@ -328,10 +328,11 @@ namespace CoreLib.Io
 		[DebuggerHidden]
 		public string ReadPaddedPascalString(int pad)
 		{
-			string s = ReadPascalString();
-			// Skips (length + 1) % pad bytes, mirroring ByteWriter.WriteAsPaddedPascalString:
-			// length 2 with pad 4 skips 3.
-			Position += (s.Length + 1) % pad;
+			int length = ReadByte();
+			string s = ReadPascalString(length);
+			// Skips the pad that brings the length byte and the chars to a multiple of pad,
+			// mirroring ByteWriter.WriteAsPaddedPascalString: length 2 with pad 4 skips 1.
+			Position += (pad - (length + 1) % pad) % pad;
 			return s;
 		}
 

@@ -160,9 +160,9 @@ namespace CoreLib.Io
 		public void WriteAsPaddedPascalString(string s, int pad)
 		{
 			WriteAsPascalString(s);
-			// Writes (length + 1) % pad zero bytes, matching ByteReader.ReadPaddedPascalString:
-			// "ab" with pad 4 adds 3.
-			Pad((s.Length + 1) % pad);
+			// Pads the length byte and the chars to a multiple of pad, matching
+			// ByteReader.ReadPaddedPascalString: "ab" with pad 4 adds 1.
+			Pad((pad - (s.Length + 1) % pad) % pad);
 		}
 
 		[DebuggerHidden]
@@ -177,12 +177,12 @@ namespace CoreLib.Io
 		[DebuggerHidden]
 		public void WriteString(string value)
 		{
-			// Writes the length as a big-endian Int32, then each char as two bytes, low byte
-			// first.
+			// Writes the length as a big-endian Int32, then each char as two bytes, high byte
+			// first, as ByteReader.ReadString reads them.
 			WriteInt32BigEndian(value.Length);
 			foreach (char chr in value)
 			{
-				WriteInt16((short) chr);
+				WriteInt16BigEndian((short) chr);
 			}
 		}
 

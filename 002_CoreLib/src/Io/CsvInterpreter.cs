@@ -90,6 +90,7 @@ namespace CoreLib.Io
                                 // Unknown characters such as spaces are ignored, and there is no
                                 // overflow check. For example, "12" builds 1, then 12.
                                 int num = 0;
+                                int sign = 1;
                                 while (position < length)
                                 {
                                     switch (p[position++])
@@ -134,17 +135,16 @@ namespace CoreLib.Io
                                         case '\r':
                                             position++;
                                             goto SInt;
-                                        // The minus sign flips only the digits read so far. "-12"
-                                        // yields 12 and "1-2" yields -12, because the sign is
-                                        // applied when it is read.
+                                        // A minus sign anywhere in the field makes the whole
+                                        // number negative: "-12" and "1-2" both yield -12.
                                         case '-':
-                                            num = -num;
+                                            sign = -1;
                                             break;
 
                                     }
                                 }
                             SInt:
-                                current.SetValue(i, num);
+                                current.SetValue(i, sign * num);
                                 break;
                             case DataType.Float:
                                 current.SetValue(i, ReadFloat());
@@ -245,6 +245,7 @@ namespace CoreLib.Io
         private static float ReadFloat()
         {
             float num = 0f;
+            float sign = 1f;
             bool flag = true;
             int i = 10;
             fixed (char* p = initData)
@@ -277,20 +278,20 @@ namespace CoreLib.Io
                             flag = false;
                             break;
                         case ';':
-                            return num;
+                            return sign * num;
                         case '\r':
                             position++;
-                            return num;
-                        // As in Int, the sign negates only the value accumulated so far.
+                            return sign * num;
+                        // As in Int, the sign makes the whole number negative.
                         case '-':
-                            num = -num;
+                            sign = -1f;
                             break;
                         case ':':
                         case '/':
                             break;
                     }
                 }
-            return num;
+            return sign * num;
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace CoreLib.Io
 	public class StringReader
 	{
 		string data;
-		[ThreadStatic] static StringBuilder sb = new StringBuilder(50);
+		StringBuilder sb = new StringBuilder(50);
 		int Length;
 		int buffer;
 		string current;

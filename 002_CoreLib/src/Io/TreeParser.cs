@@ -146,8 +146,12 @@ namespace CoreLib.Io
 				source.Append("\t");
 			}
 
-			source.Append(Key);
-			source.Append(" = { \r\n");
+			// The file's root (depth -1) is no block of its own; only its content is written.
+			if (Depth >= 0)
+			{
+				source.Append(Key);
+				source.Append(" = { \r\n");
+			}
 
 			foreach (Twig twig in Twigs)
 			{
@@ -165,7 +169,8 @@ namespace CoreLib.Io
 			{
 				source.Append("\t");
 			}
-			source.Append("}\r\n");
+			if (Depth >= 0)
+				source.Append("}\r\n");
 		}
 	}
 
@@ -202,8 +207,8 @@ namespace CoreLib.Io
 			: base("root", -1)
 		{
 			this.Path = Path;
-			// Name is the file name up to its first dot; "a\b.cfg.bak" gives "b".
-			Name = Path.Split('\\')[Path.Split('\\').Length - 1];
+			// Name is the file name up to its first dot; "a\b.cfg.bak" and "a/b.cfg.bak" give "b".
+			Name = Path.Split('\\', '/')[Path.Split('\\', '/').Length - 1];
 			Name = Name.Split('.')[0];
 			string data = File.ReadAllText(Path);
 			ParseAll(ref data);
@@ -495,7 +500,12 @@ namespace CoreLib.Io
 			}
 			parts.Append(Key);
 			parts.Append(" = ");
-			parts.Append(Value);
+			// A value that is no plain token (empty, or with spaces or other signs) is quoted, so it
+			// reads back the same.
+			if (Value.Length != 0 && Value.All(ch => Char.IsLetterOrDigit(ch) || ch == '_' || ch == '-' || ch == '.'))
+				parts.Append(Value);
+			else
+				parts.Append("\"" + Value + "\"");
 			parts.Append("\r\n");
 		}
 	}

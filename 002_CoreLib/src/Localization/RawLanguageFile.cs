@@ -16,16 +16,8 @@ namespace CoreLib.Localization
         [System.ThreadStatic] static int length;
         [System.ThreadStatic] static int buffer;
         [System.ThreadStatic] static char c;
-        /// <summary>
-        /// The ThreadStatic initializer runs only on the first thread to touch the class; on any
-        /// other thread sb and currentStrings are null and the constructor throws.
-        /// </summary>
-        [System.ThreadStatic] static StringBuilder sb = new StringBuilder(50);
-        /// <summary>
-        /// currentStrings is never cleared at the start, so a previous parse's trailing entries on
-        /// the same thread carry over.
-        /// </summary>
-        [System.ThreadStatic] static List<string> currentStrings = new List<string>(10);
+        StringBuilder sb = new StringBuilder(50);
+        List<string> currentStrings = new List<string>(10);
 
         private List<string[]> defs = new List<string[]>();
         
@@ -49,7 +41,7 @@ namespace CoreLib.Localization
                 if (buffer >= length)
                 {
                     // At end of input only completed fields are kept; text after the last '^'
-                    // stays in sb and is dropped.
+                    // is dropped.
                     if (currentStrings.Count != 0) defs.Add(currentStrings.ToArray());
                     
                     return;
@@ -63,6 +55,9 @@ namespace CoreLib.Localization
                     // Assumes "\r\n" line endings and skips the '\n'; a bare '\r' would swallow
                     // the following character.
                     buffer++;
+                    // the text after the last '^' is the line's last field
+                    currentStrings.Add(sb.ToString());
+                    sb.Clear();
                     // add current string list
                     defs.Add(currentStrings.ToArray());
                     currentStrings.Clear();
@@ -93,10 +88,9 @@ namespace CoreLib.Localization
                 {
                     sb.Append(ss + argDiv);
                 }
-                // Starting at sb.Length, this removes past the end and throws
-                // ArgumentOutOfRangeException whenever it runs.
-                sb.Remove(sb.Length, 1);
-                sb.AppendLine();
+                // The last field ends with the line, not with a '^'.
+                sb.Remove(sb.Length - 1, 1);
+                sb.Append("\r\n");
             }
 
             return sb.ToString();
