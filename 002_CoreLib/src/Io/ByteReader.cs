@@ -100,7 +100,7 @@ namespace CoreLib.Io
 		[DebuggerHidden]
 		public ByteReader(string path, bool loadAll)
 		{
-			stream = new FileStream(path, FileMode.Open);
+			stream = new FileStream(path, FileMode.Open, FileAccess.Read);
 			if (loadAll)
 				LoadIntoMemory();
 		}
@@ -108,7 +108,7 @@ namespace CoreLib.Io
 		[DebuggerHidden]
 		public ByteReader(string path)
 		{
-			stream = new FileStream(path, FileMode.Open);
+			stream = new FileStream(path, FileMode.Open, FileAccess.Read);
 		}
 
 		/// <summary>
