@@ -1,0 +1,126 @@
+// The host's side of this project's plain stand-in for the Unity engine: what the engine's player loop,
+// the operating system's input and the screen do in the game. The example host and the mod's tests use it.
+//
+//   StandIn.Frame()                    one frame: input comes in, Start/Update, coroutines, end-of-frame
+//                                      destruction, then one OnGUI pass (Event.current set), destruction again
+//   StandIn.Frames(n), RunFor(seconds) many frames; FrameSeconds is the time one frame takes (1/60 s)
+//   StandIn.PressKey/ReleaseKey/TapKey(KeyCode)  keys for the next frame (a tap is down one frame, up the next)
+//   StandIn.MoveMouse(x, y)            the pointer, in pixels from the screen's bottom-left corner
+//   StandIn.PressMouse/ReleaseMouse/ClickMouse(button)  mouse buttons, like keys
+//   StandIn.ClickControl(label)        the next frame's first enabled Button, Toggle, Toolbar or SelectionGrid
+//                                      entry with that text acts as clicked
+//   StandIn.TypeInto(label, text)      the next frame's TextField after the Label with that text returns text
+//   StandIn.Shown / ShownText          what the GUI showed in the last frame, one line per row ("=== title ==="
+//                                      per window, "[Button]", "[x] toggle", "<text field>", labels as they are)
+//   StandIn.Missed                     clicks and typing of the last frame that no control took
+//   StandIn.SetScreen(width, height)   the screen size (1920×1080 at start)
+//   StandIn.AddResource(path, asset)   what Resources.Load(path) finds; a GameObject leaves the scene
+//   StandIn.SetLayerName(layer, name)  a layer name for LayerMask
+//   StandIn.Output                     where Debug and the stand-in write (Console.WriteLine at start)
+//   StandIn.OpenedUrls                 what Application.OpenURL was asked to open
+//   StandIn.Reset()                    destroys every object and clears input, GUI queues and resources
+// Camera.main is the first enabled Camera on an object tagged "MainCamera".
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class StandIn
+    {
+        private static List<(KeyCode key, bool down)> _next = new List<(KeyCode, bool)>(), _after = new List<(KeyCode, bool)>();
+        private static readonly List<string> _missed = new List<string>();
+
+        public static Action<string> Output { get; set; } = Console.WriteLine;
+        public static float FrameSeconds { get; set; } = 1f / 60;
+        public static List<string> OpenedUrls { get; } = new List<string>();
+        public static IReadOnlyList<string> Shown => Imgui.shown;
+        public static string ShownText => string.Join("\n", Imgui.shown);
+        public static IReadOnlyList<string> Missed => _missed;
+
+        public static void Frame()
+        {
+            Time.deltaTime = FrameSeconds;
+            Time.time += FrameSeconds;
+            Time.realtimeSinceStartup += FrameSeconds;
+            Time.frameCount++;
+            Input.down.Clear();
+            Input.up.Clear();
+            foreach (var (key, down) in _next)
+                if (down && Input.held.Add(key)) Input.down.Add(key);
+                else if (!down && Input.held.Remove(key)) Input.up.Add(key);
+            _next = _after;
+            _after = new List<(KeyCode, bool)>();
+            Engine.Frame(BeginGui);
+            _missed.Clear();
+            foreach (var c in Imgui.clicks) Miss("click on", c);
+            foreach (var (label, _) in Imgui.typing) Miss("typing after", label);
+            Imgui.clicks.Clear();
+            Imgui.typing.Clear();
+        }
+
+        private static void Miss(string what, string label)
+        {
+            _missed.Add(label);
+            Output($"[StandIn] no enabled control took the {what} \"{label}\"");
+        }
+
+        private static void BeginGui()
+        {
+            Imgui.BeginPass();
+            var e = new Event { type = EventType.Repaint, mousePosition = new Vector2(Input.mouse.x, Screen.height - Input.mouse.y) };
+            var button = Enumerable.Range(0, 7).Where(b => Input.down.Contains(KeyCode.Mouse0 + b) || Input.up.Contains(KeyCode.Mouse0 + b)).DefaultIfEmpty(-1).First();
+            if (button >= 0) { e.type = Input.down.Contains(KeyCode.Mouse0 + button) ? EventType.MouseDown : EventType.MouseUp; e.button = button; }
+            else if (Input.down.FirstOrDefault(k => k < KeyCode.Mouse0) is var key && key != KeyCode.None) { e.type = EventType.KeyDown; e.keyCode = key; }
+            e.rawType = e.type;
+            Event.current = e;
+        }
+
+        public static void Frames(int n) { for (int i = 0; i < n; i++) Frame(); }
+
+        /// <summary>Runs frames until the clock has moved on by at least this long.</summary>
+        public static void RunFor(float seconds)
+        {
+            var end = Time.realtimeSinceStartup + seconds;
+            while (Time.realtimeSinceStartup < end) Frame();
+        }
+
+        public static void PressKey(KeyCode key) => _next.Add((key, true));
+        public static void ReleaseKey(KeyCode key) => _next.Add((key, false));
+        public static void TapKey(KeyCode key) { _next.Add((key, true)); _after.Add((key, false)); }
+        public static void PressMouse(int button) => PressKey(KeyCode.Mouse0 + button);
+        public static void ReleaseMouse(int button) => ReleaseKey(KeyCode.Mouse0 + button);
+        public static void ClickMouse(int button) => TapKey(KeyCode.Mouse0 + button);
+        public static void MoveMouse(float x, float y) => Input.mouse = new Vector3(x, y, 0);
+
+        public static void ClickControl(string label) => Imgui.clicks.Add(label);
+        public static void TypeInto(string label, string text) => Imgui.typing.Add((label, text));
+
+        public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
+
+        public static void AddResource(string path, Object asset)
+        {
+            if (asset is GameObject go)
+                foreach (var g in Engine.Tree(go, true)) g.asset = true;
+            Resources.assets[path] = asset;
+        }
+
+        public static void SetLayerName(int layer, string name) => LayerMask.names[layer] = name ?? "";
+
+        public static void Reset()
+        {
+            foreach (var g in Engine.objects.Where(g => g.transform.parent is null).ToList()) Object.DestroyImmediate(g);
+            Engine.objects.Clear();
+            _next.Clear();
+            _after.Clear();
+            Input.held.Clear();
+            Input.down.Clear();
+            Input.up.Clear();
+            Imgui.clicks.Clear();
+            Imgui.typing.Clear();
+            Resources.assets.Clear();
+            GUIUtility.keyboardControl = 0;
+            OpenedUrls.Clear();
+        }
+    }
+}
