@@ -199,6 +199,7 @@ namespace MapUtility
                 Lm1Height = 360;
                 HasFourLightmaps = true;
                 LmOffsetsAreFourBytes = true;
+                IdsAreNewWay = true;
 
                 SetValue(Lightmap1WidthKey, Lm1Width.ToString());
                 SetValue(Lightmap1HeightKey, Lm1Height.ToString());

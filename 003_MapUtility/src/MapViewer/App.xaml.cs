@@ -41,7 +41,7 @@ namespace MapViewer
 
 			// The second argument is false, so log.txt is overwritten on every run. It is opened
 			// before anything else so startup failures can still be logged.
-			StreamWriter log = new StreamWriter("log.txt", false);
+			StreamWriter log = new StreamWriter("log.txt", false) { AutoFlush = true };
 			try{
 				Global.SetLog(log);
 				Global.Log.WriteLine("Successfully reached start");
@@ -332,6 +332,7 @@ Same as -extract(0,0,72,72,13,5), but also creates a default images.txt.
 
 						Global.Log.WriteLine("Parse of arguments successful.");
 
+						Directory.CreateDirectory(Shared.ExportedMapsDirectory);
 
 						ExtractImages(offsetX, offsetY, imageSizeX, imageSizeY, numImagesX, numImagesY);
 					}
