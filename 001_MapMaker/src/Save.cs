@@ -82,7 +82,7 @@ namespace MapMaker
             // and exists.
             for (int intLayerIndex = 0; intLayerIndex <= Program.sysSystem.frmMapMainInstance.intLayerIndexMax; intLayerIndex++)
             {
-                foreach (KeyValuePair<string, string> strLayerKey in Program.sysSystem.frmMapMainInstance.clbLayers.CheckedItems)
+                foreach (KeyValuePair strLayerKey in Program.sysSystem.frmMapMainInstance.clbLayers.CheckedItems)
                 {
                     if (Program.sysSystem.frmMapMainInstance.getClbLayersIndexFromKey(strLayerKey.Key)==intLayerIndex)
                     {

@@ -18,8 +18,11 @@ namespace MapMaker
         public frmMapChips(frmMapMain i_frmMapMainInstance)
         {
             InitializeComponent();
+            // The sheet tab makes its window before it joins the tab control; with the control's
+            // window made first, Mono shows the tab (it left it blank, taking no clicks).
+            _ = tbcTabs.Handle;
 
-            var d  = new MyTabPage(this.tbcTabs, this.intMaxTabPageIndex, "C:\\Users\\galvania\\OneDrive\\Desktop\\RPG制作\\pipo-map001\\640x480\\pipo-map001.png", i_frmMapMainInstance);
+            var d  = new MyTabPage(this.tbcTabs, this.intMaxTabPageIndex, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Properties.Settings.Default.strMapChipsPath), i_frmMapMainInstance);
             
             tbcTabs.TabPages.Add(d);
             tbcTabs.SelectedTab = d;

@@ -42,7 +42,7 @@ namespace MapMaker
             mapWholeMap = new Map();
 
             graMapMain = picMapMain.CreateGraphics();
-            picMapMain.Image = Image.FromFile(@"C:\Users\mapuser\OneDrive\Desktop\RPG制作\default.png");
+            picMapMain.Image = Image.FromFile(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Properties.Settings.Default.strDefaultImgPath));
 
             //空の作業レイヤーを作る.OnMouse動作のテンポラリ用
             draDrawArea = new DrawArea(new Point(0, 0), new Point(0, 0), this);

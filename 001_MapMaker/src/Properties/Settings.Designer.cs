@@ -12,5 +12,25 @@ namespace MapMaker.Properties
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("images/mapchips.png")]
+        public string strMapChipsPath
+        {
+            get
+            {
+                return ((string)(this["strMapChipsPath"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("images/default.png")]
+        public string strDefaultImgPath
+        {
+            get
+            {
+                return ((string)(this["strDefaultImgPath"]));
+            }
+        }
     }
 }

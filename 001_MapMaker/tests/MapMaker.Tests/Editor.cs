@@ -1,0 +1,117 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace MapMaker.Tests
+{
+    /// <summary>
+    /// Starts the editor through Program.Main on a UI thread of its own and drives its real
+    /// controls: the pointer is moved on the X display and the button state is set the way a
+    /// press leaves it, then the control raises the mouse event that its handlers are wired to.
+    /// </summary>
+    sealed class Editor : IDisposable
+    {
+        public const int Chip = 32;
+        public frmMapMain Main { get; }
+        public frmMapChips Chips => Main.frmMapChipsInstance;
+        readonly Thread thread;
+
+        public Editor(string sheet = null)
+        {
+            Properties.Settings.Default["strMapChipsPath"] = sheet ?? "images/mapchips.png";
+            Program.sysSystem = null;
+            thread = new Thread(() => typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            for (int i = 0; i < 300 && !(Program.sysSystem?.frmMapMainInstance is frmMapMain f && f.IsHandleCreated && f.Visible); i++)
+                Thread.Sleep(50);
+            Main = Program.sysSystem.frmMapMainInstance;
+            // No window manager places the windows here: the chip window goes beside the map.
+            Ui(() => Chips.Location = new Point(Main.Right, 0));
+        }
+
+        public void Ui(Action a) => Main.Invoke(a);
+        public T Ui<T>(Func<T> f) => (T)Main.Invoke(f);
+
+        static readonly FieldInfo mouseState = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11")
+            .GetField("MouseState", BindingFlags.NonPublic | BindingFlags.Static);
+
+        /// <summary>Raises Mouse{kind} ("Down", "Move", "Up") on the control at a client point.</summary>
+        public void Mouse(Control c, string kind, Point p, MouseButtons b = MouseButtons.Left) => Ui(() =>
+        {
+            Cursor.Position = c.PointToScreen(p);
+            mouseState.SetValue(null, kind == "Up" ? MouseButtons.None : b);
+            typeof(Control).GetMethod("OnMouse" + kind, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(c, new object[] { new MouseEventArgs(b, 1, p.X, p.Y, 0) });
+            mouseState.SetValue(null, MouseButtons.None);
+        });
+
+        /// <summary>Press, move through the points, release: a drag from the first to the last.</summary>
+        public void Drag(Control c, MouseButtons b, params Point[] ps)
+        {
+            Mouse(c, "Down", ps[0], b);
+            foreach (var p in ps) Mouse(c, "Move", p, b);
+            Mouse(c, "Up", ps[ps.Length - 1], b);
+        }
+
+        object Field(string name) => typeof(frmMapMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(Main);
+
+        /// <summary>Clicks a tool button on the tool bar: pointer over it, press, release.</summary>
+        public void Tool(string button)
+        {
+            var item = (ToolStripItem)Field(button);
+            var p = Ui(() => new Point(item.Bounds.X + item.Bounds.Width / 2, item.Bounds.Y + item.Bounds.Height / 2));
+            foreach (var kind in new[] { "Move", "Down", "Up" }) Mouse(item.Owner, kind, p);
+        }
+
+        /// <summary>Clicks an item of the map's context menu.</summary>
+        public void Menu(string item) => Ui(() => ((ToolStripItem)Field(item)).PerformClick());
+
+        /// <summary>The colour shown on the display at a client point of the control.</summary>
+        public Color Screen(Control c, Point p)
+        {
+            System.Threading.Thread.Sleep(300);
+            Ui(() => Application.DoEvents());
+            using (var bmp = new Bitmap(1, 1))
+            {
+                using (var g = Graphics.FromImage(bmp)) g.CopyFromScreen(Ui(() => c.PointToScreen(p)), Point.Empty, new Size(1, 1));
+                var px = bmp.GetPixel(0, 0);
+                return Color.FromArgb(px.R, px.G, px.B);
+            }
+        }
+
+        /// <summary>The centre of a cell in chip units.</summary>
+        public static Point Cell(int x, int y) => new Point(x * Chip + Chip / 2, y * Chip + Chip / 2);
+
+        public MyPictureBox Palette => Ui(() => ((MyTabPage)Chips.tbcTabs.SelectedTab).pnlChild.picChild);
+
+        /// <summary>Picks the chips from one cell to another on the selected sheet tab.</summary>
+        public void Pick(int x1, int y1, int x2, int y2) => Drag(Palette, MouseButtons.Left, Cell(x1, y1), Cell(x2, y2));
+
+        public void Dispose()
+        {
+            Ui(() => Main.Close());
+            thread.Join(10000);
+        }
+
+        /// <summary>A 640x480 sheet of 32-pixel chips, each of its own colour (see ChipColor).</summary>
+        public static string MakeSheet()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "mapmaker-sheet.png");
+            using (var bmp = new Bitmap(640, 480))
+            using (var g = Graphics.FromImage(bmp))
+            {
+                for (int x = 0; x < 20; x++)
+                    for (int y = 0; y < 15; y++)
+                        using (var br = new SolidBrush(ChipColor(x, y))) g.FillRectangle(br, x * Chip, y * Chip, Chip, Chip);
+                bmp.Save(path);
+            }
+            return path;
+        }
+
+        public static Color ChipColor(int x, int y) => Color.FromArgb(x * 12, y * 16, 200 - x * 5 - y * 3);
+    }
+}
