@@ -23,6 +23,7 @@ namespace UnityEngine
         public int button { get; internal set; }
         public KeyCode keyCode { get; internal set; }
         public Vector2 mousePosition { get; set; }
+        internal Vector2 screenPosition; // top-left origin, before GUI.matrix
         public void Use() => type = EventType.Used;
     }
 
@@ -40,10 +41,25 @@ namespace UnityEngine
             normal = other.normal.Copy();
             fontStyle = other.fontStyle;
             alignment = other.alignment;
+            fontSize = other.fontSize;
+            wordWrap = other.wordWrap;
+            fixedHeight = other.fixedHeight;
+            padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
         }
         public GUIStyleState normal { get; set; } = new GUIStyleState { textColor = Color.white };
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
+        public int fontSize { get; set; }
+        public bool wordWrap { get; set; }
+        /// <summary>When above 0, the height GUILayout gives the control.</summary>
+        public float fixedHeight { get; set; }
+        public RectOffset padding { get; set; } = new RectOffset(0, 0, 0, 0);
+    }
+
+    public sealed class RectOffset
+    {
+        public int left, right, top, bottom;
+        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
     }
 
     public sealed class GUISkin
@@ -89,7 +105,18 @@ namespace UnityEngine
         public static bool enabled { get; set; } = true;
         public static Color color { get; set; } = Color.white;
         public static GUISkin skin { get; } = new GUISkin();
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        private static Matrix4x4 _matrix = Matrix4x4.identity;
+
+        /// <summary>Setting it moves Event.current.mousePosition into the new coordinates, as the engine does.</summary>
+        public static Matrix4x4 matrix
+        {
+            get => _matrix;
+            set
+            {
+                _matrix = value;
+                if (Event.current is Event e) e.mousePosition = (Vector2)value.inverse.MultiplyPoint(e.screenPosition) - Imgui.windowOffset;
+            }
+        }
 
         /// <summary>Runs the window's function at once, with GUILayout placing controls inside it.</summary>
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style)
@@ -115,7 +142,7 @@ namespace UnityEngine
         public static void Label(string text, params GUILayoutOption[] options) => Label(text, null, options);
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
         {
-            Imgui.Place(text, options);
+            Imgui.Place(text, style, options);
             Imgui.label = text;
             Imgui.Show(text);
         }
@@ -123,7 +150,7 @@ namespace UnityEngine
         public static bool Button(string text, params GUILayoutOption[] options) => Button(text, null, options);
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
         {
-            Imgui.Place(text, options);
+            Imgui.Place(text, style, options);
             Imgui.Show(GUI.enabled ? "[" + text + "]" : "[" + text + "](disabled)");
             return Imgui.Clicked(text);
         }
@@ -133,25 +160,26 @@ namespace UnityEngine
         public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options)
         {
             var text = content?.text ?? "";
-            Imgui.Place(text, options);
+            Imgui.Place(text, style, options);
+            if (text.Length > 0 && Imgui.Clicked(text)) value = !value;
             if (text.Length > 0) Imgui.Show((value ? "[x] " : "[ ] ") + text);
-            return text.Length > 0 && Imgui.Clicked(text) ? !value : value;
+            return value;
         }
 
         public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] options) => SelectionGrid(selected, texts, texts.Length, options);
         public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options)
         {
-            Imgui.Place(string.Concat(texts), options);
-            Imgui.Show(string.Join(" ", texts.Select((t, i) => i == selected ? "[*" + t + "]" : "[" + t + "]")));
+            Imgui.Place(string.Concat(texts), null, options);
             for (int i = 0; i < texts.Length; i++)
-                if (Imgui.Clicked(texts[i])) return i;
+                if (Imgui.Clicked(texts[i])) { selected = i; break; }
+            Imgui.Show(string.Join(" ", texts.Select((t, i) => i == selected ? "[*" + t + "]" : "[" + t + "]")));
             return selected;
         }
 
         /// <summary>Returns the text the host typed into the field after the label it named, cut to maxLength.</summary>
         public static string TextField(string text, int maxLength, params GUILayoutOption[] options)
         {
-            Imgui.Place(text, options);
+            Imgui.Place(text, null, options);
             var id = ++Imgui.controlId;
             if (Imgui.Typed(out var typed))
             {
@@ -191,6 +219,7 @@ namespace UnityEngine
         internal static string label;
         internal static int controlId;
         internal static bool inWindow;
+        internal static Vector2 windowOffset;
 
         internal static void BeginPass()
         {
@@ -213,6 +242,7 @@ namespace UnityEngine
             inWindow = true;
             label = null;
             var e = Event.current;
+            windowOffset = rect.position;
             if (e != null) e.mousePosition -= rect.position;
         }
 
@@ -221,6 +251,7 @@ namespace UnityEngine
             while (Groups.Count > 1) End();
             Flush();
             inWindow = false;
+            windowOffset = Vector2.zero;
             var e = Event.current;
             if (e != null) e.mousePosition += rect.position;
         }
@@ -260,9 +291,9 @@ namespace UnityEngine
             else { g.y += h + 4; g.w = Math.Max(g.w, w); }
         }
 
-        internal static void Place(string text, GUILayoutOption[] options)
+        internal static void Place(string text, GUIStyle style, GUILayoutOption[] options)
         {
-            float w = (text?.Length ?? 0) * 7 + 12, h = 20 * (1 + (text?.Count(c => c == '\n') ?? 0));
+            float w = (text?.Length ?? 0) * 7 + 12, h = style?.fixedHeight > 0 ? style.fixedHeight : 20 * (1 + (text?.Count(c => c == '\n') ?? 0));
             foreach (var o in options ?? new GUILayoutOption[0])
                 if (o.kind == "w") w = o.value;
                 else if (o.kind == "h" || o.kind == "minh") h = o.value;

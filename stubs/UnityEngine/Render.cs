@@ -218,6 +218,8 @@ namespace UnityEngine
     /// <summary>Holds a size, no pixels.</summary>
     public sealed class Texture2D : Texture
     {
+        private static Texture2D _white;
+        public static Texture2D whiteTexture => _white ? _white : _white = new Texture2D(4, 4) { name = "white" };
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
         public void ReadPixels(Rect source, int destX, int destY) { }

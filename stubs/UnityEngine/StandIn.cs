@@ -6,6 +6,8 @@
 //   StandIn.Frames(n), RunFor(seconds) many frames; FrameSeconds is the time one frame takes (1/60 s)
 //   StandIn.PressKey/ReleaseKey/TapKey(KeyCode)  keys for the next frame (a tap is down one frame, up the next)
 //   StandIn.MoveMouse(x, y)            the pointer, in pixels from the screen's bottom-left corner
+//   StandIn.MoveMouseGui(x, y)         the pointer at a GUI point (from the top-left corner); a move while a
+//                                      button is held is a MouseDrag event in that frame's OnGUI
 //   StandIn.PressMouse/ReleaseMouse/ClickMouse(button)  mouse buttons, like keys
 //   StandIn.ClickControl(label)        the next frame's first enabled Button, Toggle, Toolbar or SelectionGrid
 //                                      entry with that text acts as clicked
@@ -30,6 +32,7 @@ namespace UnityEngine
     {
         private static List<(KeyCode key, bool down)> _next = new List<(KeyCode, bool)>(), _after = new List<(KeyCode, bool)>();
         private static readonly List<string> _missed = new List<string>();
+        private static Vector3 _lastMouse;
 
         public static Action<string> Output { get; set; } = Console.WriteLine;
         public static float FrameSeconds { get; set; } = 1f / 60;
@@ -65,14 +68,20 @@ namespace UnityEngine
             Output($"[StandIn] no enabled control took the {what} \"{label}\"");
         }
 
+        // One OnGUI pass a frame: a mouse press or release, else a drag (a button held while the pointer
+        // moved), else a key press, else a repaint.
         private static void BeginGui()
         {
             Imgui.BeginPass();
-            var e = new Event { type = EventType.Repaint, mousePosition = new Vector2(Input.mouse.x, Screen.height - Input.mouse.y) };
-            var button = Enumerable.Range(0, 7).Where(b => Input.down.Contains(KeyCode.Mouse0 + b) || Input.up.Contains(KeyCode.Mouse0 + b)).DefaultIfEmpty(-1).First();
-            if (button >= 0) { e.type = Input.down.Contains(KeyCode.Mouse0 + button) ? EventType.MouseDown : EventType.MouseUp; e.button = button; }
+            var gui = new Vector2(Input.mouse.x, Screen.height - Input.mouse.y);
+            var e = new Event { type = EventType.Repaint, mousePosition = gui, screenPosition = gui };
+            var changed = Enumerable.Range(0, 7).Where(b => Input.down.Contains(KeyCode.Mouse0 + b) || Input.up.Contains(KeyCode.Mouse0 + b)).DefaultIfEmpty(-1).First();
+            var held = Enumerable.Range(0, 7).Where(b => Input.held.Contains(KeyCode.Mouse0 + b)).DefaultIfEmpty(-1).First();
+            if (changed >= 0) { e.type = Input.down.Contains(KeyCode.Mouse0 + changed) ? EventType.MouseDown : EventType.MouseUp; e.button = changed; }
+            else if (held >= 0 && Input.mouse != _lastMouse) { e.type = EventType.MouseDrag; e.button = held; }
             else if (Input.down.FirstOrDefault(k => k < KeyCode.Mouse0) is var key && key != KeyCode.None) { e.type = EventType.KeyDown; e.keyCode = key; }
             e.rawType = e.type;
+            _lastMouse = Input.mouse;
             Event.current = e;
         }
 
@@ -92,6 +101,8 @@ namespace UnityEngine
         public static void ReleaseMouse(int button) => ReleaseKey(KeyCode.Mouse0 + button);
         public static void ClickMouse(int button) => TapKey(KeyCode.Mouse0 + button);
         public static void MoveMouse(float x, float y) => Input.mouse = new Vector3(x, y, 0);
+        /// <summary>The pointer at a GUI point: from the screen's top-left corner, before any GUI.matrix.</summary>
+        public static void MoveMouseGui(float x, float y) => MoveMouse(x, Screen.height - y);
 
         public static void ClickControl(string label) => Imgui.clicks.Add(label);
         public static void TypeInto(string label, string text) => Imgui.typing.Add((label, text));
