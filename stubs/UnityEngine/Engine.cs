@@ -263,6 +263,7 @@ namespace UnityEngine
         private static void Step(Coroutine c)
         {
             c.waitFor = null;
+            c.frame = Time.frameCount;
             while (c.stack.Count > 0 && !c.done)
             {
                 var top = c.stack.Peek();
@@ -300,7 +301,7 @@ namespace UnityEngine
             {
                 if (c.done) continue;
                 if (!c.owner || !c.owner.gameObject.activeInHierarchy) { c.done = true; continue; }
-                if (Ready(c)) Step(c);
+                if (c.frame != Time.frameCount && Ready(c)) Step(c);
             }
             Routines.RemoveAll(c => c.done);
             DestroyDoomed();

@@ -283,6 +283,7 @@ namespace UnityEngine
         internal MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitFor;
+        internal int frame; // the frame it last ran in: it runs at most once a frame
         internal bool done;
     }
 
