@@ -1,10 +1,11 @@
 // The scripted side of this project's plain stand-in for the game: what the game would have loaded and
 // what its player would have clicked, for the example host and the mod's tests. Not part of the game.
 //
-//   GameStandIn.Boot(heroes)           the game at its main menu: every manager, the main camera, the
-//                                      room layouts (with their prefabs in Resources "Room Prefabs/<name>")
-//                                      and enemies of each terrain, the character and difficulty screens
-//                                      (hidden), the town, the heroes to choose
+//   GameStandIn.Boot(heroes)           the game at its main menu, from nothing (StandIn.Reset, no plugin
+//                                      listed, off the ModNet bus, no Mods menu card): every manager, the
+//                                      main camera, the room layouts (their prefabs in Resources "Room
+//                                      Prefabs/<name>") and enemies of each terrain, the character and
+//                                      difficulty screens (hidden), the town, the heroes to choose
 //   GameStandIn.AddMod(guid, name, version)   a loaded plugin in Chainloader.PluginInfos (before the mod
 //                                      loads: ModNetApi.Guid / ModsMenuApi.Guid switch its ModNet and
 //                                      ModsMenu parts on)
@@ -16,7 +17,14 @@
 //   GameStandIn.Encounter(hex, battle) the party meets the encounter on that hex: its enemy, the event hex,
 //                                      then PortalManager.BattleNodeActivate
 //   GameStandIn.Multiplayer(host, ownerId, name)  this copy as a multiplayer host or guest on the ModNet bus
-//   GameLogic.instance.EndBattle()     a battle won: back on the island
+//   GameLogic.instance.EndBattle()     a battle won: back on the island (GameStandIn.PostBattle.SetActive
+//                                      shows or hides the result window first)
+//   GameStandIn.Navigation.ActivateNavigationHex(type, null)   the party picks a circle: the next room
+//                                      rises (a fight's room with its enemy on the main event node)
+//   TerrainManager.instance.RemoveRooms()   the rooms left behind fall and go
+//   GameStandIn.Quest.GetUnusedRoomByTerrain(terrain, i)   the quest draws a room layout
+//   ModsMenu.ModsMenuApi.Show(guid)    the Mods menu's card of a mod, as rows of buttons and toggles
+//   MessageWindowManager.instance.ChatInputFocused   the chat box has the keyboard
 // A battle's placement turn ends when every hero in it has ended it (PlayerMovement.EndTurn).
 using System.Collections.Generic;
 using System.Linq;
@@ -42,6 +50,10 @@ public static class GameStandIn
 
     public static void Boot(int heroes = 1)
     {
+        StandIn.Reset();
+        Chainloader.PluginInfos = new Dictionary<string, PluginInfo>();
+        ModNet.ModNetApi.Reset();
+        ModsMenu.ModsMenuApi.Reset();
         Materials.Clear();
         Heroes.Clear();
         _islands = 0;

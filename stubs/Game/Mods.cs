@@ -14,13 +14,18 @@ namespace StolenRealmModAPI
 {
     /// <summary>
     /// The base of a mod: when the plugin wakes, its assembly's Harmony patches are applied under its
-    /// GUID, then OnModLoaded runs.
+    /// GUID, then OnModLoaded runs. A plugin made again in the same process (a test after another) keeps
+    /// the patches its assembly already has.
     /// </summary>
     public abstract class StolenRealmMod : BaseUnityPlugin
     {
         protected void Awake()
         {
-            try { new Harmony(Info.Metadata.GUID).PatchAll(GetType().Assembly); }
+            var mine = GetType().Assembly;
+            bool patched = Harmony.GetAllPatchedMethods().Select(Harmony.GetPatchInfo).Where(i => i != null)
+                .SelectMany(i => i.Prefixes.Concat(i.Postfixes).Concat(i.Transpilers).Concat(i.Finalizers))
+                .Any(p => p.PatchMethod.DeclaringType?.Assembly == mine);
+            try { if (!patched) new Harmony(Info.Metadata.GUID).PatchAll(mine); }
             catch (Exception e)
             {
                 Logger.LogError($"{Info.Metadata.Name}: its Harmony patches could not be applied: {e}");
@@ -110,6 +115,13 @@ namespace ModNet
             Ready = false;
         }
 
+        /// <summary>A new game: off the bus, no handlers.</summary>
+        internal static void Reset()
+        {
+            Leave();
+            Handlers.Clear();
+        }
+
         /// <summary>Every player on the bus, this one included, or none while this copy is off it.</summary>
         public static IEnumerable<NetPlayer> Players
         {
@@ -159,6 +171,13 @@ namespace ModsMenu
         public static void AddSection(string guid, Action<SectionBuilder> build) => Sections[guid] = build;
 
         public static IReadOnlyDictionary<string, Action<SectionBuilder>> Registered => Sections;
+
+        /// <summary>A new game: no cards.</summary>
+        internal static void Reset()
+        {
+            Sections.Clear();
+            Shown.Clear();
+        }
 
         /// <summary>Builds the mod's card afresh (the one shown before goes) and returns it.</summary>
         public static SectionBuilder Show(string guid)
