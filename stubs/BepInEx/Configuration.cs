@@ -34,19 +34,15 @@ namespace BepInEx.Configuration
         {
             Description = description ?? "";
             AcceptableValues = acceptableValues;
-            Tags = tags ?? new object[0];
         }
 
         public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
         public static ConfigDescription Empty { get; } = new ConfigDescription("");
     }
 
     public abstract class AcceptableValueBase
     {
-        protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
-        public Type ValueType { get; }
         /// <summary>The nearest acceptable value.</summary>
         public abstract object Clamp(object value);
         public abstract string ToDescriptionString();
@@ -54,7 +50,7 @@ namespace BepInEx.Configuration
 
     public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
     {
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+        public AcceptableValueRange(T minValue, T maxValue)
         {
             if (maxValue.CompareTo(minValue) < 0) throw new ArgumentException("maxValue has to be at least minValue");
             MinValue = minValue;
@@ -109,8 +105,6 @@ namespace BepInEx.Configuration
             _value = (T)ClampValue(defaultValue);
         }
 
-        public event EventHandler SettingChanged;
-
         /// <summary>Setting clamps to the acceptable values, and saves the file when it changed and the file saves on set.</summary>
         public T Value
         {
@@ -120,7 +114,6 @@ namespace BepInEx.Configuration
                 var v = (T)ClampValue(value);
                 if (Equals(_value, v)) return;
                 _value = v;
-                SettingChanged?.Invoke(this, EventArgs.Empty);
                 ConfigFile.Changed();
             }
         }
@@ -143,13 +136,9 @@ namespace BepInEx.Configuration
             else if (saveOnInit) Save();
         }
 
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
-
         public string ConfigFilePath { get; }
         /// <summary>Whether binding a new key or changing a value writes the file at once.</summary>
         public bool SaveOnConfigSet { get; set; } = true;
-        public ICollection<ConfigDefinition> Keys => _entries.Keys;
-        public ConfigEntryBase this[ConfigDefinition key] => _entries[key];
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(section, key, defaultValue, new ConfigDescription(description));
@@ -284,14 +273,9 @@ namespace BepInEx.Configuration
         /// <summary>True on the frame the main key goes down while every modifier is held.</summary>
         public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && Modifiers.All(Input.GetKey);
 
-        /// <summary>True while the main key and every modifier are held.</summary>
-        public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && Modifiers.All(Input.GetKey);
-
         /// <summary>The keys as shown and stored: modifiers first, then the main key, joined by " + ".</summary>
         public override string ToString() =>
             MainKey == KeyCode.None ? "Not set" : string.Join(" + ", Modifiers.Append(MainKey).Select(k => k.ToString()));
-
-        public string Serialize() => MainKey == KeyCode.None ? "" : ToString();
 
         public static KeyboardShortcut Deserialize(string text)
         {

@@ -48,7 +48,6 @@ namespace BepInEx
         public BepInPlugin Metadata { get; set; }
         public BaseUnityPlugin Instance { get; set; }
         public string Location { get; set; }
-        public override string ToString() => $"{Metadata?.Name} {Metadata?.Version}";
     }
 
     /// <summary>The loader's folders. ConfigPath is settable so a host or a test points it elsewhere.</summary>

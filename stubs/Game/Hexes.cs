@@ -55,7 +55,7 @@ namespace HexMapTools
     }
 
     /// <summary>Hexes by their coordinates (the height is not part of the key).</summary>
-    public class HexContainer<T> : IEnumerable<T> where T : class
+    public class HexContainer<T> where T : class
     {
         private readonly Dictionary<(int, int), T> _items = new Dictionary<(int, int), T>();
 
@@ -65,10 +65,7 @@ namespace HexMapTools
             set => _items[(c.X, c.Y)] = value;
         }
 
-        public int Count => _items.Count;
         public bool Remove(HexCoordinates c) => _items.Remove((c.X, c.Y));
-        public IEnumerator<T> GetEnumerator() => _items.Values.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
 
