@@ -488,8 +488,8 @@ namespace MapMaker
             // An earlier map is set aside or put back before building, because the static fields
             // only track one placed map at a time.
             MakeWay();
-            try { MapBuilder.Build(turned, ((int, int)?)(p.AnchorX, p.AnchorY), (p.X, p.Y), p.Lift, register: true); }
-            catch { MapBuilder.Discard(restore: false); throw; }     // the cells it already put down go again
+            try { MapBuilder.Build(turned, ((int, int)?)(p.AnchorX, p.AnchorY), (p.X, p.Y), p.Lift, room: true); }
+            catch { MapBuilder.Discard(); throw; }                   // the cells it already put down go again
             _room = room;
             _roomIndex = p.Room;
 
@@ -632,7 +632,7 @@ namespace MapMaker
             room.MainEventNode = _oldMain;
             // Discard runs last, after the map's cells have been taken out of room.Hexes, so no
             // removed cell is still listed in the room.
-            MapBuilder.Discard(restore: false);                      // they've just been given back
+            MapBuilder.Discard();                                    // they've just been given back
         }
 
         // ---------------- life cycle: the map follows the room ----------------
@@ -679,7 +679,7 @@ namespace MapMaker
                     // the new map and is left alone.
                     if (_room != room) return;                       // another map went in meanwhile: it stands, this one goes
                     DestroyHexes(Covered);
-                    MapBuilder.Discard(restore: false);              // with the hexes that fall with it every bit of its own goes too
+                    MapBuilder.Discard();                            // with the hexes that fall with it every bit of its own goes too
                 }), "map fall");
         }
 
