@@ -153,7 +153,7 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, (Vector3 pos, Quaternion rot)? at)
+        internal static Object Clone(Object original, Transform parent, (Vector3 pos, Quaternion rot)? at)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             var source = original as GameObject ?? (original as Component)?.gameObject;
@@ -171,7 +171,6 @@ namespace UnityEngine
             var t = root.transform;
             t.SetParent(parent, false);
             if (at is var (pos, rot)) t.SetPositionAndRotation(pos, rot);
-            else if (worldPositionStays) t.SetPositionAndRotation(source.transform.position, source.transform.rotation);
             foreach (var g in Tree(root, true).ToList())
                 foreach (var c in g.components.ToList()) Awaken(c);
             return original is GameObject ? root : (Object)map[original];
@@ -274,8 +273,7 @@ namespace UnityEngine
                 switch (top.Current)
                 {
                     case IEnumerator inner: c.stack.Push(inner); continue;
-                    case WaitForSecondsRealtime w: c.waitFor = (true, Time.realtimeSinceStartup + w.seconds); return;
-                    case WaitForSeconds w: c.waitFor = (false, Time.time + w.seconds); return;
+                    case WaitForSecondsRealtime w: c.waitFor = Time.realtimeSinceStartup + w.seconds; return;
                     case var other: c.waitFor = other; return;
                 }
             }
@@ -284,7 +282,7 @@ namespace UnityEngine
 
         private static bool Ready(Coroutine c) => c.waitFor switch
         {
-            (bool real, float until) => (real ? Time.realtimeSinceStartup : Time.time) >= until,
+            float until => Time.realtimeSinceStartup >= until,
             Coroutine other => other.done,
             _ => true,
         };

@@ -30,7 +30,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => up.Contains(KeyCode.Mouse0 + button);
@@ -41,8 +40,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime => deltaTime;
-        public static float time { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
         public static int frameCount { get; internal set; }
     }
@@ -65,8 +62,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => StandIn.Output("[Debug] " + message);
-        public static void LogWarning(object message) => StandIn.Output("[Debug warning] " + message);
         public static void LogError(object message) => StandIn.Output("[Debug error] " + message);
         public static void LogException(Exception exception) => StandIn.Output("[Debug exception] " + exception);
     }
@@ -76,7 +71,6 @@ namespace UnityEngine
     {
         internal static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
         public static T Load<T>(string path) where T : Object => assets.TryGetValue(path, out var a) ? a as T : null;
-        public static Object Load(string path) => Load<Object>(path);
     }
 
     public struct LayerMask
@@ -84,10 +78,7 @@ namespace UnityEngine
         /// <summary>The layer names, index = layer; the engine's built-in ones are filled in.</summary>
         internal static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI",
             "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
-        public int value;
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
         public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] : "";
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
     }
 }

@@ -26,7 +26,6 @@ namespace UnityEngine
 
         public virtual string name { get => _name; set => _name = value ?? ""; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => _id;
 
         /// <summary>A destroyed object counts as null, as does a null reference.</summary>
         public static implicit operator bool(Object exists) => exists is not null && !exists.destroyed;
@@ -42,19 +41,14 @@ namespace UnityEngine
 
         /// <summary>Destroys at the end of the frame (the host's StandIn.Frame).</summary>
         public static void Destroy(Object obj) => Engine.DestroyLater(obj);
-        public static void Destroy(Object obj, float t) => Engine.DestroyLater(obj);
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) { }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Engine.Clone(original, parent, worldPositionStays, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, true, (position, rotation));
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, true, (position, rotation));
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, (position, rotation));
 
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.Find(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.Find(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static T FindObjectOfType<T>() where T : Object => Engine.Find(typeof(T), false).Cast<T>().FirstOrDefault();
 
         /// <summary>A shallow copy for Instantiate of a plain asset (material, mesh...).</summary>
         internal virtual Object CloneAsset()
@@ -78,12 +72,7 @@ namespace UnityEngine
         internal bool asset;
         internal bool active = true;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool withTransform)
         {
             this.name = name;
@@ -118,19 +107,12 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
             => Engine.Tree(this, includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t is not null; t = t.parent)
-                if (t.gameObject.activeInHierarchy && t.gameObject.GetComponent<T>() is T found) return found;
-            return default;
-        }
     }
 
     public class Component : Object
@@ -140,15 +122,12 @@ namespace UnityEngine
         public GameObject gameObject => owner;
         public Transform transform => owner?.transform;
         public override string name { get => owner?.name ?? base.name; set { if (owner is not null) owner.name = value; else base.name = value; } }
-        public string tag { get => owner?.tag; set => owner.tag = value; }
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public Component GetComponent(Type type) => owner.GetComponent(type);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -177,7 +156,6 @@ namespace UnityEngine
         /// <summary>Runs the routine at once up to its first yield; the frame pump carries it on.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine is not null) routine.done = true; }
-        public void StopAllCoroutines() => Engine.StopCoroutines(c => c.owner == this);
     }
 
     public sealed class Transform : Component, IEnumerable
@@ -190,7 +168,7 @@ namespace UnityEngine
 
         internal Transform() { }
 
-        public Transform parent { get => parentTransform; set => SetParent(value, true); }
+        public Transform parent => parentTransform;
         public Transform root { get { var t = this; while (t.parentTransform is not null) t = t.parentTransform; return t; } }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
@@ -208,8 +186,6 @@ namespace UnityEngine
         }
         /// <summary>The world scale, leaving out the skew a turned parent would add.</summary>
         public Vector3 lossyScale => parentTransform is null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 forward => rotation * Vector3.forward;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
@@ -225,10 +201,8 @@ namespace UnityEngine
             return new Vector3(Divide(v.x, localScale.x), Divide(v.y, localScale.y), Divide(v.z, localScale.z));
         }
         private static float Divide(float a, float b) => b == 0 ? 0 : a / b;
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, parentTransform)) return;
@@ -287,17 +261,9 @@ namespace UnityEngine
         internal bool done;
     }
 
-    public class YieldInstruction { }
-
     public sealed class WaitForSecondsRealtime
     {
         internal readonly float seconds;
         public WaitForSecondsRealtime(float time) { seconds = time; }
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 }

@@ -34,7 +34,7 @@ namespace UnityEngine
         public float aspect => pixelHeight == 0 ? 1 : (float)pixelWidth / pixelHeight;
 
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
-        public static Camera main => Engine.Find(typeof(Camera), false).Cast<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera");
+        public static Camera main => Engine.Find(typeof(Camera), false).Cast<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
 
         /// <summary>Draws nothing.</summary>
         public void Render() { }
@@ -116,7 +116,6 @@ namespace UnityEngine
         public Color endColor { get; set; } = Color.white;
         public int positionCount { get => _positions.Length; set => Array.Resize(ref _positions, value); }
         public void SetPosition(int index, Vector3 position) => _positions[index] = position;
-        public Vector3 GetPosition(int index) => _positions[index];
     }
 
     public struct LOD
@@ -136,33 +135,21 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public int lodCount => _lods.Length;
         public LOD[] GetLODs() => (LOD[])_lods.Clone();
-        public void SetLODs(LOD[] lods) => _lods = (LOD[])lods.Clone();
     }
 
     public sealed class Mesh : Object
     {
-        private Vector3[] _vertices = new Vector3[0];
         public Bounds bounds { get; set; }
         public Vector2[] uv { get; set; } = new Vector2[0];
-        public int[] triangles { get; set; } = new int[0];
         public int subMeshCount => 1;
         public bool isReadable => true;
-        public int vertexCount => _vertices.Length;
-        public Vector3[] vertices { get => (Vector3[])_vertices.Clone(); set { _vertices = (Vector3[])value.Clone(); RecalculateBounds(); } }
-
-        public void RecalculateBounds()
-        {
-            if (_vertices.Length == 0) { bounds = default; return; }
-            var b = new Bounds(_vertices[0], Vector3.zero);
-            foreach (var v in _vertices) b.Encapsulate(v);
-            bounds = b;
-        }
+        /// <summary>Holds no vertices: the count of the uv list.</summary>
+        public int vertexCount => uv.Length;
     }
 
     public sealed class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     /// <summary>Any name is found; a shader only carries its name.</summary>
@@ -199,7 +186,6 @@ namespace UnityEngine
         public bool HasProperty(string name) => _colors.ContainsKey(name);
         public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : default;
         public void SetColor(string name, Color value) => _colors[name] = value;
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         internal override Object CloneAsset()
         {

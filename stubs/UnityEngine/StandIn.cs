@@ -44,7 +44,6 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.deltaTime = FrameSeconds;
-            Time.time += FrameSeconds;
             Time.realtimeSinceStartup += FrameSeconds;
             Time.frameCount++;
             Input.down.Clear();

@@ -1,6 +1,6 @@
 // A plain stand-in for the Unity engine's UI, events, rendering enums, scenes and TextMesh Pro text
 // (UnityEngine.UI, UnityEngine.Events, UnityEngine.Rendering, UnityEngine.SceneManagement, TMPro), written
-// for this project with only the members its callers use. Nothing is drawn; a click is Button.Press().
+// for this project with only the members its callers use. Nothing is drawn; a click is onClick.Invoke().
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -14,8 +14,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction> _calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => _calls.Add(call);
-        public void RemoveListener(UnityAction call) => _calls.Remove(call);
-        public void RemoveAllListeners() => _calls.Clear();
         public void Invoke() { foreach (var c in _calls.ToArray()) c(); }
     }
 
@@ -23,8 +21,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction<T0>> _calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => _calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _calls.Remove(call);
-        public void RemoveAllListeners() => _calls.Clear();
         public void Invoke(T0 arg0) { foreach (var c in _calls.ToArray()) c(arg0); }
     }
 }
@@ -37,8 +33,6 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-        /// <summary>What a player's click does: runs the onClick listeners while the button is active.</summary>
-        public void Press() { if (isActiveAndEnabled) onClick.Invoke(); }
     }
 
     public class Toggle : MonoBehaviour
