@@ -11,8 +11,9 @@
 //                                      ModsMenu parts on)
 //   GameStandIn.EnterTown()            a saved game: the party in town (GUIState.Locations)
 //   GameStandIn.Island(terrain, rooms, radius)   a quest island entered: rooms of hexes in a row along +q,
-//                                      room 0 shown with the party on it, the others hidden until a
-//                                      navigation circle raises them (GUIState.Island)
+//                                      each a copy of a layout the quest draws (GameStandIn.Quest), room 0
+//                                      shown with the party on it, the others hidden until a navigation
+//                                      circle raises them (GUIState.Island)
 //   GameStandIn.Enemy(name, hex)       an island enemy standing on a hex
 //   GameStandIn.Encounter(hex, battle) the party meets the encounter on that hex: its enemy, the event hex,
 //                                      then PortalManager.BattleNodeActivate
@@ -37,6 +38,8 @@ using UnityEngine.UI;
 
 public static class GameStandIn
 {
+    /// <summary>The layer of the hexes, named "HexCell".</summary>
+    public const int HexLayer = 8;
     private static Mesh _hexMesh;
     private static readonly Dictionary<string, Material> Materials = new Dictionary<string, Material>();
     private static readonly List<Character> Heroes = new List<Character>();
@@ -59,6 +62,7 @@ public static class GameStandIn
         _islands = 0;
         _hexMesh = new Mesh { name = "Hex", bounds = new Bounds(new Vector3(0f, 0f, -0.1f), new Vector3(1.732f, 2f, 0.2f)) };
         Quest = new ObservableQuestData();
+        StandIn.SetLayerName(HexLayer, "HexCell");
         AddMod("com.stolenrealm.modapi", "Stolen Realm Mod API", "1.0.0");
 
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
@@ -85,7 +89,7 @@ public static class GameStandIn
         Data(settings);
 
         Menus(heroes);
-        Town = Build(TerrainType.Grasslands, 1, 6, "Town");
+        Town = Build(TerrainType.Grasslands, 1, 6, "Town", false);
         Town.gameObject.SetActive(false);
     }
 
@@ -142,6 +146,7 @@ public static class GameStandIn
             var hex = Child(root, $"Hex ({i})", true);
             hex.transform.localPosition = new Vector3(i * 1.732f, 0f, 0f);
             hex.AddComponent<HexCell>();
+            hex.layer = HexLayer;
             hex.AddComponent<MeshFilter>().sharedMesh = _hexMesh;
             hex.AddComponent<MeshRenderer>().sharedMaterial = Tile(t, i % 3 == 2 ? "Stone" : "Ground");
         }
@@ -244,7 +249,7 @@ public static class GameStandIn
     public static Island Island(TerrainType terrain, int rooms = 4, int radius = 6)
     {
         if (NetworkingManager.Instance.PartyCharacters.Count == 0) EnterTown();
-        var island = Build(terrain, rooms, radius, $"Island {++_islands} ({terrain})");
+        var island = Build(terrain, rooms, radius, $"Island {++_islands} ({terrain})", true);
         island.transform.position = new Vector3(0f, 0f, 1000f * _islands);
         Go(island);
         GUIManager.instance.CurrentGuiState = GUIState.Island;
@@ -252,8 +257,9 @@ public static class GameStandIn
     }
 
     // An island's rooms: room k is every hex within radius of (k·(2·radius+1), 0); its exit is its hex
-    // nearest the next room, its main event node its centre.
-    private static Island Build(TerrainType terrain, int rooms, int radius, string name)
+    // nearest the next room, its main event node its centre. A quest island's rooms are copies of the
+    // layouts the quest draws (named "<layout>(Clone)").
+    private static Island Build(TerrainType terrain, int rooms, int radius, string name, bool quest)
     {
         var island = new GameObject(name).AddComponent<Island>();
         island.TerrainType = terrain;
@@ -262,7 +268,8 @@ public static class GameStandIn
         var grid = island.HexCellManager = gridObject.AddComponent<HexCellManager>();
         for (int k = 0; k < rooms; k++)
         {
-            var room = Child(island.gameObject, $"Room {k}", true).AddComponent<RoomInfo>();
+            var layout = quest ? Quest.GetUnusedRoomByTerrain(terrain, k) : null;
+            var room = Child(island.gameObject, layout ? layout.name + "(Clone)" : $"Room {k}", true).AddComponent<RoomInfo>();
             room.Index = k;
             room.IsHidden = k > 0;
             int cq = k * (2 * radius + 1);
@@ -292,6 +299,7 @@ public static class GameStandIn
     {
         var go = new GameObject($"Hex {q},{r}");
         go.transform.SetParent(grid.transform, false);
+        go.layer = HexLayer;
         var cell = go.AddComponent<HexCell>();
         cell.Coordinates = new HexMapTools.HexCoordinates(q, r, 0f);
         go.transform.position = grid.WorldOf(q, r, 0f);
