@@ -151,7 +151,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, started;
-        internal bool Running => awoken && isActiveAndEnabled && !destroyed;
+        internal bool Running => awoken && isActiveAndEnabled && !destroyed && !owner.asset; // assets run nothing
 
         /// <summary>Runs the routine at once up to its first yield; the frame pump carries it on.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);

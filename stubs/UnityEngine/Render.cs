@@ -84,11 +84,13 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool receiveShadows { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public Material[] sharedMaterials { get; set; } = new Material[0];
+        private Material[] _materials = new Material[0];
+        /// <summary>A copy of the list, as the engine hands out.</summary>
+        public Material[] sharedMaterials { get => (Material[])_materials.Clone(); set => _materials = (Material[])value.Clone(); }
         public Material sharedMaterial
         {
-            get => sharedMaterials.Length > 0 ? sharedMaterials[0] : null;
-            set { if (sharedMaterials.Length == 0) sharedMaterials = new[] { value }; else sharedMaterials[0] = value; }
+            get => _materials.Length > 0 ? _materials[0] : null;
+            set { if (_materials.Length == 0) _materials = new[] { value }; else _materials[0] = value; }
         }
         /// <summary>Setting it sets the shared material (no per-renderer copy is made).</summary>
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
