@@ -156,13 +156,8 @@ namespace UnityEngine
         internal static Object Clone(Object original, Transform parent, (Vector3 pos, Quaternion rot)? at)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
-            var source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source == null)
-            {
-                var asset = original.CloneAsset();
-                asset.name = original.name + "(Clone)";
-                return asset;
-            }
+            var source = original as GameObject ?? (original as Component)?.gameObject
+                ?? throw new NotSupportedException("the stand-in copies game objects and components only");
             var map = new Dictionary<object, object>(new ByReference());
             var pairs = new List<(Component from, Component to)>();
             var root = Shell(source, map, pairs);

@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -20,7 +19,7 @@ namespace UnityEngine
     public class Object
     {
         private static int _lastId;
-        private int _id = ++_lastId;
+        private readonly int _id = ++_lastId;
         private string _name = "";
         internal bool destroyed;
 
@@ -49,21 +48,11 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.Find(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.Find(typeof(T), includeInactive).Cast<T>().ToArray();
-
-        /// <summary>A shallow copy for Instantiate of a plain asset (material, mesh...).</summary>
-        internal virtual Object CloneAsset()
-        {
-            var copy = (Object)MemberwiseClone();
-            copy._id = ++_lastId;
-            copy.destroyed = false;
-            return copy;
-        }
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
     }
 
     public class GameObject : Object

@@ -167,7 +167,7 @@ namespace UnityEngine
 
     public sealed class Material : Object
     {
-        private Dictionary<string, Color> _colors = new Dictionary<string, Color>();
+        private readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
         public Material(Shader shader) { this.shader = shader; name = ""; }
         public Material(Material source)
         {
@@ -188,13 +188,6 @@ namespace UnityEngine
         public bool HasProperty(string name) => _colors.ContainsKey(name);
         public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : default;
         public void SetColor(string name, Color value) => _colors[name] = value;
-
-        internal override Object CloneAsset()
-        {
-            var copy = (Material)base.CloneAsset();
-            copy._colors = new Dictionary<string, Color>(_colors);
-            return copy;
-        }
     }
 
     public class Texture : Object
