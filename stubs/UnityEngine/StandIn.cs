@@ -14,11 +14,11 @@
 //   StandIn.TypeInto(label, text)      the next frame's TextField after the Label with that text returns text
 //   StandIn.Shown / ShownText          what the GUI showed in the last frame, one line per row ("=== title ==="
 //                                      per window, "[Button]", "[x] toggle", "<text field>", labels as they are)
-//   StandIn.Missed                     clicks and typing of the last frame that no control took
 //   StandIn.SetScreen(width, height)   the screen size (1920×1080 at start)
 //   StandIn.AddResource(path, asset)   what Resources.Load(path) finds; a GameObject leaves the scene
+//   StandIn.Output                     where Debug and the stand-in write (Console.WriteLine at start), with
+//                                      a line for each click or typing of the last frame that no control took
 //   StandIn.SetLayerName(layer, name)  a layer name for LayerMask
-//   StandIn.Output                     where Debug and the stand-in write (Console.WriteLine at start)
 //   StandIn.OpenedUrls                 what Application.OpenURL was asked to open
 //   StandIn.Reset()                    destroys every object and clears input, GUI queues and resources
 // Camera.main is the first enabled Camera on an object tagged "MainCamera".
@@ -31,7 +31,6 @@ namespace UnityEngine
     public static class StandIn
     {
         private static List<(KeyCode key, bool down)> _next = new List<(KeyCode, bool)>(), _after = new List<(KeyCode, bool)>();
-        private static readonly List<string> _missed = new List<string>();
         private static Vector3 _lastMouse;
 
         public static Action<string> Output { get; set; } = Console.WriteLine;
@@ -39,7 +38,6 @@ namespace UnityEngine
         public static List<string> OpenedUrls { get; } = new List<string>();
         public static IReadOnlyList<string> Shown => Imgui.shown;
         public static string ShownText => string.Join("\n", Imgui.shown);
-        public static IReadOnlyList<string> Missed => _missed;
 
         public static void Frame()
         {
@@ -54,17 +52,10 @@ namespace UnityEngine
             _next = _after;
             _after = new List<(KeyCode, bool)>();
             Engine.Frame(BeginGui);
-            _missed.Clear();
-            foreach (var c in Imgui.clicks) Miss("click on", c);
-            foreach (var (label, _) in Imgui.typing) Miss("typing after", label);
+            foreach (var c in Imgui.clicks) Output($"[StandIn] no enabled control took the click on \"{c}\"");
+            foreach (var (label, _) in Imgui.typing) Output($"[StandIn] no enabled text field after \"{label}\" took the typing");
             Imgui.clicks.Clear();
             Imgui.typing.Clear();
-        }
-
-        private static void Miss(string what, string label)
-        {
-            _missed.Add(label);
-            Output($"[StandIn] no enabled control took the {what} \"{label}\"");
         }
 
         // One OnGUI pass a frame: a mouse press or release, else a drag (a button held while the pointer
