@@ -10,10 +10,13 @@
 //                                      button is held is a MouseDrag event in that frame's OnGUI
 //   StandIn.PressMouse/ReleaseMouse/ClickMouse(button)  mouse buttons, like keys
 //   StandIn.ClickControl(label)        the next frame's first enabled Button, Toggle, Toolbar or SelectionGrid
-//                                      entry with that text acts as clicked
+//                                      entry with that text acts as clicked (a left press and release inside a
+//                                      control's rect clicks it too; the press is a used MouseDown event)
 //   StandIn.TypeInto(label, text)      the next frame's TextField after the Label with that text returns text
 //   StandIn.Shown / ShownText          what the GUI showed in the last frame, one line per row ("=== title ==="
 //                                      per window, "[Button]", "[x] toggle", "<text field>", labels as they are)
+//   StandIn.WhereShown(text)          where the last frame showed that text (control, window title, GUI.Label),
+//                                      a Rect in GUI points as MoveMouseGui takes them, or null
 //   StandIn.SetScreen(width, height)   the screen size (1920×1080 at start)
 //   StandIn.AddResource(path, asset)   what Resources.Load(path) finds; a GameObject leaves the scene
 //   StandIn.Output                     where Debug and the stand-in write (Console.WriteLine at start), with
@@ -32,12 +35,22 @@ namespace UnityEngine
     {
         private static List<(KeyCode key, bool down)> _next = new List<(KeyCode, bool)>(), _after = new List<(KeyCode, bool)>();
         private static Vector3 _lastMouse;
+        private static Event _event;
 
         public static Action<string> Output { get; set; } = Console.WriteLine;
         public static float FrameSeconds { get; set; } = 1f / 60;
         public static List<string> OpenedUrls { get; } = new List<string>();
         public static IReadOnlyList<string> Shown => Imgui.shown;
         public static string ShownText => string.Join("\n", Imgui.shown);
+
+        /// <summary>Where the last frame showed a text (a control's label or content, a window title, a
+        /// GUI.Label), in GUI points from the screen's top-left corner as MoveMouseGui takes them; null if nowhere.</summary>
+        public static Rect? WhereShown(string text)
+        {
+            foreach (var (t, r) in Imgui.places)
+                if (t == text || t.Trim() == text.Trim()) return r;
+            return null;
+        }
 
         public static void Frame()
         {
@@ -52,6 +65,7 @@ namespace UnityEngine
             _next = _after;
             _after = new List<(KeyCode, bool)>();
             Engine.Frame(BeginGui);
+            Imgui.EndPass(_event);
             foreach (var c in Imgui.clicks) Output($"[StandIn] no enabled control took the click on \"{c}\"");
             foreach (var (label, _) in Imgui.typing) Output($"[StandIn] no enabled text field after \"{label}\" took the typing");
             Imgui.clicks.Clear();
@@ -72,7 +86,7 @@ namespace UnityEngine
             else if (Input.down.FirstOrDefault(k => k < KeyCode.Mouse0) is var key && key != KeyCode.None) { e.type = EventType.KeyDown; e.keyCode = key; }
             e.rawType = e.type;
             _lastMouse = Input.mouse;
-            Event.current = e;
+            Event.current = _event = e;
         }
 
         public static void Frames(int n) { for (int i = 0; i < n; i++) Frame(); }
