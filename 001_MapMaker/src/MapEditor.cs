@@ -1554,7 +1554,7 @@ public static class MapEditor
 					  + string.Concat(File.props.Where(p => p.q == hv.q && p.r == hv.r).Select(p => $"\n  {p.name}")),
 				Ui.Wrap);
 		}
-		GUILayout.Label($"{File.hexes.Length} of {MaxHexes} hexes, {File.props.Length} objects, {File.party.Length} hero spots, {File.enemies.Length} enemy spots,"
+		GUILayout.Label($"{File.hexes.Length} of {MaxHexes} hexes, {File.props.Length} objects, {File.party.Length} hero spots, {File.enemies.Length} enemy spots, "
 			+ $"{(File.mainEvent != null ? "main event" : "no main event")} + {File.lesserEvents?.Length ?? 0} side events", Ui.Wrap);
 
 		GUILayout.Label(Message, Ui.Wrap);
