@@ -263,6 +263,14 @@ namespace UnityEngine
             GUI.matrix = Matrix4x4.identity;
         }
 
+        internal static void Clear()
+        {
+            clicks.Clear();
+            typing.Clear();
+            ScrollHeights.Clear();
+            hot = 0;
+        }
+
         /// <summary>A release ends any press, on a control or not.</summary>
         internal static void EndPass(Event e)
         {

@@ -23,7 +23,7 @@
 //                                      a line for each click or typing of the last frame that no control took
 //   StandIn.SetLayerName(layer, name)  a layer name for LayerMask
 //   StandIn.OpenedUrls                 what Application.OpenURL was asked to open
-//   StandIn.Reset()                    destroys every object and clears input, GUI queues and resources
+//   StandIn.Reset()                    destroys every object and clears input, the GUI's state and resources
 // Camera.main is the first enabled Camera on an object tagged "MainCamera".
 using System;
 using System.Collections.Generic;
@@ -131,8 +131,8 @@ namespace UnityEngine
             Input.held.Clear();
             Input.down.Clear();
             Input.up.Clear();
-            Imgui.clicks.Clear();
-            Imgui.typing.Clear();
+            Input.mouse = _lastMouse = Vector3.zero;
+            Imgui.Clear();
             Resources.assets.Clear();
             GUIUtility.keyboardControl = 0;
             OpenedUrls.Clear();
