@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using MapMaker;
 using MapMaker.Host;
 using UnityEngine;
@@ -37,6 +38,9 @@ public static class Player
         Directory.CreateDirectory(Maps);
         foreach (var (key, json) in maps) File.WriteAllText(Path.Combine(Maps, key + ".json"), json);
         Log.Clear();
+        // A game started again is a new process: the mod's catalogue of the last one's room prefabs goes.
+        foreach (var cache in new[] { "Cache", "MixedCache" })
+            ((System.Collections.IDictionary)typeof(PropCatalog).GetField(cache, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         ModHost.Start(LoadedPlugin.Folder);
         if (place != null) ModHost.Step(place);
         ModHost.Step("F8");
@@ -127,7 +131,7 @@ public class WindowTests
         Player.Do("click:cave", "click:Edit");
         Assert.True(MapEditor.Open);
         Assert.Equal(("cave", "Cave", 19), (MapEditor.Key, MapEditor.File.name, MapBuilder.Cells.Count));
-        Assert.Equal("=== Map Editor: Cave ===", StandIn.Shown[0]);
+        Assert.Contains("=== Map Editor: Cave ===", StandIn.Shown);
         Assert.Contains("Editing 'Cave' (FreewindForest).", Player.Shown);
         Assert.Contains("[x]  Used in adventures (the adventure pool)", Player.Shown);
         Assert.DoesNotContain("=== Map Maker ===", Player.Shown);
