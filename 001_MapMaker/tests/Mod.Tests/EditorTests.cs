@@ -11,8 +11,10 @@ namespace Mod.Tests;
 /// Every job of the map editor, from the plugin's start: the window's Edit or Create, then the panel's
 /// controls by label, the mouse over the map's hexes and the keys, as a player gives them.
 /// </summary>
-public class EditorTests
+public class EditorTests : IDisposable
 {
+    public void Dispose() => Player.Stop();
+
     private static HexEntry Hex(int q, int r) => MapBuilder.HexAt(q, r);
     private static string Line(string start) => StandIn.Shown.FirstOrDefault(l => l.StartsWith(start));
 
@@ -185,5 +187,290 @@ public class EditorTests
         Assert.Equal(4, MapEditor.File.lesserEvents.Length);
         Player.Do("ctrl+z");
         Assert.Equal(2, MapEditor.File.lesserEvents.Length);
+    }
+
+    /// <summary>The mouse over the middle of where that text is shown.</summary>
+    private static void PointAt(string text)
+    {
+        var at = StandIn.WhereShown(text) ?? throw new InvalidOperationException(text + " is not shown");
+        StandIn.MoveMouseGui(at.x + at.width / 2, at.y + at.height / 2);
+    }
+
+    /// <summary>A press on the object grid's cell of that name (its name label), dragged onto hex q,r and let go.</summary>
+    private static void DragFromGrid(string name, int q, int r)
+    {
+        PointAt(name);
+        StandIn.PressMouse(0);
+        StandIn.Frames(2);
+        Player.Do($"hover:{q},{r}");
+        StandIn.ReleaseMouse(0);
+        StandIn.Frames(2);
+    }
+
+    [Fact]
+    public void ObjectsArePickedCarriedPlacedTurnedLiftedDroppedAndRemoved()
+    {
+        Player.Edit("arena", ("arena", Player.Map()));
+        Player.Do("click:Objects");
+        if (!MapEditor.PropBlocksHex) Player.Do("click:Sight blockers make their hex impassable");
+        Assert.Contains("[x] Sight blockers make their hex impassable", StandIn.Shown);
+        foreach (var name in new[] { "Bush", "Crate 01", "FreewindForest Tree 01", "Rock 01", "■" })
+            Assert.Contains(name, Player.Shown);
+        Player.Do("type:Find=tree");
+        Assert.DoesNotContain("Rock 01", StandIn.Shown);
+        Player.Do("type:Find=");
+
+        // The terrain's commonest sight blocker is chosen at first: a click places it (and takes the keys
+        // from the search box), and its hex is a wall.
+        var rot = MapEditor.PropRot;
+        Player.Click(0, 0);
+        Assert.Equal("(0, 0) placed SM_Rock_01", MapEditor.Message);
+        Assert.Equal(rot, MapEditor.File.props[0].rot);
+        Assert.True(Hex(0, 0).Impassable);
+        Player.Do("r");
+        Assert.Contains($"R / Shift+R: turn ({(rot + 60) % 360:0}°)", Player.Shown);
+        Player.Do("shift+r", "shift+r");
+        Assert.Equal((rot + 300) % 360, MapEditor.PropRot);
+
+        // A cell of the grid picks its object; one dragged from the grid is carried onto the map.
+        PointAt("Crate 01");
+        Player.Do("mouse:0");
+        Assert.Equal("SM_Crate_01", MapEditor.PropName);
+        Player.Click(1, 0);
+        Assert.Equal((rot + 300) % 360, MapEditor.File.props[1].rot);
+        Assert.False(Hex(1, 0).Impassable);
+        DragFromGrid("FreewindForest Tree 01", -1, 0);
+        Assert.Equal("(-1, 0) placed SM_FreewindForest_Tree_01", MapEditor.Message);
+        Assert.True(Hex(-1, 0).Impassable);
+        Assert.Equal(["SM_Rock_01", "SM_Crate_01", "SM_FreewindForest_Tree_01"], MapEditor.File.props.Select(p => p.name));
+
+        // Lifted and let go on another hex: the wall goes with the blocker, in one step.
+        Player.Drag((0, 0), (0, 1));
+        Assert.Equal((0, 1), (MapEditor.File.props[2].q, MapEditor.File.props[2].r));
+        Assert.False(Hex(0, 0).Impassable);
+        Assert.True(Hex(0, 1).Impassable);
+        Player.Do("ctrl+z");
+        Assert.Equal((0, 0, "SM_Rock_01"), (MapEditor.File.props[0].q, MapEditor.File.props[0].r, MapEditor.File.props[0].name));
+        Assert.True(Hex(0, 0).Impassable);
+
+        // Turned while carried and put back on its own hex, it keeps its place in the list.
+        Player.Do("hover:-1,0");
+        StandIn.PressMouse(0);
+        StandIn.Frames(2);
+        Player.Do("r");
+        StandIn.ReleaseMouse(0);
+        StandIn.Frames(2);
+        Assert.Equal(("SM_FreewindForest_Tree_01", (MapEditor.PropRot) % 360), (MapEditor.File.props[2].name, MapEditor.File.props[2].rot));
+
+        // Lifted and dropped with Delete, or removed with the secondary click.
+        Player.Do("hover:0,0");
+        StandIn.PressMouse(0);
+        Player.Do("Delete");
+        StandIn.ReleaseMouse(0);
+        StandIn.Frames(2);
+        Assert.Equal("Removed SM_Rock_01.", MapEditor.Message);
+        Assert.False(Hex(0, 0).Impassable);
+        Player.Click(1, 0, 1);
+        Assert.Equal("(1, 0) removed SM_Crate_01", MapEditor.Message);
+        Assert.Equal(["SM_FreewindForest_Tree_01"], MapEditor.File.props.Select(p => p.name));
+    }
+
+    [Fact]
+    public void UndoAndRedoWithKeysAndButtonsKeepAtMostAHundredStepsAndNoneForNoChange()
+    {
+        Player.Edit("arena", ("arena", Player.Map()));
+        Player.Do("click:Tiles", "click:1 hex", "click:(the map's default tile)");
+        Player.Click(0, 0);
+        Assert.Equal("(0, 0) same tile", MapEditor.Message);
+        Player.Do("ctrl+z");
+        Assert.Equal("Nothing to undo.", MapEditor.Message);
+        Assert.Contains("=== Map Editor: Arena ===", StandIn.Shown);
+        Assert.Contains("[Undo]  [Redo]  [Save]", StandIn.Shown);
+
+        Player.Do("click:Wall", "hover:0,0");
+        for (var i = 0; i < 101; i++) Player.Do("mouse:0");
+        Assert.True(Hex(0, 0).Impassable);
+        var origin = MapBuilder.Origin;
+        Player.Do("ctrl+z");
+        Assert.Equal(("Undone.", false, origin), (MapEditor.Message, Hex(0, 0).Impassable, MapBuilder.Origin));
+        Player.Do("ctrl+y");
+        Assert.Equal(("Redone.", true), (MapEditor.Message, Hex(0, 0).Impassable));
+        for (var i = 0; i < 100; i++) Player.Do("click:Undo");
+        Assert.Equal("Undone.", MapEditor.Message);
+        Player.Do("click:Undo");
+        Assert.Equal("Nothing to undo.", MapEditor.Message);
+        // The first stroke's start was dropped: a hundred steps back is after it.
+        Assert.True(Hex(0, 0).Impassable);
+        Player.Do("click:Redo");
+        Assert.Equal("Redone.", MapEditor.Message);
+        Player.Click(1, 0);
+        Player.Do("ctrl+y");
+        Assert.Equal("Nothing to redo.", MapEditor.Message);
+    }
+
+    [Fact]
+    public void SaveWithCtrlSOrTheButtonWritesTheFileUnderItsKeyWithItsNotesAndRenameKeepsTheKey()
+    {
+        Player.Edit("arena", ("arena", Player.Map(props: "{ \"name\": \"SM_Rock_01\", \"q\": 5, \"r\": 5 }")));
+        Player.Do("click:Wall", "click:1 hex");
+        Player.Click(0, 0);
+        Assert.Contains("=== Map Editor: Arena * ===", StandIn.Shown);
+        Player.Do("ctrl+s");
+        var path = Path.Combine(Player.Maps, "arena.json");
+        Assert.Equal($"Saved {path}\nBut left out, with no hex to stand on: 1 object.", MapEditor.Message);
+        var saved = Player.Saved("arena");
+        Assert.Equal(19, saved.hexes.Length);
+        Assert.True(saved.hexes.Single(h => h.q == 0 && h.r == 0).Impassable);
+        Assert.Equal((2, 0), (saved.mainEvent.q, saved.mainEvent.r));
+        Assert.Empty(saved.lesserEvents);
+        Assert.Contains("=== Map Editor: Arena ===", StandIn.Shown);
+        Assert.Contains("[Save + Fight]  [Hard fight]  [Close]", StandIn.Shown);
+
+        Player.Do("type:Name=Forest arena", "click:Events", "click:Main event");
+        Assert.Contains("Saved as maps\\arena.json", StandIn.Shown);
+        Player.Click(-1, 0);
+        Player.Do("click:Save");
+        Assert.EndsWith("\nEvents: the main event is on no enemy spot: the encounter's enemy stands on the enemy spot nearest it.", MapEditor.Message);
+        Assert.Equal("Forest arena", Player.Saved("arena").name);
+        Assert.Equal(["arena.json"], Directory.GetFiles(Player.Maps).Select(Path.GetFileName));
+
+        // A blank name saves as the file's key.
+        Player.Do("type:Name= ", "click:Save");
+        Assert.Equal("arena", Player.Saved("arena").name);
+    }
+
+    [Fact]
+    public void ThePoolToggleSetsAdventureAndTheMapsPoolSwitch()
+    {
+        Player.Edit("arena", ("arena", Player.Map()));
+        Player.Do("click:Used in adventures (the adventure pool)");
+        Assert.True(MapEditor.File.adventure);
+        Assert.True(MapPool.IsOn("arena"));
+        Assert.Equal("Used in adventures once saved.", MapEditor.Message);
+        Assert.Contains("Save the map to put it in the pool.", StandIn.Shown);
+        Player.Do("ctrl+s");
+        Assert.True(Player.Saved("arena").adventure);
+        Assert.Contains("On: FreewindForest islands may make it a fight, event or shop room. Options > Mods has the same switch. Only 1 enemy spots: give it 8 or more, the island's extra enemies stand around them.", StandIn.Shown);
+
+        Player.Do("click:Used in adventures (the adventure pool)");
+        Assert.Equal("Not used in adventures.", MapEditor.Message);
+        Assert.False(MapPool.IsOn("arena"));
+        Assert.True(MapEditor.File.adventure);
+        Assert.Contains("Off: adventures never pick it. Options > Mods has the same switch.", StandIn.Shown);
+        Assert.Contains("arena = false", File.ReadAllText(Path.Combine(LoadedPlugin.Folder, "config", "com.belretec.mapmaker.adventure-maps.cfg")));
+    }
+
+    [Fact]
+    public void TerrainSwitchAsksWhenItRemovesObjectsAndMapsTheTiles()
+    {
+        Player.Edit("arena", ("arena", Player.Map(hexes: "{ \"q\": -1, \"r\": 0, \"tile\": \"FreewindForest_Stone\" }",
+            props: "{ \"name\": \"SM_Rock_01\", \"q\": 0, \"r\": 0 }, { \"name\": \"SM_FreewindForest_Tree_01\", \"q\": 1, \"r\": 0 }")));
+        Player.Do("click:>");
+        Assert.Equal("Switch to Grasslands? 1 of 2 objects aren't in Grasslands and are removed.", MapEditor.Message);
+        Assert.Contains("[<]  Grasslands?  [>]", StandIn.Shown);
+        Assert.Contains("[Switch to Grasslands]  [Keep FreewindForest]", StandIn.Shown);
+        Player.Do("click:Keep FreewindForest");
+        Assert.Equal(("Terrain stays FreewindForest.", "FreewindForest", 2), (MapEditor.Message, MapEditor.File.terrain, MapEditor.File.props.Length));
+
+        Player.Do("click:<", "click:Switch to Snow");
+        Assert.Equal(("Terrain: Snow", "Snow"), (MapEditor.Message, MapEditor.File.terrain));
+        Assert.Equal(["SM_Rock_01"], MapEditor.File.props.Select(p => p.name));
+        Assert.Equal("Snow_Stone", Hex(-1, 0).tile);
+        Player.Do("ctrl+z");
+        Assert.Equal(("FreewindForest", 2, "FreewindForest_Stone"), (MapEditor.File.terrain, MapEditor.File.props.Length, Hex(-1, 0).tile));
+    }
+
+    [Fact]
+    public void AnyTerrainOpensEveryTerrainsTilesAndObjectsAndAsksBeforeRemovingThem()
+    {
+        Player.Edit("arena", ("arena", Player.Map()));
+        Player.Do("click:Objects and tiles from any terrain");
+        Assert.Equal("Objects and tiles from any terrain. The map is still a FreewindForest map: only FreewindForest islands use it.", MapEditor.Message);
+        Assert.Contains("Still a FreewindForest map: only FreewindForest islands use it.", StandIn.Shown);
+        Player.Do("click:Tiles", "click:1 hex");
+        Assert.Contains("From  [<]  every terrain  [>]", StandIn.Shown);
+        Player.Do("click:Snow_Stone  (Snow)");
+        Player.Click(0, 0);
+        Assert.Equal("Snow_Stone", Hex(0, 0).tile);
+        Player.Do("click:Objects");
+        DragFromGrid("Snow Tree 01", 1, 0);
+        Assert.Equal("(1, 0) placed SM_Snow_Tree_01", MapEditor.Message);
+
+        Player.Do("click:Objects and tiles from any terrain");
+        Assert.True(MapEditor.File.anyTerrain);
+        Assert.Contains("Use FreewindForest's objects and tiles only? 1 of 1 objects aren't FreewindForest's and are removed. 1 hexes painted with other terrains' tiles go back to the map's default tile. Undo brings them back.", StandIn.Shown);
+        Player.Do("click:Keep any terrain");
+        Assert.Equal("Still using objects and tiles from any terrain.", MapEditor.Message);
+        Player.Do("click:Objects and tiles from any terrain", "click:Remove them");
+        Assert.Equal("FreewindForest's objects and tiles only. Removed 1 objects, 1 tiles back to the map's default.", MapEditor.Message);
+        Assert.False(MapEditor.File.anyTerrain);
+        Assert.Empty(MapEditor.File.props);
+        Assert.Null(Hex(0, 0).tile);
+    }
+
+    [Fact]
+    public void CloseTakesTheMapDownAndCloseDiscardLeavesTheFileAsItWas()
+    {
+        Player.Edit("arena", ("arena", Player.Map()));
+        Player.Do("click:Close");
+        Assert.False(MapEditor.Open);
+        Assert.False(MapBuilder.Ready);
+        Assert.True(CameraController.instance.FollowsPlayer);
+        Assert.Contains("=== Map Maker ===", StandIn.Shown);
+
+        Player.Do("click:Edit", "click:Wall", "click:1 hex");
+        Player.Click(0, 0);
+        Player.Do("click:Close (discard)");
+        Assert.False(MapEditor.Open);
+        Assert.Equal(Player.Map(), File.ReadAllText(Path.Combine(Player.Maps, "arena.json")));
+    }
+
+    [Fact]
+    public void ANewMapIsAHexagonOfRadiusFiveOfTheIslandsTerrainWithSpotsAndEvents()
+    {
+        Player.Start("island:Snow");
+        Player.Do("type:New map=a/b", "click:Create");
+        Assert.Equal(("a-b", "a-b", "Snow"), (MapEditor.Key, MapEditor.File.name, MapEditor.File.terrain));
+        Assert.Contains("=== Map Editor: a-b * ===", StandIn.Shown);
+        Assert.Contains("91 of 1200 hexes, 0 objects, 4 hero spots, 1 enemy spots, main event + 4 side events", StandIn.Shown);
+        Player.Do("click:Save");
+        var map = Player.Saved("a-b");
+        Assert.Equal(91, map.hexes.Length);
+        Assert.Equal(new[] { (-4, 0), (-4, 1), (-3, -1), (-4, -1) }, map.party.Select(s => (s.q, s.r)));
+        Assert.Equal(new[] { (4, 0) }, map.enemies.Select(s => (s.q, s.r)));
+        Assert.Equal((4, 0), (map.mainEvent.q, map.mainEvent.r));
+        Assert.Equal(4, map.lesserEvents.Length);
+
+        Player.Start("town");
+        Player.Do("click:Create");
+        Assert.Equal("Grasslands", MapEditor.File.terrain);
+    }
+
+    [Fact]
+    public void EditingIsRefusedInBattleOrWhileARoomMapIsPlacedAndTheEditorClosesWhenItsMapGoes()
+    {
+        Player.Edit("arena", ("arena", Player.Map(more: "\"adventure\": true")));
+        Player.Click(0, 0);
+        var island = PortalManager.Instance.CurrentIsland;
+        GameStandIn.Encounter(island.Rooms[0].MainEventNode);
+        StandIn.Frames(2);
+        Assert.False(MapEditor.Open);
+        Assert.Contains("MapMaker: editor closed (the map went away or a battle started).", Player.Log);
+        Assert.Contains("\nNot during a battle.", Player.Shown);
+        Assert.Contains("[Look at it](disabled)  [Edit](disabled)", StandIn.Shown);
+        GameLogic.instance.EndBattle();
+
+        Player.Do("click:Edit");
+        Assert.True(MapEditor.Open);
+        UnityEngine.Object.Destroy(island.gameObject);
+        StandIn.Frames(2);
+        Assert.False(MapEditor.Open);
+
+        Player.Start("island:FreewindForest", ("arena", Player.Map(more: "\"adventure\": true")));
+        MapAdventure.FixedChance.Value = 100;
+        GameStandIn.Navigation.ActivateNavigationHex(MapNodeSystem.NodeType.Combat, null);
+        StandIn.Frames(5);
+        Assert.Contains("'Arena' stands in for room 1 of this island until the party has left that room.", Player.Shown);
+        Assert.Contains("[Look at it](disabled)  [Edit](disabled)", StandIn.Shown);
     }
 }

@@ -29,10 +29,16 @@ public static class Player
           "party": [ { "q": -2, "r": 0 } ], "enemies": [ { "q": 2, "r": 0 } ], {{more}} }
         """;
 
-    public static void Start(string place, params (string key, string json)[] maps)
+    /// <summary>The editor and the window closed, as the next test (or the player quitting) finds them.</summary>
+    public static void Stop()
     {
         if (MapEditor.Open) MapEditor.Close();
         if (MapWindow.Visible) MapWindow.Show(false);
+    }
+
+    public static void Start(string place, params (string key, string json)[] maps)
+    {
+        Stop();
         foreach (var dir in new[] { Maps, Path.Combine(LoadedPlugin.Folder, "config") })
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
         Directory.CreateDirectory(Maps);
@@ -77,8 +83,10 @@ public static class Player
     public static MapFile Saved(string key) => MapFile.Load(Path.Combine(Maps, key + ".json"));
 }
 
-public class WindowTests
+public class WindowTests : IDisposable
 {
+    public void Dispose() => Player.Stop();
+
     [Fact]
     public void RefreshListsNewFilesAndOpenFolderMakesAndOpensTheMapsFolder()
     {
