@@ -126,11 +126,12 @@ namespace UnityEngine
 
         public static void DragWindow(Rect position) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
-        /// <summary>Recorded in StandIn.WhereShown, and in StandIn.Shown inside a window.</summary>
+        /// <summary>Recorded in StandIn.WhereShown and StandIn.Shown; outside windows, the same text drawn
+        /// twice in a row (a shadow under it) is one line.</summary>
         public static void Label(Rect position, string text, GUIStyle style)
         {
             Imgui.Where(text, position);
-            if (Imgui.inWindow) Imgui.Show(text);
+            if (Imgui.inWindow || Imgui.shown.Count == 0 || Imgui.shown[Imgui.shown.Count - 1] != text) Imgui.Show(text);
         }
     }
 
