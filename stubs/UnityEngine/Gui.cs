@@ -65,19 +65,16 @@ namespace UnityEngine
 
     public sealed class GUISkin
     {
-        public GUIStyle box { get; set; } = new GUIStyle();
-        public GUIStyle button { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
-        public GUIStyle label { get; set; } = new GUIStyle();
-        public GUIStyle window { get; set; } = new GUIStyle { alignment = TextAnchor.UpperCenter };
-        public GUIStyle textField { get; set; } = new GUIStyle();
-        public GUIStyle toggle { get; set; } = new GUIStyle();
+        public GUIStyle box { get; } = new GUIStyle();
+        public GUIStyle button { get; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
+        public GUIStyle label { get; } = new GUIStyle();
+        public GUIStyle window { get; } = new GUIStyle { alignment = TextAnchor.UpperCenter };
     }
 
     public sealed class GUIContent
     {
         public static GUIContent none => new GUIContent("");
         public string text { get; set; }
-        public GUIContent() : this("") { }
         public GUIContent(string text) { this.text = text; }
     }
 
