@@ -24,9 +24,18 @@ public class EditorTests : IDisposable
         Player.Edit("arena", ("arena", Player.Map(hexes: "{ \"q\": 2, \"r\": 0, \"height\": 0.5 }",
             props: "{ \"name\": \"SM_Crate_01\", \"q\": 2, \"r\": 0 }")));
         Player.Do("click:Tiles", "click:1 hex");
+        if (!MapEditor.MatchHeight) Player.Do("click:New hexes take the height of the hex next to them");
+        var hero = NetworkingManager.Instance.MyPartyCharacters[0];
+        var heroAt = hero.transform.position;
         Player.Click(3, 0);
         Assert.Equal(0.5f, Hex(3, 0).height);
         Assert.Equal("(3, 0) hex added at 0.5", MapEditor.Message);
+        Player.Do("click:New hexes take the height of the hex next to them", "click:0", "click:+");
+        Assert.Contains("Height 0.25  [-]  [+]  [0]", StandIn.Shown);
+        Player.Click(4, 0);
+        Assert.Equal(0.25f, Hex(4, 0).height);
+        // The map's clicks don't walk the hero.
+        Assert.Equal(heroAt, hero.transform.position);
 
         Player.Do("type:Find=stone");
         Assert.Contains("[ ] FreewindForest_Stone", StandIn.Shown);
@@ -43,7 +52,23 @@ public class EditorTests : IDisposable
         Assert.Null(Hex(2, 0));
         Assert.Empty(MapEditor.File.props);
         Assert.Empty(MapEditor.File.enemies);
-        Assert.Equal("19 of 1200 hexes, 0 objects, 1 hero spots, 0 enemy spots, no main event + 0 side events", Line("19 of 1200"));
+        Assert.Equal("20 of 1200 hexes, 0 objects, 1 hero spots, 0 enemy spots, no main event + 0 side events", Line("20 of 1200"));
+
+        // A right drag turns the camera and erases nothing; Shift and a left drag erase many.
+        Player.Do("hover:1,0");
+        StandIn.PressMouse(1);
+        StandIn.Frame();
+        StandIn.MoveMouse(Input.mousePosition.x + 20, Input.mousePosition.y);
+        StandIn.Frame();
+        StandIn.ReleaseMouse(1);
+        StandIn.Frames(2);
+        Assert.NotNull(Hex(1, 0));
+        StandIn.PressKey(KeyCode.LeftShift);
+        Player.Drag((1, 0), (1, -1), (0, -1));
+        StandIn.ReleaseKey(KeyCode.LeftShift);
+        StandIn.Frame();
+        Assert.All(new[] { (1, 0), (1, -1), (0, -1) }, h => Assert.Null(Hex(h.Item1, h.Item2)));
+        Assert.Equal(17, MapEditor.File.hexes.Length);
     }
 
     [Fact]
@@ -326,9 +351,12 @@ public class EditorTests : IDisposable
         Assert.Contains("=== Map Editor: Arena ===", StandIn.Shown);
         Assert.Contains("[Save + Fight]  [Hard fight]  [Close]", StandIn.Shown);
 
+        // Typing in the name box counts as the game's chat typing, until a click on the map takes the keys.
         Player.Do("type:Name=Forest arena", "click:Events", "click:Main event");
         Assert.Contains("Saved as maps\\arena.json", StandIn.Shown);
+        Assert.True(MessageWindowManager.instance.TextInputIsFocused);
         Player.Click(-1, 0);
+        Assert.False(MessageWindowManager.instance.TextInputIsFocused);
         Player.Do("click:Save");
         Assert.EndsWith("\nEvents: the main event is on no enemy spot: the encounter's enemy stands on the enemy spot nearest it.", MapEditor.Message);
         Assert.Equal("Forest arena", Player.Saved("arena").name);
