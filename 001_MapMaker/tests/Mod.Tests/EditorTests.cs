@@ -440,6 +440,21 @@ public class EditorTests : IDisposable
     public void CloseTakesTheMapDownAndCloseDiscardLeavesTheFileAsItWas()
     {
         Player.Edit("arena", ("arena", Player.Map()));
+        // The panel's grip: drawn out, in to its least size, and back.
+        var panel = MapEditor.PanelRect;
+        foreach (var (x, y, size) in new[] { (panel.xMax + 50, panel.yMax + 30, (panel.width + 50, panel.height + 30)),
+                     (panel.x + 10, panel.y + 10, (300f, 420f)), (panel.xMax, panel.yMax, (panel.width, panel.height)) })
+        {
+            var grip = MapEditor.PanelRect;
+            StandIn.MoveMouseGui(grip.xMax - 4, grip.yMax - 4);
+            StandIn.PressMouse(0);
+            StandIn.Frame();
+            StandIn.MoveMouseGui(x, y);
+            StandIn.Frame();
+            StandIn.ReleaseMouse(0);
+            StandIn.Frame();
+            Assert.Equal(size, (MapEditor.PanelRect.width, MapEditor.PanelRect.height));
+        }
         Player.Do("click:Close");
         Assert.False(MapEditor.Open);
         Assert.False(MapBuilder.Ready);
