@@ -110,6 +110,16 @@ public class WindowTests : IDisposable
     public void LookAtItBuildsTheMapBesideTheIslandAndStopLookingTakesItDown()
     {
         Player.Start("island:Snow", ("arena", Player.Map()));
+        // A click on the island through the window doesn't walk the hero; once the window is closed it does.
+        var hero = NetworkingManager.Instance.MyPartyCharacters[0];
+        var next = hero.Cell.ValidEmptyNeighbor;
+        var screen = Camera.main.WorldToScreenPoint(next.transform.position);
+        StandIn.MoveMouse(screen.x, screen.y);
+        Player.Do("mouse:0");
+        Assert.NotEqual(next, hero.Cell);
+        Player.Do("click:Close", "mouse:0", "F8");
+        Assert.Equal(next, hero.Cell);
+
         var camera = CameraController.instance;
         Player.Do("click:Look at it");
         Assert.Equal("Arena", MapBuilder.Current?.name);
