@@ -74,13 +74,13 @@ public class MapFile
     }
 
     /// <summary>
-    /// Every hex of the map by its place: the radius hexagon, then the listed hexes over it, a
-    /// later entry over an earlier one, removed ones taken out.
+    /// Every hex of the map by its place: the radius hexagon (none for radius 0), then the listed
+    /// hexes over it, a later entry over an earlier one, removed ones taken out.
     /// </summary>
     public Dictionary<(int q, int r), HexEntry> Layout()
     {
         var layout = new Dictionary<(int q, int r), HexEntry>();
-        for (var q = -radius; q <= radius; q++)
+        for (var q = -radius; radius > 0 && q <= radius; q++)
             for (var r = Math.Max(-radius, -q - radius); r <= Math.Min(radius, -q + radius); r++)
                 layout[(q, r)] = new HexEntry { q = q, r = r };
         foreach (var h in hexes ?? [])

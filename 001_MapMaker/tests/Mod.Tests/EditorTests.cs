@@ -331,6 +331,13 @@ public class EditorTests : IDisposable
         Player.Click(1, 0);
         Player.Do("ctrl+y");
         Assert.Equal("Nothing to redo.", MapEditor.Message);
+
+        // The middle hex erased stays erased when a later step is undone.
+        Player.Do("click:Tiles");
+        Player.Click(0, 0, 1);
+        Player.Click(1, 0, 1);
+        Player.Do("ctrl+z");
+        Assert.Equal((null, 1), (Hex(0, 0), Hex(1, 0)?.q));
     }
 
     [Fact]

@@ -30,6 +30,9 @@ public class MapRulesTests
         var again = map.Layout();
         Assert.Equal(19, again.Count);
         Assert.All(map.hexes, h => Assert.Same(h, again[(h.q, h.r)]));
+        // A normalized map's erased hex stays erased.
+        map.hexes = map.hexes.Where(h => h.q != 0 || h.r != 0).ToArray();
+        Assert.False(MapFile.FromJson(map.ToJson()).Layout().ContainsKey((0, 0)));
     }
 
     [Fact]
