@@ -62,9 +62,10 @@ namespace MapMaker
                     }
                     else
                     {
-                        // The top tile is the last one in the list. An empty cell gives -1 here,
-                        // and the next index throws.
+                        // The top tile is the last one in the list. An empty cell gives -1 and
+                        // stays empty in the copy.
                         var intLastLayer = Program.sysSystem.frmMapMainInstance.lyrActive.celCells[poiReadZone.X + intTileWidthRead, poiReadZone.Y + intTileHeightRead].tilTiles.Count - 1;
+                        if (intLastLayer < 0) continue;
 
                         this.lyrLayer.celCells[intTileWidthRead, intTileHeightRead].tilTiles.Add(Program.sysSystem.frmMapMainInstance.lyrActive.celCells[poiReadZone.X + intTileWidthRead, poiReadZone.Y + intTileHeightRead].tilTiles[intLastLayer].Clone());
 

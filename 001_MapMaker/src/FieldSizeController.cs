@@ -97,7 +97,6 @@ namespace MapMaker
                     // stopped.
                     if (frmForm.PnlScrollOffset(frmForm.PointToClient(Cursor.Position)).X < Program.sysSystem.intChipWidth * 2)
                     {
-                        Console.WriteLine("www");
                         // AutoScrollPosition reads back as negative offsets but is set with
                         // positive ones, hence the sign flips; subtracting one chip width scrolls
                         // one chip left.
@@ -374,10 +373,9 @@ namespace MapMaker
                 // Snaps the guide line down to a chip boundary, e.g. 330 with 32-pixel chips
                 // becomes 320.
                 intWidthChangeLinePos = intWidthChangeLinePos - intWidthChangeLinePos % Program.sysSystem.intChipWidth;
-                Console.WriteLine((frmForm.mapMap.sizSize.Width * Program.sysSystem.intChipWidth).ToString() + "  " + frmForm.PnlScrollOffset(new Point(frmForm.pnlMapMain.ClientSize.Width, 0)).X.ToString());
                 // 最初にプラス追加
                 if ((frmForm.poiPnlScroll.X == 0 & frmForm.mapMap.sizSize.Width * Program.sysSystem.intChipWidth < frmForm.PnlScrollOffset(frmForm.PointToClient(Cursor.Position)).X) |
-                    (0 < frmForm.poiPnlScroll.X & frmForm.mapMap.sizSize.Width * Program.sysSystem.intChipWidth == frmForm.PnlScrollOffset(new Point(frmForm.pnlMapMain.ClientSize.Width, 0)).X))
+                    (0 < frmForm.poiPnlScroll.X & frmForm.mapMap.sizSize.Width * Program.sysSystem.intChipWidth <= frmForm.PnlScrollOffset(new Point(frmForm.pnlMapMain.ClientSize.Width, 0)).X))
                 {
                     for (int j = 0; j < frmForm.mapMap.lyrLayers.Count; j++)
                     {
@@ -466,7 +464,7 @@ namespace MapMaker
                 intHeightChangeLinePos = intHeightChangeLinePos - intHeightChangeLinePos % Program.sysSystem.intChipWidth;
                 // 最初にプラス追加
                 if ((frmForm.poiPnlScroll.Y == 0 & frmForm.mapMap.sizSize.Height * Program.sysSystem.intChipWidth < frmForm.PnlScrollOffset(frmForm.PointToClient(Cursor.Position)).Y) |
-                    (0 < frmForm.poiPnlScroll.Y & frmForm.mapMap.sizSize.Height * Program.sysSystem.intChipWidth == frmForm.PnlScrollOffset(new Point(0, frmForm.pnlMapMain.ClientSize.Height)).Y))
+                    (0 < frmForm.poiPnlScroll.Y & frmForm.mapMap.sizSize.Height * Program.sysSystem.intChipWidth <= frmForm.PnlScrollOffset(new Point(0, frmForm.pnlMapMain.ClientSize.Height)).Y))
                 {
                     for (int j = 0; j < frmForm.mapMap.lyrLayers.Count; j++)
                     {
@@ -542,7 +540,6 @@ namespace MapMaker
         /// <returns></returns>
         private void TimerProc05_CutWidth()
         {
-            Console.WriteLine("出た");
             // Each tick scrolls one chip left only while the mouse stays within two chips of the
             // form's left edge; no cells are removed here.
             if (frmForm.PointToClient(Cursor.Position).X < Program.sysSystem.intChipWidth * 2)

@@ -135,7 +135,8 @@ namespace MapMaker
 
         private void tbcTabs_SelectedIndexChanged(object sender, EventArgs e)
         {
-
+            // The selected tab's picture is built only here, so a new or chosen tab shows at once.
+            frmMapChip_Paint(null, null);
         }
     }
 }

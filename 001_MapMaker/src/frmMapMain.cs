@@ -977,6 +977,7 @@ namespace MapMaker
         private void 塗りつぶしToolStripMenuItem_Click(object sender, EventArgs e)
         {
             slcSelectController.Fill();
+            TraceMainMapToWholeMap();
         }
 
         private void コピーレイヤ内全タイルToolStripMenuItem_Click(object sender, EventArgs e)
@@ -994,16 +995,19 @@ namespace MapMaker
         private void 貼付けToolStripMenuItem_Click(object sender, EventArgs e)
         {
             slcSelectController.Paste();
+            TraceMainMapToWholeMap();
         }
 
         private void 切取りレイヤ内全タイルToolStripMenuItem_Click(object sender, EventArgs e)
         {
             slcSelectController.Copy(true, true);
+            TraceMainMapToWholeMap();
         }
 
         private void 切取り最前タイルToolStripMenuItem_Click(object sender, EventArgs e)
         {
             slcSelectController.Copy(false, true);
+            TraceMainMapToWholeMap();
         }
     }
 }

@@ -30,7 +30,9 @@ namespace MapMaker.Tests
                 Thread.Sleep(50);
             Main = Program.sysSystem.frmMapMainInstance;
             // No window manager places the windows here: the chip window goes beside the map.
-            Ui(() => Chips.Location = new Point(Main.Right, 0));
+            Ui(() => { Main.Location = Point.Empty; Chips.Location = new Point(Main.Right, 0); });
+            Thread.Sleep(500);
+            Ui(() => Application.DoEvents());
         }
 
         public void Ui(Action a) => Main.Invoke(a);
@@ -49,15 +51,16 @@ namespace MapMaker.Tests
             mouseState.SetValue(null, MouseButtons.None);
         });
 
-        /// <summary>Press, move through the points, release: a drag from the first to the last.</summary>
+        /// <summary>Point, press, move through the points, release: a drag from the first to the last.</summary>
         public void Drag(Control c, MouseButtons b, params Point[] ps)
         {
+            Mouse(c, "Move", ps[0], MouseButtons.None);
             Mouse(c, "Down", ps[0], b);
             foreach (var p in ps) Mouse(c, "Move", p, b);
             Mouse(c, "Up", ps[ps.Length - 1], b);
         }
 
-        object Field(string name) => typeof(frmMapMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(Main);
+        public object Field(string name) => typeof(frmMapMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(Main);
 
         /// <summary>Clicks a tool button on the tool bar: pointer over it, press, release.</summary>
         public void Tool(string button)
@@ -67,13 +70,16 @@ namespace MapMaker.Tests
             foreach (var kind in new[] { "Move", "Down", "Up" }) Mouse(item.Owner, kind, p);
         }
 
+        /// <summary>Clicks a check box or a button.</summary>
+        public void Click(Control c) => Ui(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty }));
+
         /// <summary>Clicks an item of the map's context menu.</summary>
         public void Menu(string item) => Ui(() => ((ToolStripItem)Field(item)).PerformClick());
 
         /// <summary>The colour shown on the display at a client point of the control.</summary>
         public Color Screen(Control c, Point p)
         {
-            System.Threading.Thread.Sleep(300);
+            System.Threading.Thread.Sleep(1000);
             Ui(() => Application.DoEvents());
             using (var bmp = new Bitmap(1, 1))
             {
@@ -83,10 +89,43 @@ namespace MapMaker.Tests
             }
         }
 
+        /// <summary>Clicks a layer's line in the layer list, which checks or unchecks it.</summary>
+        public void ToggleLayer(int i)
+        {
+            var r = Ui(() => Main.clbLayers.GetItemRectangle(i));
+            var p = new Point(r.X + 5, r.Y + r.Height / 2);
+            Mouse(Main.clbLayers, "Down", p);
+            Mouse(Main.clbLayers, "Up", p);
+        }
+
+        /// <summary>A point of the map view (the panel), as a point of the map picture under it.</summary>
+        public Point View(int x, int y) => Ui(() => Main.picMapMain.PointToClient(Main.pnlMapMain.PointToScreen(new Point(x, y))));
+
+        /// <summary>Clicks the map's horizontal scroll bar right of its thumb.</summary>
+        public void ScrollRight()
+        {
+            var bar = (Control)typeof(ScrollableControl).GetField("hscrollbar", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Main.pnlMapMain);
+            var p = Ui(() => new Point(bar.Width * 4 / 5, bar.Height / 2));
+            Mouse(bar, "Down", p);
+            Thread.Sleep(300);
+            Mouse(bar, "Up", p);
+        }
+
+        /// <summary>The colour of the map picture at a pixel.</summary>
+        public Color Map(int x, int y) => Ui(() => { var c = ((Bitmap)Main.picMapMain.Image).GetPixel(x, y); return Color.FromArgb(c.R, c.G, c.B); });
+
         /// <summary>The centre of a cell in chip units.</summary>
         public static Point Cell(int x, int y) => new Point(x * Chip + Chip / 2, y * Chip + Chip / 2);
 
         public MyPictureBox Palette => Ui(() => ((MyTabPage)Chips.tbcTabs.SelectedTab).pnlChild.picChild);
+
+        /// <summary>Clicks a tab's title on the chip window.</summary>
+        public void SelectTab(int i)
+        {
+            var r = Ui(() => Chips.tbcTabs.GetTabRect(i));
+            Mouse(Chips.tbcTabs, "Down", new Point(r.X + r.Width / 2, r.Y + r.Height / 2));
+            Mouse(Chips.tbcTabs, "Up", new Point(r.X + r.Width / 2, r.Y + r.Height / 2));
+        }
 
         /// <summary>Picks the chips from one cell to another on the selected sheet tab.</summary>
         public void Pick(int x1, int y1, int x2, int y2) => Drag(Palette, MouseButtons.Left, Cell(x1, y1), Cell(x2, y2));
