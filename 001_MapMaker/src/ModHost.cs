@@ -25,6 +25,8 @@ public static class ModHost
         "    type:LABEL=TEXT               TEXT typed into the text field after the label LABEL\n" +
         "    hover:Q,R                     the mouse over the built map's hex Q,R\n" +
         "    mouse:0 / mouse:1             a left / right click where the mouse is\n" +
+        "    press:N / release:N           mouse button N held down / let go (a drag: press:0 hover:1,0 release:0)\n" +
+        "    point:TEXT                    the mouse over where a window shows TEXT (e.g. an object's name)\n" +
         "    wait:N                        N more frames\n" +
         "    town / island:TERRAIN         the party goes to town / onto a quest island";
 
@@ -101,6 +103,12 @@ public static class ModHost
                 break;
             case "hover": Hover(arg); break;
             case "mouse": StandIn.ClickMouse(int.Parse(arg, CultureInfo.InvariantCulture)); break;
+            case "press": StandIn.PressMouse(int.Parse(arg, CultureInfo.InvariantCulture)); break;
+            case "release": StandIn.ReleaseMouse(int.Parse(arg, CultureInfo.InvariantCulture)); break;
+            case "point":
+                var shown = StandIn.WhereShown(arg) ?? throw new ArgumentException($"'{input}': no '{arg}' is shown");
+                StandIn.MoveMouseGui(shown.x + shown.width / 2, shown.y + shown.height / 2);
+                break;
             case "wait": StandIn.Frames(int.Parse(arg, CultureInfo.InvariantCulture)); break;
             case "town": GameStandIn.EnterTown(); break;
             case "island": GameStandIn.Island(Enum.Parse<TerrainType>(arg == "" ? "FreewindForest" : arg, true)); break;

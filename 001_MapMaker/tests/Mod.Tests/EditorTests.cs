@@ -55,13 +55,9 @@ public class EditorTests : IDisposable
         Assert.Equal("20 of 1200 hexes, 0 objects, 1 hero spots, 0 enemy spots, no main event + 0 side events", Line("20 of 1200"));
 
         // A right drag turns the camera and erases nothing; Shift and a left drag erase many.
-        Player.Do("hover:1,0");
-        StandIn.PressMouse(1);
-        StandIn.Frame();
+        Player.Do("hover:1,0", "press:1");
         StandIn.MoveMouse(Input.mousePosition.x + 20, Input.mousePosition.y);
-        StandIn.Frame();
-        StandIn.ReleaseMouse(1);
-        StandIn.Frames(2);
+        Player.Do("release:1");
         Assert.NotNull(Hex(1, 0));
         StandIn.PressKey(KeyCode.LeftShift);
         Player.Drag((1, 0), (1, -1), (0, -1));
@@ -214,23 +210,8 @@ public class EditorTests : IDisposable
         Assert.Equal(2, MapEditor.File.lesserEvents.Length);
     }
 
-    /// <summary>The mouse over the middle of where that text is shown.</summary>
-    private static void PointAt(string text)
-    {
-        var at = StandIn.WhereShown(text) ?? throw new InvalidOperationException(text + " is not shown");
-        StandIn.MoveMouseGui(at.x + at.width / 2, at.y + at.height / 2);
-    }
-
     /// <summary>A press on the object grid's cell of that name (its name label), dragged onto hex q,r and let go.</summary>
-    private static void DragFromGrid(string name, int q, int r)
-    {
-        PointAt(name);
-        StandIn.PressMouse(0);
-        StandIn.Frames(2);
-        Player.Do($"hover:{q},{r}");
-        StandIn.ReleaseMouse(0);
-        StandIn.Frames(2);
-    }
+    private static void DragFromGrid(string name, int q, int r) => Player.Do("point:" + name, "press:0", $"hover:{q},{r}", "release:0");
 
     [Fact]
     public void ObjectsArePickedCarriedPlacedTurnedLiftedDroppedAndRemoved()
@@ -258,8 +239,7 @@ public class EditorTests : IDisposable
         Assert.Equal((rot + 300) % 360, MapEditor.PropRot);
 
         // A cell of the grid picks its object; one dragged from the grid is carried onto the map.
-        PointAt("Crate 01");
-        Player.Do("mouse:0");
+        Player.Do("point:Crate 01", "mouse:0");
         Assert.Equal("SM_Crate_01", MapEditor.PropName);
         Player.Click(1, 0);
         Assert.Equal((rot + 300) % 360, MapEditor.File.props[1].rot);
@@ -279,20 +259,11 @@ public class EditorTests : IDisposable
         Assert.True(Hex(0, 0).Impassable);
 
         // Turned while carried and put back on its own hex, it keeps its place in the list.
-        Player.Do("hover:-1,0");
-        StandIn.PressMouse(0);
-        StandIn.Frames(2);
-        Player.Do("r");
-        StandIn.ReleaseMouse(0);
-        StandIn.Frames(2);
+        Player.Do("hover:-1,0", "press:0", "r", "release:0");
         Assert.Equal(("SM_FreewindForest_Tree_01", (MapEditor.PropRot) % 360), (MapEditor.File.props[2].name, MapEditor.File.props[2].rot));
 
         // Lifted and dropped with Delete, or removed with the secondary click.
-        Player.Do("hover:0,0");
-        StandIn.PressMouse(0);
-        Player.Do("Delete");
-        StandIn.ReleaseMouse(0);
-        StandIn.Frames(2);
+        Player.Do("hover:0,0", "press:0", "Delete", "release:0");
         Assert.Equal("Removed SM_Rock_01.", MapEditor.Message);
         Assert.False(Hex(0, 0).Impassable);
         Player.Click(1, 0, 1);

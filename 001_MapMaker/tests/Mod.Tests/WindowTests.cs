@@ -72,12 +72,9 @@ public static class Player
     /// <summary>A press on the first hex, the mouse drawn over the others, let go on the last.</summary>
     public static void Drag(params (int q, int r)[] hexes)
     {
-        Do($"hover:{hexes[0].q},{hexes[0].r}");
-        StandIn.PressMouse(0);
-        StandIn.Frames(2);
+        Do($"hover:{hexes[0].q},{hexes[0].r}", "press:0");
         foreach (var (q, r) in hexes.Skip(1)) Do($"hover:{q},{r}");
-        StandIn.ReleaseMouse(0);
-        StandIn.Frames(2);
+        Do("release:0");
     }
 
     public static MapFile Saved(string key) => MapFile.Load(Path.Combine(Maps, key + ".json"));
