@@ -133,10 +133,25 @@ public static class PeerSide
 
     public static void Frames(int n) => StandIn.Frames(n);
     public static void Leave() => ModNet.ModNetApi.Leave();
+    public static void Join(int id, string name) => ModNet.ModNetApi.Join(id, name);
     public static string Logged(string start) => Play.Log.LastOrDefault(l => l.StartsWith(start));
     /// <summary>The built map: its name, hex count, anchor and origin, and whether a room holds it.</summary>
     public static string Built() => MapBuilder.Ready
         ? $"{MapBuilder.Current.name}: {MapBuilder.Cells.Count} hexes, anchor {MapBuilder.Anchor}, origin {MapBuilder.Origin}, room {MapRoom.Placed}"
         : "none";
     public static void OpenEditor(string name) => MapEditor.Begin(name);
+
+    private static readonly List<string> Heard = new();
+
+    /// <summary>
+    /// In a game without Map Maker: what comes on its channel, each with the game's time, a map's
+    /// build answered as built.
+    /// </summary>
+    public static void Listen() => ModNet.ModNetApi.Register("mapmaker", m =>
+    {
+        Heard.Add($"{Time.realtimeSinceStartup:0.000} {m.Payload}");
+        if (m.Payload.StartsWith("build|")) ModNet.ModNetApi.Send("mapmaker", "built|" + m.Payload.Split('|')[1] + "|ok", null);
+    });
+
+    public static string[] Messages() => Heard.ToArray();
 }
