@@ -395,6 +395,16 @@ public class EditorTests : IDisposable
         Assert.Contains("Still a FreewindForest map: only FreewindForest islands use it.", StandIn.Shown);
         Player.Do("click:Tiles", "click:1 hex");
         Assert.Contains("From  [<]  every terrain  [>]", StandIn.Shown);
+        // The From row's > (right of its label) filters the list by terrain.
+        var from = StandIn.WhereShown("every terrain").Value;
+        StandIn.MoveMouseGui(from.xMax + 16, from.y + from.height / 2);
+        Player.Do("mouse:0");
+        Assert.Contains("From  [<]  FreewindForest (the map's)  [>]", StandIn.Shown);
+        Assert.DoesNotContain("[ ] Snow_Stone  (Snow)", StandIn.Shown);
+        from = StandIn.WhereShown("FreewindForest (the map's)").Value;
+        StandIn.MoveMouseGui(from.x - 16, from.y + from.height / 2);
+        Player.Do("mouse:0");
+        Assert.Contains("From  [<]  every terrain  [>]", StandIn.Shown);
         Player.Do("click:Snow_Stone  (Snow)");
         Player.Click(0, 0);
         Assert.Equal("Snow_Stone", Hex(0, 0).tile);
