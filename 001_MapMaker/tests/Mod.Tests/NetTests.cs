@@ -14,7 +14,7 @@ public class NetTests
     /// <summary>This game as the host (player 1) with ModNet, on a quest island, and a guest's game (player 2).</summary>
     private static World Guest(bool mapMaker = true, int radius = 6)
     {
-        Play.Start([("arena", Play.Arena())], ModNet.ModNetApi.Guid);
+        Play.Start([("arena", Play.Arena())], [ModNet.ModNetApi.Guid]);
         GameStandIn.Island(TerrainType.FreewindForest);
         GameStandIn.Multiplayer(true, 1, "Host");
         var guest = new World("guest");

@@ -41,23 +41,25 @@ public static class Play
     /// <summary>
     /// The game at its main menu with the plugin loaded as ModHost.Start loads it (a component on its
     /// own object, after the game booted and the settings folder was set), with the mods (ModNet,
-    /// ModsMenu) the loader lists beside it.
+    /// ModsMenu) the loader lists beside it and the settings files a player left.
     /// </summary>
-    public static void Start((string key, string json)[] maps, params string[] mods)
+    public static void Start((string key, string json)[] maps, string[] mods = null, (string file, string text)[] config = null)
     {
         foreach (var dir in new[] { Maps, Path.Combine(Folder, "config") })
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
         Directory.CreateDirectory(Maps);
         foreach (var (key, json) in maps) File.WriteAllText(Path.Combine(Maps, key + ".json"), json);
+        Directory.CreateDirectory(Path.Combine(Folder, "config"));
+        foreach (var (file, text) in config ?? []) File.WriteAllText(Path.Combine(Folder, "config", file), text);
         Log.Clear();
         GameStandIn.Boot();
-        foreach (var guid in mods) GameStandIn.AddMod(guid, guid, "1.0.0");
+        foreach (var guid in mods ?? []) GameStandIn.AddMod(guid, guid, "1.0.0");
         Paths.ConfigPath = Path.Combine(Folder, "config");
         new GameObject(typeof(Plugin).FullName).AddComponent<Plugin>();
         StandIn.Frames(2);
     }
 
-    public static void Start(params (string key, string json)[] maps) => Start(maps, []);
+    public static void Start(params (string key, string json)[] maps) => Start(maps, null);
 
     public static Character Hero => NetworkingManager.Instance.PartyCharacters[0];
     public static Root Root => NetworkingManager.Instance.NetworkManager.Root;
@@ -120,7 +122,7 @@ public static class PeerSide
     public static void Start(int id, string name, bool mapMaker, int radius)
     {
         BepInEx.Logging.Logger.ToConsole = false;
-        if (mapMaker) Play.Start([], ModNet.ModNetApi.Guid);
+        if (mapMaker) Play.Start([], [ModNet.ModNetApi.Guid]);
         else
         {
             GameStandIn.Boot();
