@@ -111,6 +111,10 @@ namespace MapMaker.Tests
             Mouse(bar, "Up", p);
         }
 
+        /// <summary>Turns the mouse wheel over the map view (a negative delta scrolls down).</summary>
+        public void Wheel(int delta) => Ui(() => typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(Main.pnlMapMain, new object[] { new MouseEventArgs(MouseButtons.None, 0, 10, 10, delta) }));
+
         /// <summary>The colour of the map picture at a pixel.</summary>
         public Color Map(int x, int y) => Ui(() => { var c = ((Bitmap)Main.picMapMain.Image).GetPixel(x, y); return Color.FromArgb(c.R, c.G, c.B); });
 

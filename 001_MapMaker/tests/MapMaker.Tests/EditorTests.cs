@@ -291,8 +291,7 @@ namespace MapMaker.Tests
                 var pic = ed.Main.picMapMain;
                 var pnl = ed.Main.pnlMapMain;
                 ed.ScrollRight();
-                ed.Ui(() => typeof(Control).GetMethod("OnMouseWheel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .Invoke(pnl, new object[] { new MouseEventArgs(MouseButtons.None, 0, 10, 10, -120) }));
+                ed.Wheel(-120);
                 var scroll = ed.Ui(() => new Point(-pnl.AutoScrollPosition.X, -pnl.AutoScrollPosition.Y));
                 Assert.True(scroll.X > 0 && scroll.Y > 0, "scrolled " + scroll);
                 Assert.Equal(scroll, ed.Main.poiPnlScroll);
@@ -378,6 +377,29 @@ namespace MapMaker.Tests
                 ed.Pick(3, 2, 3, 2);
                 ed.Drag(ed.Main.picMapMain, MouseButtons.Left, Editor.Cell(1, 1));
                 Assert.Equal(Editor.ChipColor(3, 2), ed.Map(40, 40));
+            }
+        }
+    
+        [Fact]
+        public void DraggingTheBottomEdgeShrinksAndGrowsTheField()
+        {
+            using (var ed = new Editor())
+            {
+                var pic = ed.Main.picMapMain;
+                int height = ed.Ui(() => ed.Main.pnlMapMain.ClientSize.Height);
+                for (int i = 0; i < 5; i++) ed.Wheel(-120);
+                int Edge() => ed.Main.mapMap.sizSize.Height * 32 - ed.Main.poiPnlScroll.Y;
+                int scroll = ed.Main.poiPnlScroll.Y;
+                Assert.True(scroll > 0);
+                ed.Drag(pic, MouseButtons.Left, ed.View(50, Edge() - 3), ed.View(50, 300));
+                Assert.Equal(new Size(25, (300 + scroll + 16) / 32), ed.Main.mapMap.sizSize);
+                int rows = ed.Main.mapMap.sizSize.Height;
+                ed.Mouse(pic, "Move", ed.View(50, Edge() - 3), MouseButtons.None);
+                ed.Mouse(pic, "Down", ed.View(50, Edge() - 3));
+                ed.Mouse(pic, "Move", ed.View(50, height + 30));
+                System.Threading.Thread.Sleep(4300);
+                ed.Mouse(pic, "Up", ed.View(50, height + 30));
+                Assert.True(ed.Main.mapMap.sizSize.Height >= rows + 5, "height " + ed.Main.mapMap.sizSize.Height);
             }
         }
     }
