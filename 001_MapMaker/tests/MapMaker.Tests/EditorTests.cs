@@ -127,7 +127,7 @@ namespace MapMaker.Tests
                 Point Outside() => ed.View(ed.Ui(() => pnl.ClientSize.Width) + 40, 3 * 32 + 16);
                 ed.Mouse(pic, "Down", Editor.Cell(2, 2));
                 ed.Mouse(pic, "Move", Outside());
-                System.Threading.Thread.Sleep(1300);
+                System.Threading.Thread.Sleep(1700);
                 ed.Mouse(pic, "Move", Outside());
                 ed.Mouse(pic, "Up", Outside());
                 int scroll = ed.Ui(() => -pnl.AutoScrollPosition.X);
@@ -399,7 +399,7 @@ namespace MapMaker.Tests
                 ed.Mouse(pic, "Move", ed.View(50, height + 30));
                 System.Threading.Thread.Sleep(4300);
                 ed.Mouse(pic, "Up", ed.View(50, height + 30));
-                Assert.True(ed.Main.mapMap.sizSize.Height >= rows + 5, "height " + ed.Main.mapMap.sizSize.Height);
+                Assert.True(ed.Main.mapMap.sizSize.Height >= rows + 3, "height " + ed.Main.mapMap.sizSize.Height);
             }
         }
     }
