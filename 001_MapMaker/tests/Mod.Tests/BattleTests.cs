@@ -86,6 +86,25 @@ public class BattleTests
     }
 
     [Fact]
+    public void ABattleOnTheIslandKeepsTheGamesOwnSetupWhileAMapIsBuilt()
+    {
+        if (OwnProcess.Run(this)) return;
+        Play.Start(Arena);
+        var island = GameStandIn.Island(TerrainType.FreewindForest);
+        ModHost.Step("F8");
+        ModHost.Step("click:Look at it");
+        Assert.True(MapBuilder.Ready);
+        var hex = island.Rooms[0].MainEventNode;
+        GameStandIn.Enemy("Beasts Fighter", hex);
+        GameStandIn.Encounter(hex);
+        Assert.True(Play.Until(() => GameLogic.instance.CurrentlyPlacingCharacters));
+        Assert.All(Play.Root.CharactersInBattle, c => Assert.Null(Play.Where(c)));
+        Assert.NotEmpty(GameLogic.instance.BattleObjects);
+        Assert.Equal(hex.transform.position, Play.Root.SpawnPlacementOrigin);
+        Assert.False(MapBattle.Active);
+    }
+
+    [Fact]
     public void AFightStartsOnlyForTheHostExploringAQuestIsland()
     {
         if (OwnProcess.Run(this)) return;

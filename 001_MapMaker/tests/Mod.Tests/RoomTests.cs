@@ -76,6 +76,42 @@ public class RoomTests
     }
 
     [Fact]
+    public void FinalBossTownChainedAndOwnMapBattlesOnTheMapAreFoughtTheGamesWay()
+    {
+        if (OwnProcess.Run(this)) return;
+        Play.Start(Arena);
+        MapAdventure.FixedChance.Value = 100;
+        GameStandIn.Island(TerrainType.FreewindForest);
+        GameStandIn.Navigation.ActivateNavigationHex(NodeType.Combat, null);
+        StandIn.RunFor(3f);
+        var main = Room(1).MainEventNode;
+        Burst2Flame.BattleInfo Battle(System.Action<Burst2Flame.BattleInfo> set)
+        {
+            var b = ScriptableObject.CreateInstance<Burst2Flame.BattleInfo>();
+            set(b);
+            return b;
+        }
+        foreach (var (battle, why) in new[]
+        {
+            (Battle(b => b.IsFinalBattle = true), "the final battle"),
+            (Battle(b => { b.bossName = "Bandits Fighter"; b.enemies.Add(main.Player.Info); }), "a boss battle"),
+            (Battle(b => b.isTownBattle = true), "a town battle"),
+            (Battle(b => b.nextBattle = Battle(_ => { })), "a chained battle"),
+            (Battle(b => b.battleOverrideInfo = new BattleOverrideInfo { ForceMap = true }), "the battle brings its own map"),
+        })
+        {
+            GameStandIn.Encounter(main, battle);
+            Assert.Equal($"MapMaker: this encounter on 'Arena' is fought the game's way: {why}.", Play.Log.Last());
+            Assert.False(MapBattle.Active);
+            GameLogic.instance.EndBattle();
+        }
+        // An encounter off the map is the game's alone.
+        GameStandIn.Encounter(Room(0).MainEventNode);
+        Assert.False(MapBattle.Active);
+        Assert.DoesNotContain(Play.Log, l => l.Contains("adventure battle"));
+    }
+
+    [Fact]
     public void TheRollIsTheFixedChanceOrAFairShareOfTheTerrainsLayoutsOnInThePool()
     {
         if (OwnProcess.Run(this)) return;
