@@ -71,6 +71,18 @@ public class BattleTests
         Assert.True(Play.Until(() => GameLogic.instance.CurrentlyPlacingCharacters));
         Assert.Equal(4, MapBuilder.Current.enemies.Length);
         Assert.Contains(Play.Log, l => l.StartsWith("MapMaker: test fight: an island fight of FreewindForest, ") && l.Contains(" on 4 spots"));
+
+        // Hard fight: the same with the settings' hard adder on the points (60 ± 10, + 30).
+        Play.Hero.PlayerMovement.EndTurn();
+        Assert.True(Play.Until(() => GameLogic.instance.GameStarted));
+        GameLogic.instance.EndBattle();
+        Assert.True(Play.Until(() => !MapBattle.Active && !MapBuilder.Ready));
+        Assert.True(MapWindow.Visible);                             // back as it was before the editor
+        ModHost.Step("click:Edit");
+        ModHost.Step("click:Hard fight");
+        Assert.True(Play.Until(() => GameLogic.instance.CurrentlyPlacingCharacters));
+        var points = int.Parse(Regex.Match(Play.Log.Last(l => l.StartsWith("MapMaker: test fight: a hard island fight of FreewindForest, ")), @"(\d+) points").Groups[1].Value);
+        Assert.InRange(points, 80, 100);
     }
 
     [Fact]

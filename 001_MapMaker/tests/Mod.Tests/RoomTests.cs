@@ -76,6 +76,33 @@ public class RoomTests
     }
 
     [Fact]
+    public void AnEncountersEnemyOffTheSpotsIsMovedOntoOneAndWithoutOneTheBattleOpensAtTheHeroesSpots()
+    {
+        if (OwnProcess.Run(this)) return;
+        Play.Start(Arena);
+        MapAdventure.FixedChance.Value = 100;
+        GameStandIn.Island(TerrainType.FreewindForest);
+        GameStandIn.Navigation.ActivateNavigationHex(NodeType.Rest, null);
+        StandIn.RunFor(3f);
+        var hex = MapBuilder.Cell(0, 0);
+        var enemy = GameStandIn.Enemy("Beasts Archer", hex);
+        GameStandIn.Encounter(hex);
+        Assert.Contains("MapMaker: adventure battle on 'Arena' (FreewindForest; Beasts Archer moved to enemy spot 0).", Play.Log);
+        Assert.Equal("2,0", Play.Where(enemy));
+        Assert.True(Play.Until(() => GameLogic.instance.CurrentlyPlacingCharacters));
+        Assert.Equal("2,0", Play.Where(enemy));                     // the spot was kept for it
+        GameLogic.instance.EndBattle();
+        Assert.True(Play.Until(() => !MapBattle.Active));
+
+        var empty = MapBuilder.Cell(0, 1);
+        GameStandIn.Encounter(empty);
+        Assert.Contains("MapMaker: adventure battle on 'Arena' (FreewindForest; no enemy stood on the island).", Play.Log);
+        Assert.Same(empty, PortalManager.Instance.currentEventHex); // put back once the game has the encounter
+        Assert.True(Play.Until(() => GameLogic.instance.CurrentlyPlacingCharacters));
+        Assert.Equal("-2,0", Play.Where(Play.Hero));
+    }
+
+    [Fact]
     public void FinalBossTownChainedAndOwnMapBattlesOnTheMapAreFoughtTheGamesWay()
     {
         if (OwnProcess.Run(this)) return;
