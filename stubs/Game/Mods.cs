@@ -22,9 +22,10 @@ namespace StolenRealmModAPI
         protected void Awake()
         {
             var mine = GetType().Assembly;
-            bool patched = Harmony.GetAllPatchedMethods().Select(Harmony.GetPatchInfo).Where(i => i != null)
-                .SelectMany(i => i.Prefixes.Concat(i.Postfixes).Concat(i.Transpilers).Concat(i.Finalizers))
-                .Any(p => p.PatchMethod.DeclaringType?.Assembly == mine);
+            // This copy's game methods already patched under this mod's GUID: Harmony keeps the patches
+            // themselves by module id, which every copy of one dll shares, so only the originals tell.
+            bool patched = Harmony.GetAllPatchedMethods().Any(m => m.DeclaringType?.Assembly == typeof(StolenRealmMod).Assembly
+                && Harmony.GetPatchInfo(m)?.Owners.Contains(Info.Metadata.GUID) == true);
             try { if (!patched) new Harmony(Info.Metadata.GUID).PatchAll(mine); }
             catch (Exception e)
             {
