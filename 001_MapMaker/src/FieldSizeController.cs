@@ -265,12 +265,17 @@ namespace MapMaker
                 frmForm.mapMap.lyrLayers[j].celCells = celLayer;
 
                 // マップ描画レイヤーを、マップ全体レイヤーに代入
+                // A whole map narrower than the new width (columns were deleted) is widened first.
+                if (frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(0) < intFieldSize)
+                {
+                    Layer lyrWhole = new Layer(new Size(intFieldSize, frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(1)));
+                    Array.Copy(frmForm.mapWholeMap.lyrLayers[j].celCells, lyrWhole.celCells, frmForm.mapWholeMap.lyrLayers[j].celCells.Length);
+                    frmForm.mapWholeMap.lyrLayers[j].celCells = lyrWhole.celCells;
+                }
                 for (int x = 0; x < intFieldSize; x++)
                 {
                     for (int y = 0; y < frmForm.mapMap.sizSize.Height; y++)
                     {
-                        // Writes back into the whole map's existing arrays, so this assumes those
-                        // arrays are at least intFieldSize by the current height.
                         frmForm.mapWholeMap.lyrLayers[j].celCells[x, y] = celLayer[x, y];
                         frmForm.mapWholeMap.lyrWork.celCells[x, y] = new Cell();
                     }
@@ -333,6 +338,14 @@ namespace MapMaker
                 frmForm.mapMap.lyrLayers[j].celCells = celLayer;
 
                 // マップ描画レイヤーを、マップ全体レイヤーに代入
+                // A whole map lower than the new height (rows were deleted) is lengthened first.
+                if (frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(1) < intFieldSize)
+                {
+                    Layer lyrWhole = new Layer(new Size(frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(0), intFieldSize));
+                    for (int x = 0; x < lyrWhole.celCells.GetLength(0); x++)
+                        for (int y = 0; y < frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(1); y++) lyrWhole.celCells[x, y] = frmForm.mapWholeMap.lyrLayers[j].celCells[x, y];
+                    frmForm.mapWholeMap.lyrLayers[j].celCells = lyrWhole.celCells;
+                }
                 for (int x = 0; x < frmForm.mapMap.sizSize.Width; x++)
                 {
                     for (int y = 0; y < intFieldSize; y++)

@@ -402,5 +402,25 @@ namespace MapMaker.Tests
                 Assert.True(ed.Main.mapMap.sizSize.Height >= rows + 3, "height " + ed.Main.mapMap.sizSize.Height);
             }
         }
+    
+        [Fact]
+        public void AfterColumnsAndRowsAreDeletedTheEdgesStillGrow()
+        {
+            using (var ed = new Editor())
+            {
+                var pic = ed.Main.picMapMain;
+                ed.Pick(4, 4, 4, 4);
+                ed.Drag(pic, MouseButtons.Left, Editor.Cell(12, 12));
+                ed.Tool("tsbSelect");
+                ed.Drag(pic, MouseButtons.Left, Editor.Cell(0, 0), Editor.Cell(9, 9));
+                ed.Menu("列を削除ToolStripMenuItem");
+                ed.Menu("行を削除ToolStripMenuItem");
+                Assert.Equal(new Size(15, 15), ed.Main.mapMap.sizSize);
+                DragRightEdge(ed, 580);
+                ed.Drag(pic, MouseButtons.Left, ed.View(50, 15 * 32 - 3), ed.View(50, 580));
+                Assert.Equal(new Size(18, 18), ed.Main.mapMap.sizSize);
+                Assert.Equal(new[] { new Point(4, 4) }, Positions(ed.Main.lyrActive, 2, 2));
+            }
+        }
     }
 }
