@@ -28,20 +28,31 @@ public static class ModHost
         "    press:N / release:N           mouse button N held down / let go (a drag: press:0 hover:1,0 release:0)\n" +
         "    point:TEXT                    the mouse over where a window shows TEXT (e.g. an object's name)\n" +
         "    wait:N                        N more frames\n" +
-        "    town / island:TERRAIN         the party goes to town / onto a quest island";
+        "    town / island:TERRAIN         the party goes to town / onto a quest island\n" +
+        "    circle:TYPE                   the party picks a navigation circle (Combat, Rest, Event, Exploration)\n" +
+        "    encounter                     the party meets the encounter of the last room shown\n" +
+        "    endturn / won                 the heroes end their placement turn / the battle is won\n" +
+        "    leave                         the rooms left behind fall\n" +
+        "    modsmenu / modsmenu:LABEL     the Mods menu's Map Maker card / its button or toggle with that text, then\n" +
+        "                                  the card again (needs --with com.belretec.modsmenu)\n" +
+        "    call:TYPE.METHOD[:A,B]        a public static call of the mod, as from the game's console\n" +
+        "                                  (call:MapMaker.MapProbe.Heights, call:MapMaker.MapAdventure.Odds:FreewindForest)\n" +
+        "  --with GUID     another mod loaded beside it (com.belretec.modnet, com.belretec.modsmenu)";
 
     public static int Main(string[] args)
     {
         var modDir = AppContext.BaseDirectory;
         var inputs = new List<string>();
+        var mods = new List<string>();
         for (var i = 0; i < args.Length; i++)
         {
             if (args[i] == "--mod-dir" && i + 1 < args.Length) modDir = Path.GetFullPath(args[++i]);
+            else if (args[i] == "--with" && i + 1 < args.Length) mods.Add(args[++i]);
             else if (args[i] is "-h" or "--help") { Console.WriteLine(Usage); return 0; }
             else inputs.Add(args[i]);
         }
         Install(modDir);
-        Start(modDir);
+        Start(modDir, mods.ToArray());
         var shown = Print("");
         foreach (var input in inputs)
         {
@@ -68,12 +79,13 @@ public static class ModHost
     }
 
     /// <summary>
-    /// The game at its main menu, then every plugin in the folder made as BepInEx makes it: a
-    /// component on its own object, which wakes it.
+    /// The game at its main menu, with the other mods the loader lists, then every plugin in the folder
+    /// made as BepInEx makes it: a component on its own object, which wakes it.
     /// </summary>
-    public static List<BaseUnityPlugin> Start(string modDir)
+    public static List<BaseUnityPlugin> Start(string modDir, params string[] mods)
     {
         GameStandIn.Boot();
+        foreach (var guid in mods) GameStandIn.AddMod(guid, guid, "1.0.0");
         Paths.ConfigPath = Path.Combine(modDir, "config");
         var plugins = new List<BaseUnityPlugin>();
         foreach (var dll in Directory.GetFiles(modDir, "*.dll").OrderBy(f => f))
@@ -112,6 +124,13 @@ public static class ModHost
             case "wait": StandIn.Frames(int.Parse(arg, CultureInfo.InvariantCulture)); break;
             case "town": GameStandIn.EnterTown(); break;
             case "island": GameStandIn.Island(Enum.Parse<TerrainType>(arg == "" ? "FreewindForest" : arg, true)); break;
+            case "circle": GameStandIn.Navigation.ActivateNavigationHex(Enum.Parse<MapNodeSystem.NodeType>(arg, true), null); break;
+            case "encounter": GameStandIn.Encounter(TerrainManager.instance.GeneratedRooms.Last(r => !r.IsHidden && !r.Removed).MainEventNode); break;
+            case "endturn": foreach (var hero in NetworkingManager.Instance.MyPartyCharacters) hero.PlayerMovement.EndTurn(); break;
+            case "won": GameLogic.instance.EndBattle(); break;
+            case "leave": TerrainManager.instance.RemoveRooms(); break;
+            case "modsmenu": Card(arg); break;
+            case "call": Call(arg); break;
             default: Keys(input); break;
         }
         StandIn.Frames(3);
@@ -146,6 +165,42 @@ public static class ModHost
         var world = (Vector3)builder.GetMethod("WorldOf").Invoke(null, [p[0], p[1], height]);
         var screen = Camera.main.WorldToScreenPoint(world);
         StandIn.MoveMouse(screen.x, screen.y);
+    }
+
+    /// <summary>The Mods menu's card of the mod, after a press on its button or toggle with that label.</summary>
+    private static void Card(string label)
+    {
+        var card = ModsMenu.ModsMenuApi.Show("com.belretec.mapmaker");
+        if (label != "")
+        {
+            var toggle = card.Toggle(label);
+            if (toggle) toggle.isOn = !toggle.isOn;
+            else (card.Button(label) ?? throw new ArgumentException($"'modsmenu:{label}': no such button or toggle on the card")).onClick.Invoke();
+            card = ModsMenu.ModsMenuApi.Show("com.belretec.mapmaker");
+        }
+        Console.WriteLine(string.Join("\n", card.Rows));
+    }
+
+    /// <summary>
+    /// A public static method of the mod called as from the game's console, its arguments given as text
+    /// (the rest keep their defaults); what it returns is printed, and a coroutine runs on the mod's runner.
+    /// </summary>
+    private static void Call(string call)
+    {
+        var parts = call.Split(':', 2);
+        var dot = parts[0].LastIndexOf('.');
+        var mod = AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetName().Name == "MapMakerMod");
+        var method = mod.GetType(parts[0][..dot], true).GetMethods().FirstOrDefault(m => m.IsStatic && m.Name == parts[0][(dot + 1)..])
+            ?? throw new ArgumentException($"'{call}': no public static method {parts[0]}");
+        var given = parts.Length > 1 ? parts[1].Split(',') : [];
+        var args = method.GetParameters().Select((p, i) => i >= given.Length ? Type.Missing
+            : p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, given[i], true)
+            : Convert.ChangeType(given[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
+        object result;
+        try { result = method.Invoke(null, BindingFlags.OptionalParamBinding, null, args, CultureInfo.InvariantCulture); }
+        catch (TargetInvocationException e) { Console.WriteLine($"{parts[0]}: {e.InnerException.GetType().Name}: {e.InnerException.Message}"); return; }
+        if (result is System.Collections.IEnumerator routine) mod.GetType("MapMaker.Plugin").GetMethod("Run").Invoke(null, [routine, parts[0], false]);
+        else Console.WriteLine(result is IEnumerable<string> lines ? string.Join("\n", lines) : result?.ToString() ?? "(done)");
     }
 
     /// <summary>Prints what the windows show when it differs from what was printed before.</summary>
