@@ -8,6 +8,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Loader;
 using BepInEx;
 using UnityEngine;
 
@@ -37,6 +38,8 @@ public static class ModHost
         "                                  the card again (needs --with com.belretec.modsmenu)\n" +
         "    call:TYPE.METHOD[:A,B]        a public static call of the mod, as from the game's console\n" +
         "                                  (call:MapMaker.MapProbe.Heights, call:MapMaker.MapAdventure.Odds:FreewindForest)\n" +
+        "    guest                         another player's game joins on the same island over ModNet (a second\n" +
+        "                                  copy of the game and the mod, from DIR/guest; its log lines start 'guest')\n" +
         "  --with GUID     another mod loaded beside it (com.belretec.modnet, com.belretec.modsmenu)";
 
     public static int Main(string[] args)
@@ -85,13 +88,14 @@ public static class ModHost
     public static List<BaseUnityPlugin> Start(string modDir, params string[] mods)
     {
         GameStandIn.Boot();
+        _modDir = modDir;
         foreach (var guid in mods) GameStandIn.AddMod(guid, guid, "1.0.0");
         Paths.ConfigPath = Path.Combine(modDir, "config");
         var plugins = new List<BaseUnityPlugin>();
         foreach (var dll in Directory.GetFiles(modDir, "*.dll").OrderBy(f => f))
         {
             Type[] types;
-            try { types = Assembly.LoadFrom(dll).GetTypes(); }
+            try { types = Load(dll).GetTypes(); }
             catch (Exception) { continue; }                      // not a plugin's assembly
             foreach (var t in types.Where(t => !t.IsAbstract && typeof(BaseUnityPlugin).IsAssignableFrom(t)
                                                && t.IsDefined(typeof(BepInPlugin), false)))
@@ -99,6 +103,58 @@ public static class ModHost
         }
         StandIn.Frames(2);
         return plugins;
+    }
+
+    /// <summary>
+    /// An assembly of the plugin's folder, in the load context the host runs in: one already loaded
+    /// there (the guest's copies are), else loaded from the folder.
+    /// </summary>
+    private static Assembly Load(string dll)
+    {
+        var context = AssemblyLoadContext.GetLoadContext(typeof(ModHost).Assembly);
+        return context.Assemblies.FirstOrDefault(a => a.GetName().Name == Path.GetFileNameWithoutExtension(dll))
+            ?? (context == AssemblyLoadContext.Default ? Assembly.LoadFrom(dll) : context.LoadFromAssemblyPath(dll));
+    }
+
+    /// <summary>The guest's game, stepped after each frame of this one.</summary>
+    private static MethodInfo _guestFrame;
+    private static string _modDir;
+    private static readonly string[] GuestCopies = ["UnityEngine", "Assembly-CSharp", "BepInEx", "MapMakerMod", "ModHost"];
+
+    private sealed class GuestContext(string dir) : AssemblyLoadContext("guest")
+    {
+        protected override Assembly Load(AssemblyName name) =>
+            GuestCopies.Contains(name.Name) ? LoadFromAssemblyPath(Path.Combine(dir, name.Name + ".dll")) : null;
+    }
+
+    /// <summary>Another player's game: the engine, the game and the mod copied to DIR/guest and loaded there on their own; this game hosts.</summary>
+    private static void AddGuest(string modDir)
+    {
+        var dir = Directory.CreateDirectory(Path.Combine(modDir, "guest")).FullName;
+        foreach (var name in GuestCopies) File.Copy(Path.Combine(AppContext.BaseDirectory, name + ".dll"), Path.Combine(dir, name + ".dll"), true);
+        var guest = new GuestContext(dir).LoadFromAssemblyPath(Path.Combine(dir, "ModHost.dll")).GetType(typeof(ModHost).FullName, true);
+        var terrain = PortalManager.Instance.CurrentIsland ? PortalManager.Instance.CurrentIsland.TerrainType : TerrainType.FreewindForest;
+        guest.GetMethod(nameof(Join)).Invoke(null, [dir, terrain.ToString()]);
+        _guestFrame = guest.GetMethod(nameof(GuestFrame));
+        GameStandIn.Multiplayer(true, 1, "Host");
+    }
+
+    /// <summary>In the guest's copy: its game with ModNet, on the host's island's terrain, as player 2.</summary>
+    public static void Join(string dir, string terrain)
+    {
+        BepInEx.Logging.Logger.ToConsole = false;
+        BepInEx.Logging.Logger.LogEvent += (_, e) => Console.WriteLine("guest " + e);
+        Start(dir, ModNet.ModNetApi.Guid);
+        GameStandIn.Island(Enum.Parse<TerrainType>(terrain));
+        GameStandIn.Multiplayer(false, 2, "Guest");
+    }
+
+    public static void GuestFrame() => StandIn.Frame();
+
+    /// <summary>Frames of this game, each followed by one of the guest's.</summary>
+    private static void Frames(int n)
+    {
+        for (var i = 0; i < n; i++) { StandIn.Frame(); _guestFrame?.Invoke(null, null); }
     }
 
     /// <summary>Feeds one input, then runs the frames it takes.</summary>
@@ -121,7 +177,8 @@ public static class ModHost
                 var shown = StandIn.WhereShown(arg) ?? throw new ArgumentException($"'{input}': no '{arg}' is shown");
                 StandIn.MoveMouseGui(shown.x + shown.width / 2, shown.y + shown.height / 2);
                 break;
-            case "wait": StandIn.Frames(int.Parse(arg, CultureInfo.InvariantCulture)); break;
+            case "wait": Frames(int.Parse(arg, CultureInfo.InvariantCulture)); break;
+            case "guest": AddGuest(_modDir); break;
             case "town": GameStandIn.EnterTown(); break;
             case "island": GameStandIn.Island(Enum.Parse<TerrainType>(arg == "" ? "FreewindForest" : arg, true)); break;
             case "circle": GameStandIn.Navigation.ActivateNavigationHex(Enum.Parse<MapNodeSystem.NodeType>(arg, true), null); break;
@@ -133,7 +190,7 @@ public static class ModHost
             case "call": Call(arg); break;
             default: Keys(input); break;
         }
-        StandIn.Frames(3);
+        Frames(3);
     }
 
     /// <summary>A key tap, with Ctrl or Shift held around it for "ctrl+z" or "shift+r".</summary>
@@ -150,7 +207,7 @@ public static class ModHost
             throw new FormatException($"'{input}': no such key or input");
         foreach (var m in held) StandIn.PressKey(m);
         StandIn.TapKey(key);
-        StandIn.Frame();
+        Frames(1);
         foreach (var m in held) StandIn.ReleaseKey(m);
     }
 

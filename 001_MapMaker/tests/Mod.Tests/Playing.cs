@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Diagnostics;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.Loader;
-using BepInEx;
 using MapMaker;
+using MapMaker.Host;
 using UnityEngine;
 using Xunit;
 
@@ -18,7 +16,7 @@ using Xunit;
 namespace Mod.Tests;
 
 /// <summary>
-/// A player's game started afresh: the plugin made as the example host makes it (ModHost.Start), at
+/// A player's game started afresh: the plugin loaded by the example host (ModHost.Start), at
 /// the game's main menu, in a process of its own (see OwnProcess), with the given maps in its maps folder
 /// and no settings file: what a new player has.
 /// </summary>
@@ -39,8 +37,7 @@ public static class Play
         """;
 
     /// <summary>
-    /// The game at its main menu with the plugin loaded as ModHost.Start loads it (a component on its
-    /// own object, after the game booted and the settings folder was set), with the mods (ModNet,
+    /// The game at its main menu with the plugin loaded by the example host, with the mods (ModNet,
     /// ModsMenu) the loader lists beside it and the settings files a player left.
     /// </summary>
     public static void Start((string key, string json)[] maps, string[] mods = null, (string file, string text)[] config = null)
@@ -52,11 +49,7 @@ public static class Play
         Directory.CreateDirectory(Path.Combine(Folder, "config"));
         foreach (var (file, text) in config ?? []) File.WriteAllText(Path.Combine(Folder, "config", file), text);
         Log.Clear();
-        GameStandIn.Boot();
-        foreach (var guid in mods ?? []) GameStandIn.AddMod(guid, guid, "1.0.0");
-        Paths.ConfigPath = Path.Combine(Folder, "config");
-        new GameObject(typeof(Plugin).FullName).AddComponent<Plugin>();
-        StandIn.Frames(2);
+        ModHost.Start(Folder, mods ?? []);
     }
 
     public static void Start(params (string key, string json)[] maps) => Start(maps, null);
@@ -83,7 +76,7 @@ public static class Play
 /// </summary>
 public sealed class World : AssemblyLoadContext, IDisposable
 {
-    private static readonly string[] Own = ["UnityEngine", "Assembly-CSharp", "BepInEx", "MapMakerMod", "Mod.Tests"];
+    private static readonly string[] Own = ["UnityEngine", "Assembly-CSharp", "BepInEx", "MapMakerMod", "ModHost", "Mod.Tests"];
     private readonly string _dir;
     private readonly Type _side;
 
