@@ -215,7 +215,7 @@ public static class ModHost
     private static void Hover(string qr)
     {
         var p = qr.Split(',').Select(s => int.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-        var builder = AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetName().Name == "MapMakerMod")
+        var builder = Load("MapMakerMod.dll")
             .GetType("MapMaker.MapBuilder", true);
         var hex = builder.GetMethod("HexAt").Invoke(null, [p[0], p[1]]);
         var height = hex?.GetType().GetField("height").GetValue(hex) as float? ?? 0f;
@@ -246,7 +246,7 @@ public static class ModHost
     {
         var parts = call.Split(':', 2);
         var dot = parts[0].LastIndexOf('.');
-        var mod = AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetName().Name == "MapMakerMod");
+        var mod = Load("MapMakerMod.dll");
         var method = mod.GetType(parts[0][..dot], true).GetMethods().FirstOrDefault(m => m.IsStatic && m.Name == parts[0][(dot + 1)..])
             ?? throw new ArgumentException($"'{call}': no public static method {parts[0]}");
         var given = parts.Length > 1 ? parts[1].Split(',') : [];
