@@ -44,6 +44,11 @@ public class NetTests
         guest.Frames(90);
         Assert.False(MapBattle.Active);
         Assert.Equal("none", guest.Call(nameof(PeerSide.Built)));
+        // A guest busy in its own editor keeps its map when the host's goes.
+        guest.Call(nameof(PeerSide.OpenEditor), "mine");
+        MapNet.RemoveEverywhere(true);
+        guest.Frames(90);
+        Assert.StartsWith("mine: ", (string)guest.Call(nameof(PeerSide.Built)));
     }
 
     [Fact]
