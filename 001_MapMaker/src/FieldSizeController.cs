@@ -265,13 +265,7 @@ namespace MapMaker
                 frmForm.mapMap.lyrLayers[j].celCells = celLayer;
 
                 // マップ描画レイヤーを、マップ全体レイヤーに代入
-                // A whole map narrower than the new width (columns were deleted) is widened first.
-                if (frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(0) < intFieldSize)
-                {
-                    Layer lyrWhole = new Layer(new Size(intFieldSize, frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(1)));
-                    Array.Copy(frmForm.mapWholeMap.lyrLayers[j].celCells, lyrWhole.celCells, frmForm.mapWholeMap.lyrLayers[j].celCells.Length);
-                    frmForm.mapWholeMap.lyrLayers[j].celCells = lyrWhole.celCells;
-                }
+                GrowWholeLayer(frmForm.mapWholeMap.lyrLayers[j], intFieldSize, frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(1));
                 for (int x = 0; x < intFieldSize; x++)
                 {
                     for (int y = 0; y < frmForm.mapMap.sizSize.Height; y++)
@@ -338,14 +332,7 @@ namespace MapMaker
                 frmForm.mapMap.lyrLayers[j].celCells = celLayer;
 
                 // マップ描画レイヤーを、マップ全体レイヤーに代入
-                // A whole map lower than the new height (rows were deleted) is lengthened first.
-                if (frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(1) < intFieldSize)
-                {
-                    Layer lyrWhole = new Layer(new Size(frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(0), intFieldSize));
-                    for (int x = 0; x < lyrWhole.celCells.GetLength(0); x++)
-                        for (int y = 0; y < frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(1); y++) lyrWhole.celCells[x, y] = frmForm.mapWholeMap.lyrLayers[j].celCells[x, y];
-                    frmForm.mapWholeMap.lyrLayers[j].celCells = lyrWhole.celCells;
-                }
+                GrowWholeLayer(frmForm.mapWholeMap.lyrLayers[j], frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(0), intFieldSize);
                 for (int x = 0; x < frmForm.mapMap.sizSize.Width; x++)
                 {
                     for (int y = 0; y < intFieldSize; y++)
@@ -368,6 +355,21 @@ namespace MapMaker
             // タイマー用のフラグを着け外しする
             bolTimerAriving = false;
             timMyTimer.Stop();
+        }
+        #endregion
+
+        #region private static void GrowWholeLayer(Layer i_lyrWhole, int i_intWidth, int i_intHeight)
+        /// <summary>
+        /// A whole-map layer smaller than the new field (columns or rows were deleted) is grown to
+        /// it first; its cells keep their places and the new ones are empty.
+        /// </summary>
+        private static void GrowWholeLayer(Layer i_lyrWhole, int i_intWidth, int i_intHeight)
+        {
+            if (i_intWidth <= i_lyrWhole.celCells.GetLength(0) & i_intHeight <= i_lyrWhole.celCells.GetLength(1)) return;
+            Layer lyrGrown = new Layer(new Size(i_intWidth, i_intHeight));
+            for (int x = 0; x < i_lyrWhole.celCells.GetLength(0); x++)
+                for (int y = 0; y < i_lyrWhole.celCells.GetLength(1); y++) lyrGrown.celCells[x, y] = i_lyrWhole.celCells[x, y];
+            i_lyrWhole.celCells = lyrGrown.celCells;
         }
         #endregion
 
