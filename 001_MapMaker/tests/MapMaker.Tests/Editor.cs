@@ -134,6 +134,13 @@ namespace MapMaker.Tests
         /// <summary>Picks the chips from one cell to another on the selected sheet tab.</summary>
         public void Pick(int x1, int y1, int x2, int y2) => Drag(Palette, MouseButtons.Left, Cell(x1, y1), Cell(x2, y2));
 
+        /// <summary>Selects the map's cells from one cell to another with the select tool.</summary>
+        public void Select(int x1, int y1, int x2, int y2)
+        {
+            Tool("tsbSelect");
+            Drag(Main.picMapMain, MouseButtons.Left, Cell(x1, y1), Cell(x2, y2));
+        }
+
         public void Dispose()
         {
             Ui(() => Main.Close());

@@ -143,10 +143,8 @@ namespace MapMaker.Tests
         {
             using (var ed = new Editor())
             {
-                var pic = ed.Main.picMapMain;
                 ed.Pick(1, 0, 2, 0);
-                ed.Tool("tsbSelect");
-                ed.Drag(pic, MouseButtons.Left, Editor.Cell(2, 2), Editor.Cell(6, 3));
+                ed.Select(2, 2, 6, 3);
                 Assert.True(ed.Main.塗りつぶしToolStripMenuItem.Enabled);
                 ed.Menu("塗りつぶしToolStripMenuItem");
                 var l = ed.Main.lyrActive;
@@ -167,8 +165,7 @@ namespace MapMaker.Tests
                 ed.Drag(pic, MouseButtons.Left, Editor.Cell(2, 2));
                 ed.Pick(5, 5, 5, 5);
                 ed.Drag(pic, MouseButtons.Left, Editor.Cell(2, 2));
-                ed.Tool("tsbSelect");
-                ed.Drag(pic, MouseButtons.Left, Editor.Cell(2, 2), Editor.Cell(4, 3));
+                ed.Select(2, 2, 4, 3);
                 ed.Menu("コピー最前タイルToolStripMenuItem1");
                 var copy = (CopyPictureBox)ed.Palette;
                 Assert.Equal("コピー", ed.Ui(() => ed.Chips.tbcTabs.SelectedTab.Text));
@@ -185,8 +182,7 @@ namespace MapMaker.Tests
                 Assert.Equal(new[] { new Point(1, 1) }, Positions(ed.Main.lyrActive, 15, 16));
                 Assert.Equal(13, Count(ed.Main.lyrActive));
 
-                ed.Tool("tsbSelect");
-                ed.Drag(pic, MouseButtons.Left, Editor.Cell(2, 2), Editor.Cell(4, 3));
+                ed.Select(2, 2, 4, 3);
                 ed.Menu("切取りレイヤ内全タイルToolStripMenuItem");
                 Assert.Equal(new[] { new Point(1, 0), new Point(5, 5) }, Positions(((CopyPictureBox)ed.Palette).lyrLayer, 0, 0));
                 Assert.Empty(Positions(ed.Main.lyrActive, 2, 2));
@@ -206,8 +202,7 @@ namespace MapMaker.Tests
                 var pic = ed.Main.picMapMain;
                 ed.Pick(4, 4, 4, 4);
                 ed.Drag(pic, MouseButtons.Left, Editor.Cell(3, 3));
-                ed.Tool("tsbSelect");
-                ed.Drag(pic, MouseButtons.Left, Editor.Cell(1, 1), Editor.Cell(2, 2));
+                ed.Select(1, 1, 2, 2);
                 ed.Menu("行を挿入ToolStripMenuItem");
                 Assert.Equal(new Size(25, 27), ed.Main.mapMap.sizSize);
                 Assert.Equal(new[] { new Point(4, 4) }, Positions(ed.Main.lyrActive, 3, 5));
@@ -341,8 +336,7 @@ namespace MapMaker.Tests
             {
                 var pic = ed.Main.picMapMain;
                 ed.Pick(5, 5, 5, 5);
-                ed.Tool("tsbSelect");
-                ed.Drag(pic, MouseButtons.Left, Editor.Cell(12, 2), Editor.Cell(13, 2));
+                ed.Select(12, 2, 13, 2);
                 ed.Menu("塗りつぶしToolStripMenuItem");
                 DragRightEdge(ed, 300);
                 Assert.Equal(9, ed.Main.mapMap.sizSize.Width);
@@ -411,8 +405,7 @@ namespace MapMaker.Tests
                 var pic = ed.Main.picMapMain;
                 ed.Pick(4, 4, 4, 4);
                 ed.Drag(pic, MouseButtons.Left, Editor.Cell(12, 12));
-                ed.Tool("tsbSelect");
-                ed.Drag(pic, MouseButtons.Left, Editor.Cell(0, 0), Editor.Cell(9, 9));
+                ed.Select(0, 0, 9, 9);
                 ed.Menu("列を削除ToolStripMenuItem");
                 ed.Menu("行を削除ToolStripMenuItem");
                 Assert.Equal(new Size(15, 15), ed.Main.mapMap.sizSize);
