@@ -72,17 +72,15 @@ namespace BepInEx.Configuration
 
     public abstract class ConfigEntryBase
     {
-        protected ConfigEntryBase(ConfigFile file, ConfigDefinition definition, Type settingType, object defaultValue, ConfigDescription description)
+        protected ConfigEntryBase(ConfigFile file, Type settingType, object defaultValue, ConfigDescription description)
         {
             ConfigFile = file;
-            Definition = definition;
             SettingType = settingType;
             Description = description ?? ConfigDescription.Empty;
             DefaultValue = defaultValue;
         }
 
         public ConfigFile ConfigFile { get; }
-        public ConfigDefinition Definition { get; }
         public ConfigDescription Description { get; }
         public Type SettingType { get; }
         public object DefaultValue { get; }
@@ -99,8 +97,8 @@ namespace BepInEx.Configuration
     {
         private T _value;
 
-        internal ConfigEntry(ConfigFile file, ConfigDefinition definition, T defaultValue, ConfigDescription description)
-            : base(file, definition, typeof(T), defaultValue, description)
+        internal ConfigEntry(ConfigFile file, T defaultValue, ConfigDescription description)
+            : base(file, typeof(T), defaultValue, description)
         {
             _value = (T)ClampValue(defaultValue);
         }
@@ -152,7 +150,7 @@ namespace BepInEx.Configuration
                 if (_entries.TryGetValue(definition, out var existing))
                     return existing as ConfigEntry<T>
                         ?? throw new ArgumentException($"{definition} is bound as {existing.SettingType.Name}, not {typeof(T).Name}");
-                var entry = new ConfigEntry<T>(this, definition, defaultValue, configDescription);
+                var entry = new ConfigEntry<T>(this, defaultValue, configDescription);
                 _entries[definition] = entry;
                 if (_orphans.TryGetValue(definition, out var text))
                 {

@@ -26,28 +26,19 @@ namespace BepInEx
         public Version Version { get; }
     }
 
-    /// <summary>Another plugin this one needs (hard) or can use when it is there (soft).</summary>
+    /// <summary>Another plugin this one needs (hard) or can use when it is there (soft); this stand-in's loader does not check it.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
         public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
 
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
-        {
-            this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
-        }
-
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { }
     }
 
     /// <summary>A loaded plugin as the loader lists it.</summary>
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; set; }
-        public BaseUnityPlugin Instance { get; set; }
-        public string Location { get; set; }
     }
 
     /// <summary>The loader's folders. ConfigPath is settable so a host or a test points it elsewhere.</summary>
@@ -68,9 +59,8 @@ namespace BepInEx
             var meta = GetType().GetCustomAttributes(typeof(BepInPlugin), true).OfType<BepInPlugin>().FirstOrDefault()
                 ?? throw new InvalidOperationException($"{GetType().FullName} has no [BepInPlugin]");
             if (!Chainloader.PluginInfos.TryGetValue(meta.GUID, out var info) || info == null)
-                Chainloader.PluginInfos[meta.GUID] = info = new PluginInfo { Metadata = meta, Location = GetType().Assembly.Location };
+                Chainloader.PluginInfos[meta.GUID] = info = new PluginInfo { Metadata = meta };
             info.Metadata ??= meta;
-            info.Instance = this;
             Info = info;
             Logger = BepInEx.Logging.Logger.CreateLogSource(meta.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), false, meta);

@@ -331,10 +331,7 @@ public class MapNodeSystem
     }
 }
 
-public class PartyEvent
-{
-    public string Guid;
-}
+public class PartyEvent { }
 
 /// <summary>The navigation circles between rooms.</summary>
 public class NavigationHexManager : MonoBehaviour

@@ -171,8 +171,6 @@ namespace ModsMenu
 
         public static void AddSection(string guid, Action<SectionBuilder> build) => Sections[guid] = build;
 
-        public static IReadOnlyDictionary<string, Action<SectionBuilder>> Registered => Sections;
-
         /// <summary>A new game: no cards.</summary>
         internal static void Reset()
         {

@@ -22,7 +22,6 @@ namespace UnityEngine
         public EventType type { get; set; }
         public EventType rawType { get; internal set; }
         public int button { get; internal set; }
-        public KeyCode keyCode { get; internal set; }
         public Vector2 mousePosition { get; set; }
         internal Vector2 screenPosition; // from the screen's top-left corner, before GUI.matrix
         public void Use() => type = EventType.Used;

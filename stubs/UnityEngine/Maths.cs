@@ -57,9 +57,7 @@ namespace UnityEngine
         public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
         public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
@@ -85,7 +83,6 @@ namespace UnityEngine
         /// <summary>Turns z degrees about z, then x about x, then y about y (the engine's order).</summary>
         public static Quaternion Euler(float x, float y, float z)
             => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
         public static Quaternion Inverse(Quaternion q)
         {
@@ -208,14 +205,13 @@ namespace UnityEngine
         public Vector3 center;
         public Vector3 extents;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-        public Vector3 size { get => extents * 2; set => extents = value * 0.5f; }
+        public Vector3 size => extents * 2;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
         private void SetMinMax(Vector3 lo, Vector3 hi) { extents = (hi - lo) * 0.5f; center = lo + extents; }
         public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
         public void Encapsulate(Bounds b) { Encapsulate(b.center - b.extents); Encapsulate(b.center + b.extents); }
         public void Expand(Vector3 amount) => extents += amount * 0.5f;
-        public void Expand(float amount) => extents += Vector3.one * (amount * 0.5f);
         public bool Intersects(Bounds b) => min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
 
         /// <summary>Where a ray enters the box (slab test), or false.</summary>
@@ -239,12 +235,11 @@ namespace UnityEngine
 
     public struct Ray
     {
-        private Vector3 _direction;
         public Vector3 origin;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; _direction = direction.normalized; }
-        public Vector3 direction { get => _direction; set => _direction = value.normalized; }
-        public Vector3 GetPoint(float distance) => origin + _direction * distance;
-        public override string ToString() => $"Origin: {origin}, Dir: {_direction}";
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+        public Vector3 direction { get; }
+        public Vector3 GetPoint(float distance) => origin + direction * distance;
+        public override string ToString() => $"Origin: {origin}, Dir: {direction}";
     }
 
     public struct Plane
@@ -294,6 +289,5 @@ namespace UnityEngine
         public static float value => (float)(_random.Next(0, 16777217) / 16777216.0);
         /// <summary>min..max-1; max itself when max ≤ min.</summary>
         public static int Range(int min, int max) => max <= min ? min : _random.Next(min, max);
-        public static float Range(float min, float max) => min + (max - min) * value;
     }
 }

@@ -122,13 +122,7 @@ namespace UnityEngine
 
     public struct LOD
     {
-        public float screenRelativeTransitionHeight;
         public Renderer[] renderers;
-        public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
-        {
-            this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
-            this.renderers = renderers;
-        }
     }
 
     public sealed class LODGroup : Component
@@ -241,8 +235,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public float distance { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public Transform transform => collider ? collider.transform : null;
     }
 
     /// <summary>Rays and boxes tested against the bounds of the enabled colliders of active objects.</summary>
@@ -259,7 +251,7 @@ namespace UnityEngine
                 if (c.bounds.IntersectRay(ray, out var d) && d <= maxDistance && d < best)
                 {
                     best = d;
-                    hitInfo = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d) };
+                    hitInfo = new RaycastHit { collider = c, distance = d };
                 }
             return hitInfo.collider is not null;
         }

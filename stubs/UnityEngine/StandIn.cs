@@ -19,7 +19,7 @@
 //                                      a Rect in GUI points as MoveMouseGui takes them, or null
 //   StandIn.SetScreen(width, height)   the screen size (1920×1080 at start)
 //   StandIn.AddResource(path, asset)   what Resources.Load(path) finds; a GameObject leaves the scene
-//   StandIn.Output                     where Debug and the stand-in write (Console.WriteLine at start), with
+//   StandIn.Output                     where Debug and the stand-in write (the console), with
 //                                      a line for each click or typing of the last frame that no control took
 //   StandIn.SetLayerName(layer, name)  a layer name for LayerMask
 //   StandIn.OpenedUrls                 what Application.OpenURL was asked to open
@@ -37,8 +37,8 @@ namespace UnityEngine
         private static Vector3 _lastMouse;
         private static Event _event;
 
-        public static Action<string> Output { get; set; } = Console.WriteLine;
-        public static float FrameSeconds { get; set; } = 1f / 60;
+        public static Action<string> Output { get; } = Console.WriteLine;
+        public static float FrameSeconds { get; } = 1f / 60;
         public static List<string> OpenedUrls { get; } = new List<string>();
         public static IReadOnlyList<string> Shown => Imgui.shown;
         public static string ShownText => string.Join("\n", Imgui.shown);
@@ -83,7 +83,7 @@ namespace UnityEngine
             var held = Enumerable.Range(0, 7).Where(b => Input.held.Contains(KeyCode.Mouse0 + b)).DefaultIfEmpty(-1).First();
             if (changed >= 0) { e.type = Input.down.Contains(KeyCode.Mouse0 + changed) ? EventType.MouseDown : EventType.MouseUp; e.button = changed; }
             else if (held >= 0 && Input.mouse != _lastMouse) { e.type = EventType.MouseDrag; e.button = held; }
-            else if (Input.down.FirstOrDefault(k => k < KeyCode.Mouse0) is var key && key != KeyCode.None) { e.type = EventType.KeyDown; e.keyCode = key; }
+            else if (Input.down.FirstOrDefault(k => k < KeyCode.Mouse0) != KeyCode.None) e.type = EventType.KeyDown;
             e.rawType = e.type;
             _lastMouse = Input.mouse;
             Event.current = _event = e;
