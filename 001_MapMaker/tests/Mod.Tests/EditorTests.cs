@@ -486,7 +486,7 @@ public class EditorTests : IDisposable
         GameStandIn.Encounter(island.Rooms[0].MainEventNode);
         StandIn.Frames(2);
         Assert.False(MapEditor.Open);
-        Assert.Contains("MapMaker: editor closed (the map went away or a battle started).", Player.Log);
+        Assert.Contains("MapMaker: editor closed (the map went away or a battle started).", Play.Log);
         Assert.Contains("\nNot during a battle.", Player.Shown);
         Assert.Contains("[Look at it](disabled)  [Edit](disabled)", StandIn.Shown);
         GameLogic.instance.EndBattle();

@@ -16,7 +16,6 @@ namespace Mod.Tests;
 public sealed class LoadedPlugin
 {
     public static readonly string Folder = AppContext.BaseDirectory;
-    public static readonly string Maps = Path.Combine(Folder, "maps");
 
     public const string Arena = """
         { "name": "Forest arena", "author": "me", "terrain": "FreewindForest", "adventure": true, "radius": 3,
@@ -25,21 +24,9 @@ public sealed class LoadedPlugin
           "party": [ { "q": -2, "r": 0 } ], "enemies": [ { "q": 2, "r": 0 } ], "lesserEvents": [] }
         """;
 
-    public readonly List<string> Log = new();
-    public readonly List<BepInEx.BaseUnityPlugin> Plugins;
-
-    public LoadedPlugin()
-    {
-        foreach (var dir in new[] { Maps, Path.Combine(Folder, "config") })
-            if (Directory.Exists(dir)) Directory.Delete(dir, true);
-        Directory.CreateDirectory(Maps);
-        File.WriteAllText(Path.Combine(Maps, "forest-arena.json"), Arena);
-        File.WriteAllText(Path.Combine(Maps, "broken.json"), "{ \"name\": \"Snow");
-        Directory.CreateDirectory(Path.Combine(Folder, "config"));
-        File.WriteAllText(Path.Combine(Folder, "config", "com.belretec.mapmaker.cfg"), "[Adventures]\nFixed map chance = 30\n");
-        BepInEx.Logging.Logger.LogEvent += (_, e) => Log.Add(e.Data?.ToString());
-        Plugins = ModHost.Start(Folder);
-    }
+    public List<string> Log => Play.Log;
+    public readonly List<BepInEx.BaseUnityPlugin> Plugins = Play.Start([("forest-arena", Arena), ("broken", "{ \"name\": \"Snow")],
+        config: [("com.belretec.mapmaker.cfg", "[Adventures]\nFixed map chance = 30\n")]);
 }
 
 [CollectionDefinition("plugin")]

@@ -1,84 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using MapMaker;
-using MapMaker.Host;
 using UnityEngine;
 using Xunit;
 
 namespace Mod.Tests;
-
-/// <summary>
-/// A new player's session: the example host starts the plugin afresh from the game's main menu, with
-/// these maps in its maps folder, the party goes where it says (town, an island of a terrain, or stays
-/// at the menu) and F8 opens the Map Maker window. Input goes in as the host's command line takes it.
-/// </summary>
-public static class Player
-{
-    public static readonly List<string> Log = new();
-    public static string Maps => LoadedPlugin.Maps;
-    public static string Shown => StandIn.ShownText;
-
-    static Player() => BepInEx.Logging.Logger.LogEvent += (_, e) => Log.Add(e.Data?.ToString());
-
-    /// <summary>A map of radius 2 with the given hexes, objects and events, a hero spot west and an enemy spot east.</summary>
-    public static string Map(string name = "Arena", string hexes = "", string props = "", string more = "\"lesserEvents\": []") => $$"""
-        { "name": "{{name}}", "terrain": "FreewindForest", "radius": 2, "hexes": [ {{hexes}} ], "props": [ {{props}} ],
-          "party": [ { "q": -2, "r": 0 } ], "enemies": [ { "q": 2, "r": 0 } ], {{more}} }
-        """;
-
-    /// <summary>The editor and the window closed, as the next test (or the player quitting) finds them.</summary>
-    public static void Stop()
-    {
-        if (MapEditor.Open) MapEditor.Close();
-        if (MapWindow.Visible) MapWindow.Show(false);
-    }
-
-    public static void Start(string place, params (string key, string json)[] maps)
-    {
-        Stop();
-        foreach (var dir in new[] { Maps, Path.Combine(LoadedPlugin.Folder, "config") })
-            if (Directory.Exists(dir)) Directory.Delete(dir, true);
-        Directory.CreateDirectory(Maps);
-        foreach (var (key, json) in maps) File.WriteAllText(Path.Combine(Maps, key + ".json"), json);
-        Log.Clear();
-        // A game started again is a new process: the mod's catalogue of the last one's room prefabs goes.
-        foreach (var cache in new[] { "Cache", "MixedCache" })
-            ((System.Collections.IDictionary)typeof(PropCatalog).GetField(cache, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        ModHost.Start(LoadedPlugin.Folder);
-        if (place != null) ModHost.Step(place);
-        ModHost.Step("F8");
-    }
-
-    /// <summary>Starts on a FreewindForest island and opens the editor on the map (Edit, or Create for a new name).</summary>
-    public static void Edit(string key, params (string key, string json)[] maps)
-    {
-        Start("island:FreewindForest", maps);
-        if (maps.Any(m => m.key == key)) Do("click:" + key, "click:Edit");
-        else Do("type:New map=" + key, "click:Create");
-        Assert.True(MapEditor.Open, Shown);
-    }
-
-    public static void Do(params string[] inputs)
-    {
-        foreach (var input in inputs) ModHost.Step(input);
-    }
-
-    /// <summary>A click on the map's hex (or ground) q,r with the mouse button.</summary>
-    public static void Click(int q, int r, int button = 0) => Do($"hover:{q},{r}", $"mouse:{button}");
-
-    /// <summary>A press on the first hex, the mouse drawn over the others, let go on the last.</summary>
-    public static void Drag(params (int q, int r)[] hexes)
-    {
-        Do($"hover:{hexes[0].q},{hexes[0].r}", "press:0");
-        foreach (var (q, r) in hexes.Skip(1)) Do($"hover:{q},{r}");
-        Do("release:0");
-    }
-
-    public static MapFile Saved(string key) => MapFile.Load(Path.Combine(Maps, key + ".json"));
-}
 
 public class WindowTests : IDisposable
 {
