@@ -22,8 +22,6 @@ public class NetTests
         return guest;
     }
 
-    private static string Built() => $"{MapBuilder.Current.name}: {MapBuilder.Cells.Count} hexes, anchor {MapBuilder.Anchor}, origin {MapBuilder.Origin}, room {MapRoom.Placed}";
-
     [Fact]
     public void TheHostsFightMapIsBuiltOnTheGuestsFloorAndGoesWithTheFight()
     {
@@ -33,7 +31,8 @@ public class NetTests
         ModHost.Step("F8");
         ModHost.Step("click:Fight on this map");
         guest.Frames(10);
-        Assert.Equal(Built(), guest.Call(nameof(PeerSide.Built)));
+        Assert.True(MapBuilder.Ready);
+        Assert.Equal(PeerSide.Built(), guest.Call(nameof(PeerSide.Built)));
         Assert.Contains("MapMaker: map 'Arena' sent in 1 chunks to 1 player; all built it", Play.Log);
         for (var i = 0; i < 600 && !GameLogic.instance.CurrentlyPlacingCharacters; i++) guest.Frames(1);
         Assert.Equal("-2,0", Play.Where(Play.Hero));
@@ -64,8 +63,8 @@ public class NetTests
         guest.Frames(5);
         Assert.False(MapRoom.Pending);
         Assert.False(room.IsHidden);
-        Assert.Equal(Built(), guest.Call(nameof(PeerSide.Built)));
-        Assert.EndsWith("room True", Built());
+        Assert.Equal(PeerSide.Built(), guest.Call(nameof(PeerSide.Built)));
+        Assert.EndsWith("room True", PeerSide.Built());
         Assert.Equal("MapMaker: the host's map 'Arena' stands in for the next room.", guest.Call(nameof(PeerSide.Logged), "MapMaker: the host's map"));
 
         // A guest that can't build it: the host's room is the game's again, and so is every guest's.
