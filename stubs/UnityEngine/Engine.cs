@@ -76,10 +76,8 @@ namespace UnityEngine
         {
             foreach (var m in Behaviours(root))
             {
-                var was = before.Contains(m);
                 if (!m.awoken && m.gameObject.activeInHierarchy) { m.awoken = true; Send(m, "Awake"); }
-                if (!was && m.Running) Send(m, "OnEnable");
-                else if (was && !m.Running) Send(m, "OnDisable");
+                EnabledChanged(m, before.Contains(m));
             }
             StopCoroutines(c => !c.owner.gameObject.activeInHierarchy);
         }
@@ -113,11 +111,7 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 var all = Tree(go, true).ToList();
-                foreach (var m in Behaviours(go))
-                {
-                    if (m.Running) Send(m, "OnDisable");
-                    if (m.awoken) Send(m, "OnDestroy");
-                }
+                foreach (var m in Behaviours(go)) Ending(m);
                 go.transform.parentTransform?.children.Remove(go.transform);
                 go.transform.parentTransform = null;
                 foreach (var g in all)
@@ -129,17 +123,19 @@ namespace UnityEngine
             }
             else if (obj is Component c)
             {
-                if (c is MonoBehaviour m)
-                {
-                    if (m.Running) Send(m, "OnDisable");
-                    if (m.awoken) Send(m, "OnDestroy");
-                }
+                if (c is MonoBehaviour m) Ending(m);
                 c.destroyed = true;
                 c.owner?.components.Remove(c);
             }
             else obj.destroyed = true;
             Scripts.RemoveAll(m => m.destroyed);
             StopCoroutines(r => r.owner.destroyed);
+        }
+
+        private static void Ending(MonoBehaviour m)
+        {
+            if (m.Running) Send(m, "OnDisable");
+            if (m.awoken) Send(m, "OnDestroy");
         }
 
         // ---- finding ----
@@ -305,12 +301,12 @@ namespace UnityEngine
             DestroyDoomed();
         }
 
-        /// <summary>The world box around a local box's eight corners.</summary>
-        internal static Bounds WorldBounds(Transform t, Bounds local)
+        /// <summary>The world box around a local box's eight corners, each put in the world by toWorld.</summary>
+        internal static Bounds WorldBounds(Bounds local, Func<Vector3, Vector3> toWorld)
         {
-            var b = new Bounds(t.TransformPoint(local.center), Vector3.zero);
+            var b = new Bounds(toWorld(local.center), Vector3.zero);
             for (int i = 0; i < 8; i++)
-                b.Encapsulate(t.TransformPoint(local.center + new Vector3(
+                b.Encapsulate(toWorld(local.center + new Vector3(
                     (i & 1) == 0 ? -local.extents.x : local.extents.x,
                     (i & 2) == 0 ? -local.extents.y : local.extents.y,
                     (i & 4) == 0 ? -local.extents.z : local.extents.z)));

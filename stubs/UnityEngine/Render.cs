@@ -34,7 +34,7 @@ namespace UnityEngine
         public float aspect => pixelHeight == 0 ? 1 : (float)pixelWidth / pixelHeight;
 
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
-        public static Camera main => Engine.Find(typeof(Camera), false).Cast<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
+        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
 
         /// <summary>Draws nothing.</summary>
         public void Render() { }
@@ -96,7 +96,7 @@ namespace UnityEngine
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
 
         /// <summary>The world box of the renderer's mesh, or an empty box at its position.</summary>
-        public Bounds bounds => LocalMesh is Mesh m ? Engine.WorldBounds(transform, m.bounds) : new Bounds(transform.position, Vector3.zero);
+        public Bounds bounds => LocalMesh is Mesh m ? Engine.WorldBounds(m.bounds, transform.TransformPoint) : new Bounds(transform.position, Vector3.zero);
         internal virtual Mesh LocalMesh => GetComponent<MeshFilter>()?.sharedMesh;
     }
 
@@ -214,7 +214,7 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         /// <summary>The world box of the collider's shape.</summary>
-        public Bounds bounds => Engine.WorldBounds(transform, LocalBounds);
+        public Bounds bounds => Engine.WorldBounds(LocalBounds, transform.TransformPoint);
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
     }
 
@@ -240,7 +240,7 @@ namespace UnityEngine
     /// <summary>Rays and boxes tested against the bounds of the enabled colliders of active objects.</summary>
     public static class Physics
     {
-        private static IEnumerable<Collider> Colliders(int layerMask) => Engine.Find(typeof(Collider), false).Cast<Collider>()
+        private static IEnumerable<Collider> Colliders(int layerMask) => Object.FindObjectsOfType<Collider>()
             .Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
@@ -258,10 +258,7 @@ namespace UnityEngine
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask)
         {
-            var box = new Bounds(center, Vector3.zero);
-            for (int i = 0; i < 8; i++)
-                box.Encapsulate(center + orientation * new Vector3((i & 1) == 0 ? -halfExtents.x : halfExtents.x,
-                    (i & 2) == 0 ? -halfExtents.y : halfExtents.y, (i & 4) == 0 ? -halfExtents.z : halfExtents.z));
+            var box = Engine.WorldBounds(new Bounds(Vector3.zero, halfExtents * 2), p => center + orientation * p);
             return Colliders(layerMask).Where(c => c.bounds.Intersects(box)).ToArray();
         }
     }
