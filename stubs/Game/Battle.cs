@@ -123,7 +123,7 @@ public class Character : MonoBehaviour
         transform.position = to ? to.transform.position : pos;
     }
 
-    /// <summary>A new enemy of that kind on the hex.</summary>
+    /// <summary>A new enemy of that kind on the hex, among all the characters.</summary>
     public static Character Spawn(Burst2Flame.CharacterInfo info, HexCell at)
     {
         var enemy = new GameObject(info.name).AddComponent<Character>();
@@ -132,6 +132,7 @@ public class Character : MonoBehaviour
         enemy.CharacterType = CharacterType.Enemy;
         enemy.Info = info;
         enemy.WarpToDestination(at.transform.position, true, false, false);
+        NetworkingManager.Instance.NetworkManager.Root.AllCharacters.Add(enemy);
         return enemy;
     }
 }
@@ -272,7 +273,6 @@ public class GameLogic : MonoBehaviour
             enemy.SelectedForBattle = true;
             spawned.Add(enemy);
             root.CharactersInBattle.Add(enemy);
-            root.AllCharacters.Add(enemy);
         }
         yield return SpawnShrines(FreeHexes());
         yield return SpawnDestructables(FreeHexes());

@@ -335,9 +335,7 @@ public static class GameStandIn
     public static Character Enemy(string name, HexCell at)
     {
         var info = Game.Instance.Characters.First(c => c.name == name);
-        var enemy = Character.Spawn(info, at);
-        NetworkingManager.Instance.NetworkManager.Root.AllCharacters.Add(enemy);
-        return enemy;
+        return Character.Spawn(info, at);
     }
 
     /// <summary>

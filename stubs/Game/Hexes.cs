@@ -253,9 +253,6 @@ public class TerrainManager : MonoBehaviour
 
     private void Awake() { instance = this; }
 
-    private static HexCellManager Grid => PortalManager.Instance && PortalManager.Instance.CurrentIsland
-        ? PortalManager.Instance.CurrentIsland.HexCellManager : HexCellManager.instance;
-
     /// <summary>The room's hexes join the grid, show, and rise from below into place.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ShowHiddenRoom(RoomInfo roomInfo)
@@ -263,7 +260,7 @@ public class TerrainManager : MonoBehaviour
         if (!roomInfo || !roomInfo.IsHidden) return;
         roomInfo.IsHidden = false;
         var hexes = roomInfo.Hexes.Where(h => h).ToList();
-        Grid.AddCells(hexes);
+        PortalManager.Grid.AddCells(hexes);
         var drop = WorldMapGenerator.instance ? WorldMapGenerator.instance.fallDropY : 40f;
         var parts = new List<(Transform t, Vector3 to)>();
         foreach (var h in hexes)
@@ -355,7 +352,7 @@ public class NavigationHexManager : MonoBehaviour
         var game = Burst2Flame.Game.Instance;
         var groups = GlobalSettingsManager.instance.globalSettings.GetPossibleEnemyGroups(game.CurrentRoomTerrainType, game.CurrentRoomTimeOfDay, game.CurrentActiveGameLevel);
         var info = game.Characters.FirstOrDefault(c => c && !c.ExcludeFromBattlePool && groups.Contains(c.EnemyGroup));
-        if (info && node.IsEmpty) NetworkingManager.Instance.NetworkManager.Root.AllCharacters.Add(Character.Spawn(info, node));
+        if (info && node.IsEmpty) Character.Spawn(info, node);
     }
 
     /// <summary>The options of the next circle: count different node types drawn with the random.</summary>
