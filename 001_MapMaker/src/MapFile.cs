@@ -83,7 +83,7 @@ public class MapFile
         for (var q = -radius; radius > 0 && q <= radius; q++)
             for (var r = Math.Max(-radius, -q - radius); r <= Math.Min(radius, -q + radius); r++)
                 layout[(q, r)] = new HexEntry { q = q, r = r };
-        foreach (var h in hexes ?? [])
+        foreach (var h in hexes)
         {
             if (h.remove) layout.Remove((h.q, h.r));
             else layout[(h.q, h.r)] = h;
@@ -99,9 +99,6 @@ public class MapFile
     {
         hexes = Layout().Values.ToArray();
         radius = 0;
-        props ??= [];
-        party ??= [];
-        enemies ??= [];
     }
 
     /// <summary>
