@@ -51,8 +51,8 @@ namespace Burst2Flame
 }
 
 public enum EnemyGroup { Bandits = 0, Beasts = 1, Undead = 2, Goblins = 3, Spiders = 4 }
-public enum EnemyType { Melee = 0, Ranged = 1, Caster = 2 }
-public enum TimeOfDay { Day = 0, Night = 1 }
+public enum EnemyType { Melee = 0, Ranged = 1 }
+public enum TimeOfDay { Day = 0 }
 public enum CharacterType { Player = 0, Enemy = 1 }
 
 public class EnemyMod { }
