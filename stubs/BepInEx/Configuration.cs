@@ -30,7 +30,7 @@ namespace BepInEx.Configuration
 
     public class ConfigDescription
     {
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
         {
             Description = description ?? "";
             AcceptableValues = acceptableValues;
