@@ -261,7 +261,7 @@ public class TerrainManager : MonoBehaviour
         roomInfo.IsHidden = false;
         var hexes = roomInfo.Hexes.Where(h => h).ToList();
         PortalManager.Grid.AddCells(hexes);
-        var drop = WorldMapGenerator.instance ? WorldMapGenerator.instance.fallDropY : 40f;
+        var drop = WorldMapGenerator.instance.fallDropY;
         var parts = new List<(Transform t, Vector3 to)>();
         foreach (var h in hexes)
         {
@@ -275,7 +275,7 @@ public class TerrainManager : MonoBehaviour
     private static IEnumerator Rise(List<(Transform t, Vector3 to)> parts)
     {
         var w = WorldMapGenerator.instance;
-        float speed = w ? w.riseSpeed : 4f, snap = w ? w.riseSnapDistance : 0.01f;
+        float speed = w.riseSpeed, snap = w.riseSnapDistance;
         for (bool moving = true; moving;)
         {
             yield return null;
@@ -306,7 +306,7 @@ public class TerrainManager : MonoBehaviour
 
     private static IEnumerator Fall(List<HexCell> hexes)
     {
-        var drop = WorldMapGenerator.instance ? WorldMapGenerator.instance.fallDropY : 40f;
+        var drop = WorldMapGenerator.instance.fallDropY;
         var start = hexes.ToDictionary(h => h, h => h.transform.position.y);
         for (float speed = 0f, fallen = 0f; fallen < drop;)
         {
