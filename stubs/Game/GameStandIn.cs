@@ -270,7 +270,6 @@ public static class GameStandIn
         {
             var layout = quest ? Quest.GetUnusedRoomByTerrain(terrain, k) : null;
             var room = Child(island.gameObject, layout ? layout.name + "(Clone)" : $"Room {k}", true).AddComponent<RoomInfo>();
-            room.Index = k;
             room.IsHidden = k > 0;
             int cq = k * (2 * radius + 1);
             for (int q = -radius; q <= radius; q++)

@@ -130,8 +130,6 @@ public class HexCellManager : MonoBehaviour
     private HexGrid hexGrid = new HexGrid(1f);
     private HexContainer<HexCell> cells = new HexContainer<HexCell>();
     public List<HexCell> FastCells = new List<HexCell>();
-    /// <summary>Where the camera may go, as SetCameraBounds last worked it out.</summary>
-    public Bounds CameraBounds;
 
     private void Awake() { instance = this; }
 
@@ -157,14 +155,8 @@ public class HexCellManager : MonoBehaviour
         FastCells.Remove(c);
     }
 
-    public void SetCameraBounds()
-    {
-        var live = FastCells.Where(c => c).ToList();
-        if (live.Count == 0) return;
-        var b = new Bounds(live[0].transform.position, Vector3.zero);
-        foreach (var c in live) b.Encapsulate(c.transform.position);
-        CameraBounds = b;
-    }
+    /// <summary>This stand-in's camera keeps to no bounds: there is nothing to work out.</summary>
+    public void SetCameraBounds() { }
 
     /// <summary>The registered hex whose ground the point stands over.</summary>
     public HexCell GetHexCellFromPos(Vector3 pos) => cells[Calculator.HexFromPosition(pos - transform.position)];
@@ -206,11 +198,9 @@ public class Island : MonoBehaviour
 /// <summary>One room of an island: hidden below until the party's choice at a navigation circle raises it.</summary>
 public class RoomInfo : MonoBehaviour
 {
-    public int Index;
     public bool IsHidden, Removed;
     public HexCell connectionHex;
     public HexCell MainEventNode;
-    public MapNodeSystem.NodeType NodeType;
     public List<HexCell> Hexes = new List<HexCell>();
     public List<HexCell> EventNodes = new List<HexCell>();
     public List<HexCell> MinorEventNodes = new List<HexCell>();
@@ -333,7 +323,7 @@ public class PartyEvent { }
 /// <summary>The navigation circles between rooms.</summary>
 public class NavigationHexManager : MonoBehaviour
 {
-    /// <summary>The party chose a circle: the next room of the island rises, with its node type (a fight's with its enemy).</summary>
+    /// <summary>The party chose a circle: the next room of the island rises (a fight's with its enemy).</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ActivateNavigationHex(MapNodeSystem.NodeType nodeType, string forcedEventGuidString)
     {
@@ -342,7 +332,6 @@ public class NavigationHexManager : MonoBehaviour
         int index = gen.NextObsRoom.RoomIndex;
         if (index < 0 || index >= rooms.Count) return;
         var room = rooms[index];
-        room.NodeType = nodeType;
         TerrainManager.instance.ShowHiddenRoom(room);
         gen.NextObsRoom = new ObservableRoom { RoomIndex = index + 1 };
         // A fight's room has its enemy standing on the main event node.
