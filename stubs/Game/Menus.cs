@@ -25,7 +25,6 @@ public class MainMenu : MonoBehaviour
     public object CurrentQuestSaveFile;
     /// <summary>The first page: its "Buttons" child holds the menu's buttons.</summary>
     public GameObject mainControls;
-    public bool NormalMode;
 
     private void Awake() { Instance = this; }
 
@@ -35,7 +34,8 @@ public class MainMenu : MonoBehaviour
         if (GUIManager.instance) GUIManager.instance.CurrentGuiState = GUIState.MainMenu;
     }
 
-    public void ChooseNormalMode() => NormalMode = true;
+    /// <summary>This stand-in's game has one mode: nothing to choose.</summary>
+    public void ChooseNormalMode() { }
 
     /// <summary>Leaves the first page: a saved game goes to town, a new one to the character screen.</summary>
     public void StartSinglePlayer(bool fromSave)

@@ -104,7 +104,7 @@ namespace UnityEngine
 
     public sealed class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh { get; set; }
+        public Mesh sharedMesh { get; }
         internal override Mesh LocalMesh => sharedMesh;
     }
 
@@ -128,7 +128,7 @@ namespace UnityEngine
     public sealed class LODGroup : Component
     {
         private LOD[] _lods = new LOD[0];
-        public bool enabled { get; set; } = true;
+        public bool enabled { get; } = true;
         public int lodCount => _lods.Length;
         public LOD[] GetLODs() => (LOD[])_lods.Clone();
     }
@@ -136,7 +136,7 @@ namespace UnityEngine
     public sealed class Mesh : Object
     {
         public Bounds bounds { get; set; }
-        public Vector2[] uv { get; set; } = new Vector2[0];
+        public Vector2[] uv { get; } = new Vector2[0];
         public int subMeshCount => 1;
         public bool isReadable => true;
         /// <summary>Holds no vertices: the count of the uv list.</summary>
