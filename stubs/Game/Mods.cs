@@ -203,31 +203,28 @@ namespace ModsMenu
 
         public SectionBuilder AddSubheader(string text)
         {
-            Row("Options Subheader", text);
-            Rows.Add("## " + text);
+            Row("Options Subheader", text, "## " + text);
             return this;
         }
 
         public SectionBuilder AddLabel(string text)
         {
-            Row("Options Label", text);
-            Rows.Add(text);
+            Row("Options Label", text, text);
             return this;
         }
 
         public SectionBuilder AddButton(string text, Action onClick)
         {
-            Row("Options Button (" + text + ")", text).AddComponent<Button>().onClick.AddListener(() => onClick());
-            Rows.Add("[" + text + "]");
+            Row("Options Button (" + text + ")", text, "[" + text + "]").AddComponent<Button>().onClick.AddListener(() => onClick());
             return this;
         }
 
         public SectionBuilder AddToggle(string label, Func<bool> get, Action<bool> set)
         {
-            var toggle = Row("Options Checkbox (" + label + ")", label).AddComponent<Toggle>();
-            toggle.SetIsOnWithoutNotify(get());
-            toggle.onValueChanged.AddListener(on => set(on));
-            Rows.Add((get() ? "[x] " : "[ ] ") + label);
+            var on = get();
+            var toggle = Row("Options Checkbox (" + label + ")", label, (on ? "[x] " : "[ ] ") + label).AddComponent<Toggle>();
+            toggle.SetIsOnWithoutNotify(on);
+            toggle.onValueChanged.AddListener(value => set(value));
             return this;
         }
 
@@ -236,8 +233,10 @@ namespace ModsMenu
 
         private Transform RowNamed(string name) => Card.transform.Cast<Transform>().FirstOrDefault(t => t.name == name);
 
-        private GameObject Row(string name, string text)
+        // A row: a child of Card holding its text, listed in Rows as shown.
+        private GameObject Row(string name, string text, string shown)
         {
+            Rows.Add(shown);
             var row = new GameObject(name);
             row.transform.SetParent(Card.transform, false);
             var label = new GameObject("Text");
