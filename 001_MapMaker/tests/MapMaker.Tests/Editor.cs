@@ -42,14 +42,25 @@ namespace MapMaker.Tests
             .GetField("MouseState", BindingFlags.NonPublic | BindingFlags.Static);
 
         /// <summary>Raises Mouse{kind} ("Down", "Move", "Up") on the control at a client point.</summary>
-        public void Mouse(Control c, string kind, Point p, MouseButtons b = MouseButtons.Left) => Ui(() =>
+        public void Mouse(Control c, string kind, Point p, MouseButtons b = MouseButtons.Left)
         {
-            Cursor.Position = c.PointToScreen(p);
+            // The X server answers a pointer move with crossing and motion events of its own;
+            // they are let in first, so that none of them lands between a press and its release.
+            if (Ui(() => { var at = c.PointToScreen(p); bool moved = Cursor.Position != at; Cursor.Position = at; return moved; }))
+            {
+                Thread.Sleep(50);
+                Ui(() => Application.DoEvents());
+            }
+            Ui(() => Raise(c, kind, p, b));
+        }
+
+        void Raise(Control c, string kind, Point p, MouseButtons b)
+        {
             mouseState.SetValue(null, kind == "Up" ? MouseButtons.None : b);
             typeof(Control).GetMethod("OnMouse" + kind, BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(c, new object[] { new MouseEventArgs(b, 1, p.X, p.Y, 0) });
             mouseState.SetValue(null, MouseButtons.None);
-        });
+        }
 
         /// <summary>Point, press, move through the points, release: a drag from the first to the last.</summary>
         public void Drag(Control c, MouseButtons b, params Point[] ps)
