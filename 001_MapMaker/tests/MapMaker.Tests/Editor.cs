@@ -31,8 +31,7 @@ namespace MapMaker.Tests
             Main = Program.sysSystem.frmMapMainInstance;
             // No window manager places the windows here: the chip window goes beside the map.
             Ui(() => { Main.Location = Point.Empty; Chips.Location = new Point(Main.Right, 0); });
-            Thread.Sleep(500);
-            Ui(() => Application.DoEvents());
+            Settle(500);
         }
 
         public void Ui(Action a) => Main.Invoke(a);
@@ -47,11 +46,15 @@ namespace MapMaker.Tests
             // The X server answers a pointer move with crossing and motion events of its own;
             // they are let in first, so that none of them lands between a press and its release.
             if (Ui(() => { var at = c.PointToScreen(p); bool moved = Cursor.Position != at; Cursor.Position = at; return moved; }))
-            {
-                Thread.Sleep(50);
-                Ui(() => Application.DoEvents());
-            }
+                Settle(50);
             Ui(() => Raise(c, kind, p, b));
+        }
+
+        /// <summary>Waits, then lets the window handle what has come in meanwhile.</summary>
+        void Settle(int ms)
+        {
+            Thread.Sleep(ms);
+            Ui(() => Application.DoEvents());
         }
 
         void Raise(Control c, string kind, Point p, MouseButtons b)
@@ -90,8 +93,7 @@ namespace MapMaker.Tests
         /// <summary>The colour shown on the display at a client point of the control.</summary>
         public Color Screen(Control c, Point p)
         {
-            System.Threading.Thread.Sleep(1000);
-            Ui(() => Application.DoEvents());
+            Settle(1000);
             using (var bmp = new Bitmap(1, 1))
             {
                 using (var g = Graphics.FromImage(bmp)) g.CopyFromScreen(Ui(() => c.PointToScreen(p)), Point.Empty, new Size(1, 1));
