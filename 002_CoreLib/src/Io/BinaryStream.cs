@@ -29,11 +29,6 @@ namespace CoreLib.Io
             return reader.ReadInt32();
         }
 
-        public new void Write(IStreamable item)
-        {
-            item.Write(this);
-        }
-
         public override void Dispose(bool disposing)
         {
             if (reader == null)

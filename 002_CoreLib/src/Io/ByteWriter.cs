@@ -198,10 +198,13 @@ namespace CoreLib.Io
 		[DebuggerHidden]
 		public void Write(IStreamable data)
 		{
+			data.Write((BinaryStream) this);
 		}
 		
 		public void Write<T>(IEnumerable<T> items) where T : IStreamable
 		{
+			foreach (T item in items)
+				Write(item);
 		}
 		
 		[DebuggerHidden]

@@ -264,12 +264,10 @@ namespace CoreLib.Io
 						break;
 
 					case ParseMode.TwigParse:
-						if (cur == '}')
+						if (cur == '}' || Char.IsWhiteSpace(cur))
 						{
-							mode = ParseMode.Normal;
-						}
-						else if (Char.IsWhiteSpace(cur))
-						{
+							if (cur == '}')
+								mode = ParseMode.Normal;
 							if (sb.Length != 0)
 							{
 								twig.values.Add(sb.ToString());

@@ -40,9 +40,12 @@ namespace CoreLib.Localization
             {
                 if (buffer >= length)
                 {
-                    // At end of input only completed fields are kept; text after the last '^'
-                    // is dropped.
-                    if (currentStrings.Count != 0) defs.Add(currentStrings.ToArray());
+                    // At end of input the text after the last '^' is the last line's last field.
+                    if (currentStrings.Count != 0 || sb.Length != 0)
+                    {
+                        currentStrings.Add(sb.ToString());
+                        defs.Add(currentStrings.ToArray());
+                    }
                     
                     return;
                 }

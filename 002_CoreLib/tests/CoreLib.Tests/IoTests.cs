@@ -63,18 +63,19 @@ namespace CoreLib.Tests
             {
                 stream.WriteInt32(-5);
                 stream.Write(new Item());
+                stream.Write(new[] { new Item(), new Item() });
                 stream.WriteByte(7);
                 stream.WriteByte();
                 stream.WriteBytes(new byte[] { 8, 9 });
-                Assert.Equal(10, stream.Position);
+                Assert.Equal(14, stream.Position);
             }
-            Assert.Equal(new byte[] { 0xFB, 0xFF, 0xFF, 0xFF, 2, 1, 7, 0, 8, 9 }, System.IO.File.ReadAllBytes(path));
+            Assert.Equal(new byte[] { 0xFB, 0xFF, 0xFF, 0xFF, 2, 1, 2, 1, 2, 1, 7, 0, 8, 9 }, System.IO.File.ReadAllBytes(path));
             using (var stream = new BinaryStream(path, FileMode.Open))
             {
                 Assert.Equal(-5, stream.ReadInt32());
                 Assert.Equal(4, stream.Position);
             }
-            Assert.Equal(10, new FileInfo(path).Length);
+            Assert.Equal(14, new FileInfo(path).Length);
         }
 
         [Fact]
@@ -174,7 +175,7 @@ namespace CoreLib.Tests
         [Fact]
         public void TreeParser_ParsesLooksUpAndSavesAFileThatReadsBackTheSame()
         {
-            string path = TempFile("# settings\r\nsize = 12\r\nname = \"Two words\"\r\nlist = { a b c }\r\nempty = { }\r\nsub = {\r\n\tkey = value\r\n\tdeeper = { x = 1 }\r\n}\r\n");
+            string path = TempFile("# settings\r\nsize = 12\r\nname = \"Two words\"\r\nlist = { a b c }\r\ntight = { d e}\r\nafter = \"f g\"\r\nempty = { }\r\nsub = {\r\n\tkey = value\r\n\tdeeper = { x = 1 }\r\n}\r\n");
             var tree = new TreeParser(path);
             Assert.Equal(Path.GetFileNameWithoutExtension(path), tree.Name);
             Action<Branch> check = t =>
@@ -183,6 +184,8 @@ namespace CoreLib.Tests
                 Assert.Equal("Two words", t.GetLeafValue("name"));
                 Assert.Equal("? missing", t.GetLeafValue("missing"));
                 Assert.Equal(new List<string> { "a", "b", "c" }, t.GetTwigValues("list"));
+                Assert.Equal(new List<string> { "d", "e" }, t.GetTwigValues("tight"));
+                Assert.Equal("f g", t.GetLeafValue("after"));
                 Assert.Empty(t.GetTwigValues("empty"));
                 Assert.Equal("value", t.GetBranch("sub").GetLeafValue("key"));
                 Assert.Equal("1", t.GetBranch("sub").GetBranch("deeper").GetLeafValue("x"));
@@ -219,6 +222,7 @@ namespace CoreLib.Tests
             Assert.Equal(text, OnOtherThread(() => new RawLanguageFile(path).GetSaveString()));
             string saved = TempFile(new RawLanguageFile(path).GetSaveString());
             Assert.Equal(text, new RawLanguageFile(saved).GetSaveString());
+            Assert.Equal("A^a\r\nB^b\r\n", new RawLanguageFile(TempFile("A^a\r\nB^b")).GetSaveString());
         }
 
         [Fact]
