@@ -147,6 +147,8 @@ public static class MapEditor
 		var why = CannotEdit();
 		if (why != null) throw new InvalidOperationException(why);
 		var path = MapBuilder.PathOf(name);
+		// A new map is stored under its cleaned name, so it is looked up under that name too.
+		if (!System.IO.File.Exists(path)) path = MapBuilder.PathOf(SafeName(name));
 		MapFile file;
 		if (System.IO.File.Exists(path))
 			file = MapFile.Load(path);

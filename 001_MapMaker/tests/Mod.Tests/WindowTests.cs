@@ -96,6 +96,15 @@ public class WindowTests : IDisposable
     }
 
     [Fact]
+    public void ANewMapUnderASavedMapsNameAndASpaceOpensTheSavedMapSoSavingKeepsIt()
+    {
+        Player.Start("island:FreewindForest", ("arena", Player.Map(hexes: "{ \"q\": 1, \"r\": 0, \"type\": \"Impassable\" }", more: "\"author\": \"Ann\"")));
+        Player.Do("type:New map=arena ", "click:Create", "click:Save");
+        var map = Player.Saved("arena");
+        Assert.Equal(("Arena", "Ann", "Impassable"), (map.name, map.author, map.hexes.Single(h => (h.q, h.r) == (1, 0)).type));
+    }
+
+    [Fact]
     public void StatusLinesSayWhyEditingOrFightingIsBlocked()
     {
         Player.Start(null, ("arena", Player.Map()));
