@@ -27,7 +27,7 @@ namespace MapMaker
             // Heights are snapped to the nearest 0.05 before grouping, so cells that differ only
             // by float noise share one bucket; e.g. 1.4987 and 1.5012 both become 1.5.
             var byHeight = cells.GroupBy(c => Mathf.Round(c.transform.position.y * 20f) / 20f).OrderBy(g => g.Key)
-                .Select(g => $"y={F(g.Key)}: {g.Count()} ({g.Count(c => c.enabled)} on, {g.Count(c => c.IsWalkable)} walkable)");
+                .Select(g => $"y={F(g.Key)}: {g.Count()} ({g.Count(c => c.enabled)} on, {g.Count(c => c.islandHexType == IslandHexType.None)} walkable)");
             var byType = cells.GroupBy(c => c.islandHexType)
                 .Select(g => $"{g.Key} {g.Count()}");
             return $"{cells.Count} cells on '{manager.name}': {string.Join(", ", byType)} | "

@@ -76,7 +76,7 @@ public enum TerrainType { FreewindForest = 0, Grasslands = 1, Desert = 2, Swamp 
 
 public class HexCell : MonoBehaviour
 {
-    public IslandHexType islandHexType = IslandHexType.Plain;
+    public IslandHexType islandHexType = IslandHexType.None;
     public RoomInfo roomInfo;
     public List<HexCell> AttachedEventNodes = new List<HexCell>();
     public GameObject eventObj;
@@ -112,11 +112,11 @@ public class HexCell : MonoBehaviour
         }
     }
 
-    /// <summary>A plain hex becomes a walkable one; walls, water and unset hexes can't be walked.</summary>
+    /// <summary>A plain hex becomes a walkable one; an island's ordinary (None) hexes are walkable, walls and water aren't.</summary>
     public void ProcessWalkable()
     {
         if (islandHexType == IslandHexType.Plain) islandHexType = IslandHexType.WalkableHex;
-        walkable = islandHexType != IslandHexType.Impassable && islandHexType != IslandHexType.WaterHex && islandHexType != IslandHexType.None;
+        walkable = islandHexType != IslandHexType.Impassable && islandHexType != IslandHexType.WaterHex;
     }
 
     internal void ForgetNeighbors() => neighborsSet = false;

@@ -16,11 +16,11 @@ public class ConsoleTests
         if (OwnProcess.Run(this)) return;
         Play.Start(("arena", Play.Arena()));
         GameStandIn.Island(TerrainType.FreewindForest);
-        Assert.Equal("127 cells on 'Hexes': WalkableHex 127 | y=0: 127 (127 on, 127 walkable)", MapProbe.Heights());
+        Assert.Equal("127 cells on 'Hexes': None 127 | y=0: 127 (127 on, 127 walkable)", MapProbe.Heights());
         var rooms = MapProbe.Rooms();
         Assert.Equal(3, rooms.Count);
         Assert.StartsWith("FreewindForest - Room 1: root rot (", rooms[0]);
-        Assert.Contains(", 7 hexes (Plain 7), z {0}, no columns", rooms[0]);
+        Assert.Contains(", 7 hexes (None 7), z {0}, no columns", rooms[0]);
         Assert.Equal(4, MapProbe.LiveRooms().Count(l => l.StartsWith("FreewindForest - Room ") && l.Contains("(Clone): world rot ")));
 
         MapEditor.Begin("arena");

@@ -251,7 +251,7 @@ public class RoomTests
         MapRoom.Undo();
         Assert.False(MapBuilder.Ready);
         Assert.Same(main, room.MainEventNode);
-        Assert.Equal(IslandHexType.WalkableHex, main.islandHexType);
+        Assert.Equal(IslandHexType.None, main.islandHexType);
         for (var i = 0; i < lists.Length; i++) Assert.Equal(before[i], lists[i].ToHashSet());
     }
 }
