@@ -30,7 +30,8 @@ public static class ModHost
         "    point:TEXT                    the mouse over where a window shows TEXT (e.g. an object's name)\n" +
         "    wait:N                        N more frames\n" +
         "    town / island:TERRAIN         the party goes to town / onto a quest island\n" +
-        "    circle:TYPE                   the party picks a navigation circle (Combat, Rest, Event, Exploration)\n" +
+        "    circle:TYPE                   the party picks an option of the navigation circle shown (printed as\n" +
+        "                                  'circle: Combat, Rest, ...' when it shows)\n" +
         "    encounter                     the party meets the encounter of the last room shown\n" +
         "    endturn / won                 the heroes end their placement turn / the battle is won\n" +
         "    leave                         the rooms left behind fall\n" +
@@ -57,6 +58,7 @@ public static class ModHost
         Install(modDir);
         Start(modDir, mods.ToArray());
         var shown = Print("");
+        var offered = GameStandIn.Navigation.Offered;
         foreach (var input in inputs)
         {
             Console.WriteLine($"> {input}");
@@ -67,6 +69,8 @@ public static class ModHost
                 return 2;
             }
             shown = Print(shown);
+            if (GameStandIn.Navigation.Offered != offered && (offered = GameStandIn.Navigation.Offered).Count > 0)
+                Console.WriteLine("circle: " + string.Join(", ", offered));
         }
         return 0;
     }
@@ -181,7 +185,7 @@ public static class ModHost
             case "guest": AddGuest(_modDir); break;
             case "town": GameStandIn.EnterTown(); break;
             case "island": GameStandIn.Island(Enum.Parse<TerrainType>(arg == "" ? "FreewindForest" : arg, true)); break;
-            case "circle": GameStandIn.Navigation.ActivateNavigationHex(Enum.Parse<MapNodeSystem.NodeType>(arg, true), null); break;
+            case "circle": GameStandIn.Navigation.Pick(Enum.Parse<MapNodeSystem.NodeType>(arg, true)); break;
             case "encounter": GameStandIn.Encounter(TerrainManager.instance.GeneratedRooms.Last(r => !r.IsHidden && !r.Removed).MainEventNode); break;
             case "endturn": foreach (var hero in NetworkingManager.Instance.MyPartyCharacters) hero.PlayerMovement.EndTurn(); break;
             case "won": GameLogic.instance.EndBattle(); break;

@@ -20,8 +20,10 @@
 //   GameStandIn.Multiplayer(host, ownerId, name)  this copy as a multiplayer host or guest on the ModNet bus
 //   GameLogic.instance.EndBattle()     a battle won: back on the island (GameStandIn.PostBattle.SetActive
 //                                      shows or hides the result window first)
-//   GameStandIn.Navigation.ActivateNavigationHex(type, null)   the party picks a circle: the next room
-//                                      rises (a fight's room with its enemy on the main event node)
+//   GameStandIn.Navigation.Pick(type)  the party picks an option of the circle shown (Navigation.Offered,
+//                                      from GetNavNodes, shown on arrival on an island and after each pick):
+//                                      ActivateNavigationHex(type, null), the next room rises (a fight's room
+//                                      with its enemy on the main event node)
 //   TerrainManager.instance.RemoveRooms()   the rooms left behind fall and go
 //   GameStandIn.Quest.GetUnusedRoomByTerrain(terrain, i)   the quest draws a room layout
 //   ModsMenu.ModsMenuApi.Show(guid)    the Mods menu's card of a mod, as rows of buttons and toggles
@@ -319,6 +321,7 @@ public static class GameStandIn
         HexCellManager.instance = island.HexCellManager;
         TerrainManager.instance.GeneratedRooms = island.Rooms.ToList();
         WorldMapGenerator.instance.NextObsRoom = new ObservableRoom { RoomIndex = 1 };
+        Navigation.Offer();
         Game.Instance.CurrentRoomTerrainType = island.TerrainType;
         var start = island.Rooms[0];
         foreach (var hero in NetworkingManager.Instance.PartyCharacters.Where(c => c))

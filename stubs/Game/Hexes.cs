@@ -323,6 +323,39 @@ public class PartyEvent { }
 /// <summary>The navigation circles between rooms.</summary>
 public class NavigationHexManager : MonoBehaviour
 {
+    private readonly System.Random _random = new System.Random();
+    private MapNodeSystem.NodeType _last = MapNodeSystem.NodeType.Exploration;
+
+    /// <summary>The options of the circle shown now: none in town or after an island's last room.</summary>
+    public List<MapNodeSystem.NodeType> Offered { get; private set; } = new List<MapNodeSystem.NodeType>();
+
+    /// <summary>The circle to the next room shows, if a room is left: its options come from GetNavNodes.</summary>
+    internal void Offer()
+    {
+        PartyEvent forced = null;
+        Offered = WorldMapGenerator.instance.NextObsRoom.RoomIndex < TerrainManager.instance.GeneratedRooms.Count
+            ? GetNavNodes(_random, _last, 4, ref forced) : new List<MapNodeSystem.NodeType>();
+    }
+
+    /// <summary>
+    /// The party picks one of the circle's options: the room of its kind rises (a fight for Combat_*, an
+    /// event for NonCombat_SpecialEvent, a rest for NonCombat_General), then the next circle shows.
+    /// </summary>
+    public void Pick(MapNodeSystem.NodeType nodeType)
+    {
+        if (!Offered.Contains(nodeType))
+            throw new ArgumentException($"the circle offers {(Offered.Count > 0 ? string.Join(", ", Offered) : "nothing")}, not {nodeType}");
+        _last = nodeType;
+        ActivateNavigationHex(nodeType switch
+        {
+            MapNodeSystem.NodeType.Combat_Normal or MapNodeSystem.NodeType.Combat_Boss => MapNodeSystem.NodeType.Combat,
+            MapNodeSystem.NodeType.NonCombat_SpecialEvent => MapNodeSystem.NodeType.Event,
+            MapNodeSystem.NodeType.NonCombat_General => MapNodeSystem.NodeType.Rest,
+            _ => nodeType,
+        }, null);
+        Offer();
+    }
+
     /// <summary>The party chose a circle: the next room of the island rises (a fight's with its enemy).</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ActivateNavigationHex(MapNodeSystem.NodeType nodeType, string forcedEventGuidString)

@@ -175,19 +175,17 @@ public class RoomTests
     {
         if (OwnProcess.Run(this)) return;
         Play.Start(Arena);
-        GameStandIn.Island(TerrainType.FreewindForest);
         MapAdventure.Enabled.Value = false;
         Assert.Equal("trial of 'arena': Event, Shop, fight", MapAdventure.StartTrial("arena"));
+        GameStandIn.Island(TerrainType.FreewindForest, 5);
         var offered = new List<NodeType>();
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < 3; i++)
         {
-            var forced = new PartyEvent();
-            var circle = GameStandIn.Navigation.GetNavNodes(new System.Random(i), NodeType.Rest, 3, ref forced);
-            if (i < 3) { offered.Add(Assert.Single(circle)); Assert.Null(forced); }
-            else Assert.Equal(3, circle.Count);                     // the trial's circles are over
+            offered.Add(Assert.Single(GameStandIn.Navigation.Offered));
+            GameStandIn.Navigation.Pick(offered[i]);
         }
         Assert.Equal([NodeType.NonCombat_SpecialEvent, NodeType.NonCombat_General, NodeType.Combat_Normal], offered);
-        GameStandIn.Navigation.ActivateNavigationHex(NodeType.Event, null);
+        Assert.Equal(4, GameStandIn.Navigation.Offered.Count);    // the trial's circles are over
         Assert.Contains("MapMaker: trial map 'Arena' takes the next Event room.", Play.Log);
         Assert.True(MapRoom.Placed);
         Assert.Throws<System.IO.FileNotFoundException>(() => MapAdventure.StartTrial("nothing"));
