@@ -10,7 +10,9 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using BepInEx;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace MapMaker.Host;
 
@@ -22,7 +24,7 @@ public static class ModHost
         "                  (default: the host's own folder); the settings go to DIR/config\n" +
         "  input, in order, each followed by a few frames:\n" +
         "    F8, Delete, ctrl+z, shift+r   a key (a KeyCode name), with ctrl / shift held\n" +
-        "    click:LABEL                   the button or toggle with that text\n" +
+        "    click:LABEL                   the button or toggle with that text (a shown menu button too)\n" +
         "    type:LABEL=TEXT               TEXT typed into the text field after the label LABEL\n" +
         "    hover:Q,R                     the mouse over the built map's hex Q,R\n" +
         "    mouse:0 / mouse:1             a left / right click where the mouse is\n" +
@@ -37,8 +39,10 @@ public static class ModHost
         "    leave                         the rooms left behind fall\n" +
         "    modsmenu / modsmenu:LABEL     the Mods menu's Map Maker card / its button or toggle with that text, then\n" +
         "                                  the card again (needs --with com.belretec.modsmenu)\n" +
-        "    call:TYPE.METHOD[:A,B]        a public static call of the mod, as from the game's console\n" +
-        "                                  (call:MapMaker.MapProbe.Heights, call:MapMaker.MapAdventure.Odds:FreewindForest)\n" +
+        "    set:SECTION.KEY=VALUE         a setting changed while the game runs (set:General.Enabled=false)\n" +
+        "    call:TYPE.METHOD[:A,B]        a public static call of the mod, as from the game's console; a prop\n" +
+        "                                  argument is the index of a prop of the map being edited\n" +
+        "                                  (call:MapMaker.MapProbe.Heights, call:MapMaker.MapEditor.Move:0,1,-1)\n" +
         "    guest                         another player's game joins on the same island over ModNet (a second\n" +
         "                                  copy of the game and the mod, from DIR/guest; its log lines start 'guest')\n" +
         "  --with GUID     another mod loaded beside it (com.belretec.modnet, com.belretec.modsmenu)";
@@ -57,6 +61,7 @@ public static class ModHost
         }
         Install(modDir);
         Start(modDir, mods.ToArray());
+        Console.WriteLine("main menu: " + string.Join("  ", Buttons().Select(b => $"[{b.text}]")));
         var shown = Print("");
         var offered = GameStandIn.Navigation.Offered;
         foreach (var input in inputs)
@@ -95,7 +100,7 @@ public static class ModHost
         _modDir = modDir;
         foreach (var guid in mods) GameStandIn.AddMod(guid, guid, "1.0.0");
         Paths.ConfigPath = Path.Combine(modDir, "config");
-        var plugins = new List<BaseUnityPlugin>();
+        var plugins = _plugins = new List<BaseUnityPlugin>();
         foreach (var dll in Directory.GetFiles(modDir, "*.dll").OrderBy(f => f))
         {
             Type[] types;
@@ -107,6 +112,33 @@ public static class ModHost
         }
         StandIn.Frames(2);
         return plugins;
+    }
+
+    /// <summary>The uGUI buttons shown, in the order they stand, with their text.</summary>
+    private static List<(Button button, string text)> Buttons() =>
+        UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null)
+            .SelectMany(g => g.GetComponentsInChildren<Button>())
+            .Select(b => (b, b.GetComponentInChildren<TextMeshProUGUI>()?.text)).ToList();
+
+    /// <summary>A setting changed while the game runs, as a configuration manager changes it.</summary>
+    private static void Set(string setting)
+    {
+        var (dot, eq) = (setting.IndexOf('.'), setting.IndexOf('='));
+        if (dot < 0 || eq < dot) throw new FormatException($"'set:{setting}': set:SECTION.KEY=VALUE");
+        var entry = _plugins.Select(p => p.Config[setting[..dot], setting[(dot + 1)..eq]]).FirstOrDefault(e => e != null)
+            ?? throw new ArgumentException($"'set:{setting}': no setting {setting[..eq]}");
+        entry.SetSerializedValue(setting[(eq + 1)..]);
+    }
+
+    /// <summary>A prop argument of a call: the prop of that index in the map being edited.</summary>
+    private static object Prop(Assembly mod, string index)
+    {
+        var file = mod.GetType("MapMaker.MapEditor").GetProperty("File").GetValue(null);
+        var props = (Array)file?.GetType().GetField("props").GetValue(file);
+        var i = int.Parse(index, CultureInfo.InvariantCulture);
+        if (props == null || i < 0 || i >= props.Length)
+            throw new ArgumentException($"no prop {index} in a map being edited ({props?.Length ?? 0} props)");
+        return props.GetValue(i);
     }
 
     /// <summary>
@@ -123,6 +155,7 @@ public static class ModHost
     /// <summary>The guest's game, stepped after each frame of this one.</summary>
     private static MethodInfo _guestFrame;
     private static string _modDir;
+    private static List<BaseUnityPlugin> _plugins = [];
     private static readonly string[] GuestCopies = ["UnityEngine", "Assembly-CSharp", "BepInEx", "MapMakerMod", "ModHost"];
 
     private sealed class GuestContext(string dir) : AssemblyLoadContext("guest")
@@ -167,7 +200,11 @@ public static class ModHost
         var (kind, arg) = input.IndexOf(':') is var at and > 0 ? (input[..at], input[(at + 1)..]) : (input, "");
         switch (kind.ToLowerInvariant())
         {
-            case "click": StandIn.ClickControl(arg); break;
+            case "click":
+                var button = Buttons().FirstOrDefault(b => b.text == arg).button;
+                if (button) button.onClick.Invoke();
+                else StandIn.ClickControl(arg);
+                break;
             case "type":
                 var eq = arg.IndexOf('=');
                 if (eq < 0) throw new FormatException($"'{input}': type:LABEL=TEXT");
@@ -191,6 +228,7 @@ public static class ModHost
             case "won": GameLogic.instance.EndBattle(); break;
             case "leave": TerrainManager.instance.RemoveRooms(); break;
             case "modsmenu": Card(arg); break;
+            case "set": Set(arg); break;
             case "call": Call(arg); break;
             default: Keys(input); break;
         }
@@ -256,6 +294,7 @@ public static class ModHost
         var given = parts.Length > 1 ? parts[1].Split(',') : [];
         var args = method.GetParameters().Select((p, i) => i >= given.Length ? Type.Missing
             : p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, given[i], true)
+            : p.ParameterType.Name == "PropEntry" ? Prop(mod, given[i])
             : Convert.ChangeType(given[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
         object result;
         try { result = method.Invoke(null, BindingFlags.OptionalParamBinding, null, args, CultureInfo.InvariantCulture); }

@@ -135,6 +135,12 @@ namespace BepInEx.Configuration
         }
 
         public string ConfigFilePath { get; }
+
+        /// <summary>The entry bound under that section and key, or null when none is.</summary>
+        public ConfigEntryBase this[string section, string key]
+        {
+            get { lock (_entries) return _entries.TryGetValue(new ConfigDefinition(section, key), out var e) ? e : null; }
+        }
         /// <summary>Whether binding a new key or changing a value writes the file at once.</summary>
         public bool SaveOnConfigSet { get; set; } = true;
 
