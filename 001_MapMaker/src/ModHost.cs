@@ -259,6 +259,7 @@ public static class ModHost
         var p = qr.Split(',').Select(s => int.Parse(s, CultureInfo.InvariantCulture)).ToArray();
         var builder = Load("MapMakerMod.dll")
             .GetType("MapMaker.MapBuilder", true);
+        if (!(bool)builder.GetProperty("Ready").GetValue(null)) throw new ArgumentException($"'hover:{qr}': no map is built");
         var hex = builder.GetMethod("HexAt").Invoke(null, [p[0], p[1]]);
         var height = hex?.GetType().GetField("height").GetValue(hex) as float? ?? 0f;
         var world = (Vector3)builder.GetMethod("WorldOf").Invoke(null, [p[0], p[1], height]);
