@@ -141,6 +141,7 @@ namespace BepInEx.Configuration
         {
             get { lock (_entries) return _entries.TryGetValue(new ConfigDefinition(section, key), out var e) ? e : null; }
         }
+
         /// <summary>Whether binding a new key or changing a value writes the file at once.</summary>
         public bool SaveOnConfigSet { get; set; } = true;
 
