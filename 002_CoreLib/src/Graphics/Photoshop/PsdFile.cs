@@ -90,8 +90,8 @@ namespace CoreLib.Graphics.Photoshop
             // big-endian.
             stream.Position = 12;
             NumChannels = stream.ReadInt16BigEndian();
-            ImageWidth = stream.ReadInt32BigEndian();
             ImageHeight = stream.ReadInt32BigEndian();
+            ImageWidth = stream.ReadInt32BigEndian();
             Depth = stream.ReadInt16BigEndian();
             ColorMode = (ColorMode)stream.ReadInt16BigEndian();
             
