@@ -22,10 +22,8 @@ namespace CoreLib.Graphics.Photoshop
         public override int MeasureLength()
         {
             Length = 0;
-            foreach (string name in Names) Length += name.Length;
-            // Rounds up to even, so the pad check on write never sees an odd Length after
-            // measuring.
-            if (Length % 2 == 1) Length += 1;
+            // A length byte plus the chars per name; an odd total gets its pad byte on write.
+            foreach (string name in Names) Length += 1 + name.Length;
             return Length;
         }
         public override void WriteDataInternal(BinaryStream stream)
