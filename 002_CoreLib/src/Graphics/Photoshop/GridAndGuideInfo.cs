@@ -14,7 +14,7 @@ namespace CoreLib.Graphics.Photoshop
 			: base(stream)
 		{
 			// Skips four bytes before the grid cycles; the writer emits the value 1 in that slot,
-			// so the two stay twelve header bytes long.
+			// so the two stay sixteen header bytes long.
 			stream.Position += 4;
 			GridCycleHoriz = stream.ReadInt32BigEndian();
 			GridCycleVert = stream.ReadInt32BigEndian();
@@ -31,6 +31,8 @@ namespace CoreLib.Graphics.Photoshop
 			{
 				guides.Add(new Guide(stream.ReadInt32BigEndian(), stream.ReadByte() == 1));
 			}
+			// Skips the pad byte after an odd-length block (an odd guide count).
+			if (Length % 2 == 1) stream.Position += 1;
 		}
 
 		/// <summary>
@@ -39,9 +41,9 @@ namespace CoreLib.Graphics.Photoshop
 		/// </summary>
 		public override int MeasureLength()
 		{
-			// Twelve header bytes plus five per guide (four-byte location, one flag byte); three
-			// guides measure 27.
-			return 12 + (guides != null ? 5 * guides.Count : 0);
+			// Sixteen header bytes plus five per guide (four-byte location, one flag byte); three
+			// guides measure 31.
+			return Length = 16 + (guides != null ? 5 * guides.Count : 0);
 		}
 
 		public override void WriteDataInternal(BinaryStream stream)
@@ -61,6 +63,7 @@ namespace CoreLib.Graphics.Photoshop
 			}
 			else
 				stream.WriteInt32BigEndian(0);
+			if (Length % 2 == 1) stream.WriteByte();
 		}
 
 		public override short Id
