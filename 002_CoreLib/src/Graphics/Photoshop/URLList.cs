@@ -38,8 +38,8 @@ namespace CoreLib.Graphics.Photoshop
 
         public URLList(ByteReader stream) : base(stream)
         {
-            // The count is read with ReadInt32 here but written with WriteInt32BigEndian.
-            int count = stream.ReadInt32();
+            // The count is big-endian, as WriteInt32BigEndian writes it.
+            int count = stream.ReadInt32BigEndian();
             URLs = new List<URLEntry>();
             for (int i = 0; i < count; i++) URLs.Add(new URLEntry(stream));
         }
