@@ -16,7 +16,7 @@ namespace CoreLib.Graphics.Photoshop
 
         public override int MeasureLength()
         {
-            return Length = Document.ToString().Length;
+            return Length = Document.OuterXml.Length;
         }
 
         public XMLInfo(ByteReader stream) : base(stream)
