@@ -38,7 +38,7 @@ namespace CoreLib.Graphics.Photoshop
             //loop through from _stream.Position -> _stream.Position + 4 + Length - 1;
 
             // Move along to the length of the record (skip the uselsess PS parameters).
-            int endPos = stream.Position + Length + 1;
+            int endPos = stream.Position + Length + Length % 2;
             // Steps past fixed leading bytes before the first record. The loop then relies on each
             // record being id, 16-bit big-endian length, text, and two trailing bytes.
             stream.Position += 9;
@@ -116,9 +116,9 @@ namespace CoreLib.Graphics.Photoshop
                         break;
                 }
 
-                // Dictionary.Add throws on a repeated id, including a second unknown id mapped to
-                // 0.
-                data.Add(value, text);
+                // A repeated id, such as a second keyword or a second unknown id mapped to 0, is
+                // joined to the text already stored.
+                data[value] = data.ContainsKey(value) ? data[value] + "; " + text : text;
 
                 stream.Position += 2;
             }
