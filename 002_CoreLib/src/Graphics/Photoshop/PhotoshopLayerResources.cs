@@ -38,8 +38,7 @@ namespace CoreLib.Graphics.Photoshop
 
         public static LayerResource MakeResource(ByteReader stream)
         {
-            // An unrecognised key returns null without consuming the block body, so the stream is
-            // left just after the key.
+            // An unrecognised key skips its block body by the big-endian length and returns null.
             string resourceKey = stream.ReadPascalString(4);
 
             switch (resourceKey)
@@ -47,6 +46,8 @@ namespace CoreLib.Graphics.Photoshop
                 case Patterns.ResourceKey:
                     return new Patterns(stream);
                 default:
+                    int length = stream.ReadInt32BigEndian();
+                    stream.Position += length;
                     return null;
             }
         }
