@@ -38,9 +38,9 @@ namespace CoreLib.Graphics.Photoshop
                 this.Right = stream.ReadInt32BigEndian();
                 this.DefaultColor = stream.ReadByte();
                 this.Flags = (LayerMaskFlags)stream.ReadByte();
-                // Skips two bytes after the flags, so 20 bytes are consumed after the length: 4
-                // rectangle values of 4 bytes each, plus 2 bytes, plus 2 skipped.
-                stream.Position += 2;
+                // Skips the rest of the record after the 18 bytes read (2 pad bytes in a 20-byte
+                // record; the real user mask and parameters in a longer one).
+                stream.Position += size - 18;
             }
         }
 
