@@ -42,6 +42,8 @@ namespace CoreLib.Graphics.Photoshop
             stream.WriteString(ReaderName);
             // FileVersion is written last, matching the order in which it is read.
             stream.WriteInt32BigEndian(FileVersion);
+            // Pad byte after the odd-length block, as the reader skips it.
+            if (Length % 2 == 1) stream.WriteByte();
         }
 
 
