@@ -20,10 +20,10 @@ namespace CoreLib.Interop.Win32
     public partial struct ABCFLOAT
     {
         /// <summary>
-        /// Fields are double (8 bytes), so the layout is 24 bytes in total.
+        /// Fields are float (4 bytes), so the layout is 12 bytes in total.
         /// </summary>
-        public double abcfA;
-        public double abcfB;
-        public double abcfC;
+        public float abcfA;
+        public float abcfB;
+        public float abcfC;
     }
 }
