@@ -8,8 +8,8 @@ namespace CoreLib.Interop.Win32
 	public struct FONTSIGNATURE
 	{
 		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
-		public int fsUsb;
+		public int[] fsUsb;
 		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
-		public int fsCsb;
+		public int[] fsCsb;
 	}
 }
