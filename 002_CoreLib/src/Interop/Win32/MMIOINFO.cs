@@ -8,10 +8,10 @@ namespace CoreLib.Interop.Win32
     {
         public int dwFlags;
         public int fccIOProc;
-        public int pIOProc;
+        public IntPtr pIOProc;
         public int wErrorRet;
         /// <summary>
-        /// htask and hmmio are pointer-sized; the int fields stay 32-bit on every platform.
+        /// pIOProc, htask and hmmio are pointer-sized; the int fields stay 32-bit on every platform.
         /// </summary>
         public IntPtr htask;
         public int cchBuffer;
@@ -24,7 +24,7 @@ namespace CoreLib.Interop.Win32
         public string pchEndWrite;
         public int lBufOffset;
         public int lDiskOffset;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)] public int adwInfo;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)] public int[] adwInfo;
         public int dwReserved1;
         public int dwReserved2;
         public IntPtr hmmio;
