@@ -11,6 +11,6 @@ namespace CoreLib.Interop.Win32
         public short wMid;
         public short wPid;
         public int vDriverVersion;
-        public string szPname;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)] public string szPname;
     }
 }
