@@ -50,8 +50,10 @@ namespace MapUtility
             }
             catch (FileNotFoundException)
             {
-                // Leave defaults
-                return;
+                // Without the file every gradient takes Plain's stops, white at 0 to black at 64.
+                scaleLines = new string[156];
+                for (int line = 2; line < scaleLines.Length; line += 6)
+                    new[] { "255;255;255;0", "192;192;192;21", "128;128;128;42", "0;0;0;64" }.CopyTo(scaleLines, line);
             }
             int i;
             string line1, line2, line3, line4;

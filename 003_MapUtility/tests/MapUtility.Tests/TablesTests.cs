@@ -57,6 +57,14 @@ namespace MapUtility.Tests
             Assert.Equal(new RgbData(255, 255, 255), scales.Plain[0]);
             Assert.Equal(new RgbData(0, 0, 0), scales.Plain[64]);
             Assert.Equal("Water", scales.Water.ToString());
+
+            // Without colorscales.csv every gradient runs white to black, as Plain does.
+            File.Delete(Path.Combine(Global.RootPath, "colorscales.csv"));
+            scales = new Colorscales();
+            Assert.Equal(new RgbData(255, 255, 255), scales.Water[0]);
+            Assert.Equal(new RgbData(0, 0, 0), scales.Black[64]);
+            Assert.Equal(scales.Plain[30], scales.BorderOutline[30]);
+            Assert.Equal("Border outline", scales.BorderOutline.ToString());
         }
     }
 }
