@@ -25,7 +25,7 @@ namespace MapUtility
 
 			int length = tiles.Length;
 			// Reads exactly one Int32 per cell in tiles; a shorter file ends in an exception.
-			using (var binary = new BinaryReader(new FileStream("map\\index.tbl", FileMode.Open)))
+			using (var binary = new BinaryReader(new FileStream("map\\index.tbl", FileMode.Open, FileAccess.Read)))
 			{
 				for (int x = 0; x < length; x++)
 				{

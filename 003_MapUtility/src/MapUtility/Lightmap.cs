@@ -78,7 +78,7 @@ namespace MapUtility
             }
             Blocks = new MapBlock[NumBlocks];
 
-            using (var br = new System.IO.BinaryReader(new System.IO.FileStream(path, System.IO.FileMode.Open)))
+            using (var br = new System.IO.BinaryReader(new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read)))
             {
                 int[] offsets;
                 int offsetBytes;

@@ -26,7 +26,10 @@ namespace MapUtility.Tests
         {
             Isolated.Run(MapFiles.Write(offsetWidth, newIds, false), () =>
             {
-                var lm = Open(LightmapOptions.LightMap1);
+                Lightmap lm;
+                // Loads while another reader shares the file for reading only, as a read-only file allows.
+                using (File.OpenRead(Path.Combine(Settings.GamePath, "map", "lightmap1.tbl")))
+                    lm = Open(LightmapOptions.LightMap1);
                 Assert.Equal(8, lm.Width);
                 Assert.Equal(8, lm.Height);
 
