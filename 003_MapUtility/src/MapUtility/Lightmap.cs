@@ -430,13 +430,25 @@ namespace MapUtility
 
             return ret;
         }
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Converts image data to a BitmapSource
         /// </summary>
         /// <returns>A converted BitmapSource</returns>
         public static BitmapSource Convert<T>(ImageData<T> value) where T : struct, IColorData
         {
-            return Imaging.CreateBitmapSourceFromHBitmap(value.InternalBitmap.Data.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            IntPtr hBitmap = value.InternalBitmap.Data.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                // The BitmapSource holds its own copy; the GDI bitmap is freed at once.
+                DeleteObject(hBitmap);
+            }
         }
 
         /// <summary>

@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows;
-using System.Windows.Interop;
-using System.Windows.Media.Imaging;
 using CoreLib.Graphics;
 using CoreLib.Io;
 using MapUtility;
@@ -405,7 +403,7 @@ namespace MapViewer
                     }
                 }
 
-                gridViewer.Source = Imaging.CreateBitmapSourceFromHBitmap(gridBmp.InternalBitmap.Data.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                gridViewer.Source = Lightmap.Convert(gridBmp);
             }
         }
 
