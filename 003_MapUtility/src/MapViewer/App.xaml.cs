@@ -167,7 +167,7 @@ namespace MapViewer
 
 		/// <summary>
 		/// All arguments are handled in order, and several switches may each run. Shutdown is
-		/// called only after the loop finishes.
+		/// called after the loop finishes, or when the run stops before it.
 		/// </summary>
 		private void StartupWork(string[] args)
 		{
@@ -185,11 +185,11 @@ namespace MapViewer
 				string location = Settings.GamePath + @"\map\lightmap1.tbl";
 				if (!File.Exists(location))
 				{
-					Console.WriteLine("Lightmap1.tbl was not found. Check that GamePath in settings.txt is correct.");
-					Console.WriteLine("Press any key to continue...");
+					// No console is attached yet, so the message goes to a message box.
+					MessageBox.Show("Lightmap1.tbl was not found. Check that GamePath in settings.txt is correct.", "MapViewer v" + AssemblyEx.GetVersion());
 					Global.Log.WriteLine("MapViewer is exiting because lightmap1.tbl was not found.");
 					Global.Log.WriteLine("Searched path was {0}", location);
-					Console.ReadKey();
+					Shutdown();
 					return;
 				}
 
@@ -202,6 +202,7 @@ namespace MapViewer
 					MessageBoxResult result = MessageBox.Show("You have multiple command prompts open. Because the programmer is so stupid, he does not know how to find out which called this. This means that you will not get status information. Do you want to continue (yes) or quit and close some command prompts (no)?", "MapViewer v" + AssemblyEx.GetVersion(), MessageBoxButton.YesNo);
 					if (result == MessageBoxResult.No)
 					{
+						Shutdown();
 						return;
 					}
 				}
