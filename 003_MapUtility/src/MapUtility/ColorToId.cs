@@ -101,9 +101,9 @@ namespace MapUtility
             {
                 pieces = line.Split(';');
 
-                // A short line stops loading entirely, so later lines are ignored.
+                // A short line is skipped; later lines still load.
                 if(pieces.Length < 4)
-                    return;
+                    continue;
 
                 Id = ushort.Parse(pieces[0]);
                 R = byte.Parse(pieces[1]);

@@ -36,7 +36,7 @@ namespace MapUtility
             {
                 string[] parts = line.Split(';');
                 if (parts.Length < 4)
-                    return;
+                    continue;
                 // Ids are used as list indexes, so an id of 4000 or above throws.
                 ushort id = ushort.Parse(parts[0]);
                 byte r = byte.Parse(parts[1]);
