@@ -80,6 +80,8 @@ namespace MapUtility
         [DebuggerHidden]
         public override bool Equals(object obj)
         {
+            if (obj == null)
+                return false;
             try
             {
                 return Equals((PixelOwnership)obj);
@@ -118,8 +120,9 @@ namespace MapUtility
         [DebuggerHidden]
         public override int GetHashCode()
         {
-            // Any data or otherOwner bits that Equals ignores still go into the hash, so
-            // non-border values that compare equal can hash differently if those bytes differ.
+            // Non-border values hash only the owner, as Equals compares only the owner for them.
+            if (!IsBorder)
+                return ownerId.GetHashCode();
             return ownerId.GetHashCode() ^ data.GetHashCode() ^ otherOwner.GetHashCode();
         }
 
