@@ -35,6 +35,8 @@ namespace MapUtility
             // Pure green is the transparency key in the tile sheet.
             tilesBitmap.MakeTransparent(Color.FromArgb(0, 255, 0));
             tilesPic = ImageData<ArgbData>.ToData(tilesBitmap);
+            // ToData copies the pixels, so the bitmap (and its hold on tiles.bmp) can go.
+            tilesBitmap.Dispose();
             using (BinaryStream bs = new BinaryStream(Global.RootPath + "\\index.tbl", System.IO.FileMode.Open))
             {
                 // index.tbl is read column by column (x outer), one Int32 per block. A value of 0
