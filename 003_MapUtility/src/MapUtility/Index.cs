@@ -21,7 +21,7 @@ namespace MapUtility
 			rivers = new BitmapImage(new Uri("map/tiles.bmp", UriKind.RelativeOrAbsolute));
 			// Tile count per row and column in the tiles image, used to find a tile number's
 			// source square.
-			TilesSize = new Size(rivers.Width / 32, rivers.Height / 32);
+			TilesSize = new Size(rivers.PixelWidth / 32.0, rivers.PixelHeight / 32.0);
 
 			int length = tiles.Length;
 			// Reads exactly one Int32 per cell in tiles; a shorter file ends in an exception.
