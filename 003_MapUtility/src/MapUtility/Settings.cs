@@ -306,9 +306,8 @@ namespace MapUtility
                     Console.WriteLine("(Victoria 1.0-?, VR 1.0-1.1: 2864)");
                     Console.WriteLine("(CK 1.0-?, CKDV 1.0-?: 1004");
 
-                    // The typed number is accepted even if zero or negative, unlike the stored
-                    // value check above.
-                    if(int.TryParse(Console.ReadLine(), out maxNumber))
+                    // As with the stored value, zero or below is no valid answer.
+                    if(int.TryParse(Console.ReadLine(), out maxNumber) && maxNumber > 0)
                         break;
 
                     Console.WriteLine("Invalid number, try again!");
