@@ -39,8 +39,8 @@ namespace MapMaker
         /// <summary>The next trial room as the only option of the next circle, or null when no trial room is left.</summary>
         internal static List<MapNodeType> TrialCircle()
         {
-            // Trial is never cleared here. When the queue runs out, circles go back to the game's
-            // options, but Pick still hands every room to the trial map.
+            // When the queue runs out, circles go back to the game's options; Pick clears Trial
+            // once it has handed out the last trial room.
             if (string.IsNullOrEmpty(Trial) || TrialRooms.Count == 0) return null;
             var first = TrialRooms.Dequeue();
             Plugin.ModLog.LogInfo("MapMaker: trial: the next circle offers only " + first + " (" + TrialRooms.Count + " trial rooms after it).");
@@ -80,6 +80,7 @@ namespace MapMaker
                     return trial;
                 }
                 catch (Exception e) { Plugin.ModLog.LogWarning("MapMaker: trial map '" + Trial + "' can't be read (" + e.Message + "); the room stays as the game made it."); return null; }
+                finally { if (TrialRooms.Count == 0) Trial = null; }
             }
             var candidates = Candidates(terrain);
             if (candidates.Count == 0)

@@ -177,6 +177,8 @@ public class RoomTests
         Play.Start(Arena);
         MapAdventure.Enabled.Value = false;
         Assert.Equal("trial of 'arena': Event, Shop, fight", MapAdventure.StartTrial("arena"));
+        Assert.Throws<System.IO.FileNotFoundException>(() => MapAdventure.StartTrial("nothing"));
+        Assert.Equal("arena", MapAdventure.Trial);
         GameStandIn.Island(TerrainType.FreewindForest, 5);
         var offered = new List<NodeType>();
         for (var i = 0; i < 3; i++)
@@ -188,8 +190,9 @@ public class RoomTests
         Assert.Equal(4, GameStandIn.Navigation.Offered.Count);    // the trial's circles are over
         Assert.Contains("MapMaker: trial map 'Arena' takes the next Event room.", Play.Log);
         Assert.True(MapRoom.Placed);
-        Assert.Throws<System.IO.FileNotFoundException>(() => MapAdventure.StartTrial("nothing"));
-        Assert.Equal("arena", MapAdventure.Trial);
+        // The trial is over: the next room stays as the game made it (adventure maps are off).
+        GameStandIn.Navigation.Pick(NodeType.Rest);
+        Assert.Equal(3, Play.Log.Count(l => l.StartsWith("MapMaker: trial map 'Arena' takes")));
     }
 
     [Fact]
