@@ -294,6 +294,7 @@ public static class MapBuilder
     /// </summary>
     internal static GameObject Detach()
     {
+        Drop();
         var decor = _decor;
         // The decor survives. Hex cells are left untouched and still registered with the grid, and
         // the caller takes ownership of them.
@@ -640,6 +641,7 @@ public static class MapBuilder
         else
         {
             _carried.transform.SetPositionAndRotation(at, turn * prop.Source.transform.rotation);
+            _carried.transform.localScale = prop.Source.transform.lossyScale * scale;
         }
         return true;
     }

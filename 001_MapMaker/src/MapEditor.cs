@@ -782,6 +782,7 @@ public static class MapEditor
 				File.props = File.props.Where(p => p.q != q || p.r != r).ToArray();
 				File.party = File.party.Where(s => s.q != q || s.r != r).ToArray();
 				File.enemies = File.enemies.Where(s => s.q != q || s.r != r).ToArray();
+				if (File.mainEvent?.q == q && File.mainEvent?.r == r) File.mainEvent = null;
 				DropSide(q, r);
 				MapBuilder.RemoveHex(q, r);
 				RefreshMarkers();
