@@ -266,6 +266,7 @@ namespace MapMaker
 
                 // マップ描画レイヤーを、マップ全体レイヤーに代入
                 GrowWholeLayer(frmForm.mapWholeMap.lyrLayers[j], intFieldSize, frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(1));
+                GrowWholeLayer(frmForm.mapWholeMap.lyrWork, intFieldSize, frmForm.mapMap.sizSize.Height);
                 for (int x = 0; x < intFieldSize; x++)
                 {
                     for (int y = 0; y < frmForm.mapMap.sizSize.Height; y++)
@@ -333,6 +334,7 @@ namespace MapMaker
 
                 // マップ描画レイヤーを、マップ全体レイヤーに代入
                 GrowWholeLayer(frmForm.mapWholeMap.lyrLayers[j], frmForm.mapWholeMap.lyrLayers[j].celCells.GetLength(0), intFieldSize);
+                GrowWholeLayer(frmForm.mapWholeMap.lyrWork, frmForm.mapMap.sizSize.Width, intFieldSize);
                 for (int x = 0; x < frmForm.mapMap.sizSize.Width; x++)
                 {
                     for (int y = 0; y < intFieldSize; y++)
@@ -360,13 +362,14 @@ namespace MapMaker
 
         #region private static void GrowWholeLayer(Layer i_lyrWhole, int i_intWidth, int i_intHeight)
         /// <summary>
-        /// A whole-map layer smaller than the new field (columns or rows were deleted) is grown to
-        /// it first; its cells keep their places and the new ones are empty.
+        /// A whole-map layer smaller than the new field (columns or rows were deleted, or the work
+        /// layer after rows or columns were inserted) is grown to it first, never shrunk; its cells
+        /// keep their places and the new ones are empty.
         /// </summary>
         private static void GrowWholeLayer(Layer i_lyrWhole, int i_intWidth, int i_intHeight)
         {
             if (i_intWidth <= i_lyrWhole.celCells.GetLength(0) & i_intHeight <= i_lyrWhole.celCells.GetLength(1)) return;
-            Layer lyrGrown = new Layer(new Size(i_intWidth, i_intHeight));
+            Layer lyrGrown = new Layer(new Size(Math.Max(i_intWidth, i_lyrWhole.celCells.GetLength(0)), Math.Max(i_intHeight, i_lyrWhole.celCells.GetLength(1))));
             for (int x = 0; x < i_lyrWhole.celCells.GetLength(0); x++)
                 for (int y = 0; y < i_lyrWhole.celCells.GetLength(1); y++) lyrGrown.celCells[x, y] = i_lyrWhole.celCells[x, y];
             i_lyrWhole.celCells = lyrGrown.celCells;

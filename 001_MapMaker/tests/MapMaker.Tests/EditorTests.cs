@@ -413,6 +413,18 @@ namespace MapMaker.Tests
                 ed.Drag(pic, MouseButtons.Left, ed.View(50, 15 * 32 - 3), ed.View(50, 580));
                 Assert.Equal(new Size(18, 18), ed.Main.mapMap.sizSize);
                 Assert.Equal(new[] { new Point(4, 4) }, Positions(ed.Main.lyrActive, 2, 2));
+
+                // After columns, or rows, are inserted past the map's first 25.
+                ed.Select(0, 0, 9, 0);
+                ed.Menu("列を挿入ToolStripMenuItem");
+                ed.Drag(pic, MouseButtons.Left, ed.View(50, 18 * 32 - 3), ed.View(50, 600));
+                Assert.Equal(new Size(28, 19), ed.Main.mapMap.sizSize);
+                ed.Select(0, 0, 9, 0);
+                ed.Menu("列を削除ToolStripMenuItem");
+                ed.Select(0, 0, 0, 9);
+                ed.Menu("行を挿入ToolStripMenuItem");
+                DragRightEdge(ed, 600);
+                Assert.Equal(new Size(19, 29), ed.Main.mapMap.sizSize);
             }
         }
     }
