@@ -431,12 +431,12 @@ namespace MapMaker
         public void Paste()
         {
             // Paste stamps the chip area once at the selection's top-left corner, whatever the
-            // selection size. It is not clipped to the map edge.
+            // selection size. Cells past the map's right or bottom edge are dropped.
             Size rzSizeTile = ((MyTabPage)frmForm.frmMapChipsInstance.tbcTabs.SelectedTab).pnlChild.picChild.rcARedZone.sizSizeTile;
             MyPictureBox picSelectedTab = ((MyTabPage)frmForm.frmMapChipsInstance.tbcTabs.SelectedTab).pnlChild.picChild;
-            for (int k = 0; k < rzSizeTile.Width; k++)
+            for (int k = 0; k < rzSizeTile.Width & rcASelectedArea.poiLUTile.X + k < frmForm.mapMap.sizSize.Width; k++)
             {
-                for (int l = 0; l < rzSizeTile.Height; l++)
+                for (int l = 0; l < rzSizeTile.Height & rcASelectedArea.poiLUTile.Y + l < frmForm.mapMap.sizSize.Height; l++)
                 {
                     // 隊列貼り付けの場合
                     if (picSelectedTab.GetType() == typeof(CopyPictureBox))

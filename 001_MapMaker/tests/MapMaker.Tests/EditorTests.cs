@@ -191,6 +191,12 @@ namespace MapMaker.Tests
                 ed.Menu("切取り最前タイルToolStripMenuItem");
                 Assert.Empty(Positions(ed.Main.lyrActive, 10, 10));
                 Assert.Equal(new[] { new Point(2, 1) }, Positions(((CopyPictureBox)ed.Palette).lyrLayer, 1, 1));
+
+                // Pasted at the right edge, the copy's cells past it are dropped.
+                ed.ScrollRight();
+                ed.Select(24, 2, 24, 2);
+                ed.Menu("貼付けToolStripMenuItem");
+                Assert.Equal(new[] { new Point(5, 5) }, Positions(ed.Main.lyrActive, 24, 2));
             }
         }
 
