@@ -325,6 +325,8 @@ namespace MapMaker
             frmForm.mapMap.sizSize = new Size(frmForm.mapMap.sizSize.Width, frmForm.mapMap.sizSize.Height - rcASelectedArea.sizSizeTile.Height);
             frmForm.mapWholeMap.sizSize = new Size(frmForm.mapWholeMap.sizSize.Width, frmForm.mapWholeMap.sizSize.Height - rcASelectedArea.sizSizeTile.Height);
             frmForm.picMapMain.Size = new Size(frmForm.mapMap.sizSize.Width * Program.sysSystem.intChipWidth, frmForm.mapMap.sizSize.Height * Program.sysSystem.intChipWidth);
+            // The smaller picture may pull the view's scroll back; the form's copy follows it.
+            frmForm.poiPnlScroll = new Point(-frmForm.pnlMapMain.AutoScrollPosition.X, -frmForm.pnlMapMain.AutoScrollPosition.Y);
             frmForm.mapMap.lyrWork = new Layer(frmForm.mapMap.sizSize);
             frmForm.lyrActive = frmForm.mapMap.lyrLayers[frmForm.getClbLayersIndexFromKey(frmForm.clbLayers.CheckedItems.Cast<KeyValuePair>().Max().Key)];
             frmForm.DrawMap();
@@ -367,6 +369,8 @@ namespace MapMaker
             frmForm.mapMap.sizSize = new Size(frmForm.mapMap.sizSize.Width - rcASelectedArea.sizSizeTile.Width, frmForm.mapMap.sizSize.Height);
             frmForm.mapWholeMap.sizSize = new Size(frmForm.mapWholeMap.sizSize.Width - rcASelectedArea.sizSizeTile.Width, frmForm.mapWholeMap.sizSize.Height);
             frmForm.picMapMain.Size = new Size(frmForm.mapMap.sizSize.Width * Program.sysSystem.intChipWidth, frmForm.mapMap.sizSize.Height * Program.sysSystem.intChipWidth);
+            // The smaller picture may pull the view's scroll back; the form's copy follows it.
+            frmForm.poiPnlScroll = new Point(-frmForm.pnlMapMain.AutoScrollPosition.X, -frmForm.pnlMapMain.AutoScrollPosition.Y);
             frmForm.mapMap.lyrWork = new Layer(frmForm.mapMap.sizSize);
             frmForm.lyrActive = frmForm.mapMap.lyrLayers[frmForm.getClbLayersIndexFromKey(frmForm.clbLayers.CheckedItems.Cast<KeyValuePair>().Max().Key)];
             frmForm.DrawMap();

@@ -588,12 +588,13 @@ namespace MapMaker
             if ((Control.MouseButtons & MouseButtons.Left) == MouseButtons.Left)
             {
                 // The cursor is converted to client coordinates before the scroll offset is added,
-                // the reverse of the draw path's order. There is no range check here, unlike the
-                // mouse-move variant.
+                // the reverse of the draw path's order. A cell outside the field is skipped, as in
+                // the mouse-move variant.
                 draDrawArea = new DeleteArea(PnlScrollOffset(this.PointToClient(Cursor.Position)), this);
 
                 //画像を1つでも持っているタイルについては、保持フラグを立てた画像を被せる
-                if (lyrActive.celCells[draDrawArea.poiLUTile.X, draDrawArea.poiLUTile.Y].tilTiles.Count != 0)
+                if (0 <= draDrawArea.poiLUTile.X & draDrawArea.poiLUTile.X < mapMap.sizSize.Width & 0 <= draDrawArea.poiLUTile.Y & draDrawArea.poiLUTile.Y < mapMap.sizSize.Height
+                    && lyrActive.celCells[draDrawArea.poiLUTile.X, draDrawArea.poiLUTile.Y].tilTiles.Count != 0)
                 {
                     List<Tile> lstTile = lyrActive.celCells[draDrawArea.poiLUTile.X, draDrawArea.poiLUTile.Y].tilTiles;
                     // Only the topmost tile of the cell is marked. Marking is reversible until
@@ -627,7 +628,8 @@ namespace MapMaker
                 draDrawArea = new DeleteArea(PnlScrollOffset(this.PointToClient(Cursor.Position)), this);
 
                 //画像を1つでも持っているタイルについては、保持フラグを立てた画像を被せる
-                if (lyrActive.celCells[draDrawArea.poiLUTile.X, draDrawArea.poiLUTile.Y].tilTiles.Count != 0)
+                if (0 <= draDrawArea.poiLUTile.X & draDrawArea.poiLUTile.X < mapMap.sizSize.Width & 0 <= draDrawArea.poiLUTile.Y & draDrawArea.poiLUTile.Y < mapMap.sizSize.Height
+                    && lyrActive.celCells[draDrawArea.poiLUTile.X, draDrawArea.poiLUTile.Y].tilTiles.Count != 0)
                 {
                     List<Tile> lstTile = lyrActive.celCells[draDrawArea.poiLUTile.X, draDrawArea.poiLUTile.Y].tilTiles;
 

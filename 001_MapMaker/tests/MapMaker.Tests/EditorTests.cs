@@ -70,6 +70,16 @@ namespace MapMaker.Tests
                 ed.Drag(pic, MouseButtons.Left, Editor.Cell(3, 3), Editor.Cell(4, 3));
                 Assert.Equal(new[] { new Point(1, 0) }, Positions(ed.Main.lyrActive, 3, 3));
                 Assert.Empty(Positions(ed.Main.lyrActive, 4, 3));
+
+                // Columns deleted while the view is scrolled right: the last column is erased.
+                ed.Tool("tsbDraw");
+                ed.ScrollRight();
+                ed.Drag(pic, MouseButtons.Left, Editor.Cell(24, 3));
+                ed.Select(8, 0, 11, 0);
+                ed.Menu("列を削除ToolStripMenuItem");
+                ed.Tool("tsbDelete");
+                ed.Drag(pic, MouseButtons.Left, Editor.Cell(20, 3));
+                Assert.Empty(Positions(ed.Main.lyrActive, 20, 3));
             }
         }
 
@@ -91,6 +101,16 @@ namespace MapMaker.Tests
                 ed.Drag(pic, MouseButtons.Left, Editor.Cell(3, 3));
                 Assert.Empty(Positions(ed.Main.lyrActive, 3, 3));
                 Assert.Equal(1, Count(ed.Main.lyrActive));
+
+                // Rows deleted while the view is scrolled down: the last row is erased.
+                ed.Tool("tsbDraw");
+                for (int i = 0; i < 5; i++) ed.Wheel(-120);
+                ed.Drag(pic, MouseButtons.Left, Editor.Cell(3, 24));
+                ed.Select(0, 8, 0, 11);
+                ed.Menu("行を削除ToolStripMenuItem");
+                ed.Tool("tsbDeleteAllTiles");
+                ed.Drag(pic, MouseButtons.Left, Editor.Cell(3, 20));
+                Assert.Empty(Positions(ed.Main.lyrActive, 3, 20));
             }
         }
     
