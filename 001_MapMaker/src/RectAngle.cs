@@ -150,7 +150,8 @@ namespace MapMaker
         }
         /// <summary>
         /// Tests corners of each rectangle inside the other, in both directions, to cover one
-        /// rectangle enclosing the other.
+        /// rectangle enclosing the other; then the edges, for equal rectangles and for two that
+        /// cross without holding a corner. Adjacent tiles, touching at an edge, do not overlap.
         /// </summary>
         public bool Overlap(RectAngle i_rcARectAngle)
         {
@@ -160,7 +161,8 @@ namespace MapMaker
             else if(i_rcARectAngle.InPointEX(poiLUEdgeCrd) | i_rcARectAngle.InPointEX(poiRBEdgeCrd) |
                 i_rcARectAngle.InPointEX(new Point(poiLUEdgeCrd.X, poiRBEdgeCrd.Y)) |
                 i_rcARectAngle.InPointEX(new Point(poiRBEdgeCrd.X, poiLUEdgeCrd.Y))) return true;
-            else return false;
+            else return poiLUEdgeCrd.X < i_rcARectAngle.poiRBEdgeCrd.X & i_rcARectAngle.poiLUEdgeCrd.X < poiRBEdgeCrd.X &
+                poiLUEdgeCrd.Y < i_rcARectAngle.poiRBEdgeCrd.Y & i_rcARectAngle.poiLUEdgeCrd.Y < poiRBEdgeCrd.Y;
         }
         /// <summary>
         /// Inclusive test, so a rectangle sharing edges with this one, or equal to it, counts as

@@ -24,6 +24,10 @@ namespace MapMaker.Tests
             Assert.True(r.InPoint(new Point(128, 96)));
             Assert.False(r.InPoint(new Point(129, 50)));
             Assert.False(r.InPointStandard(new Point(101, 50)));
+            // Equal or crossing rectangles overlap; ones touching at an edge do not.
+            Assert.True(r.Overlap(new RectAngle(new Point(100, 70), new Point(40, 5))));
+            Assert.True(r.Overlap(new RectAngle(new Point(0, 40), new Point(200, 40))));
+            Assert.False(r.Overlap(new RectAngle(new Point(128, 0), new Point(200, 90))));
         }
 
         [Fact]
