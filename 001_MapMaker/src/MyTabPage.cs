@@ -36,8 +36,9 @@ namespace MapMaker
             Padding = new Padding(3);
             Size = new Size(612, 422);
             TabIndex = 0;
-            // This overrides the title passed to base, so every sheet tab shows the same label.
-            Text = "Page0";
+            // The new page's index is one past the highest so far (which starts at -1), so the
+            // sheet tabs are titled Page0, Page1, ...
+            Text = "Page" + (i_intMaxTabPageIndex + 1);
             UseVisualStyleBackColor = true;
             ResumeLayout(false);
 

@@ -129,8 +129,8 @@ namespace MapMaker
 
         private void frmMapChips_DragEnter(object sender, DragEventArgs e)
         {
-            // Every drag is accepted as a copy, and the data format is not checked here.
-            e.Effect = DragDropEffects.Copy;
+            // Only dropped files are accepted, as a copy; other data is refused, so no drop follows.
+            e.Effect = e.Data.GetDataPresent(DataFormats.FileDrop) ? DragDropEffects.Copy : DragDropEffects.None;
         }
 
         private void tbcTabs_SelectedIndexChanged(object sender, EventArgs e)

@@ -384,13 +384,17 @@ namespace MapMaker.Tests
             string sheet = Editor.MakeSheet();
             using (var ed = new Editor())
             {
+                // Dragged text is refused; a dropped file is taken.
+                var text = new DragEventArgs(new DataObject(DataFormats.Text, "a map"), 0, 700, 20, DragDropEffects.All, DragDropEffects.None);
                 ed.Ui(() =>
                 {
                     var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { sheet }), 0, 700, 20, DragDropEffects.All, DragDropEffects.None);
-                    foreach (var e in new[] { "OnDragEnter", "OnDragDrop" })
-                        typeof(Control).GetMethod(e, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ed.Chips, new object[] { drop });
+                    foreach (var (e, args) in new[] { ("OnDragEnter", text), ("OnDragEnter", drop), ("OnDragDrop", drop) })
+                        typeof(Control).GetMethod(e, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ed.Chips, new object[] { args });
                 });
+                Assert.Equal(DragDropEffects.None, text.Effect);
                 Assert.Equal(2, ed.Ui(() => ed.Chips.tbcTabs.TabCount));
+                Assert.Equal(new[] { "Page0", "Page1" }, ed.Ui(() => ed.Chips.tbcTabs.TabPages.Cast<TabPage>().Select(t => t.Text).ToArray()));
                 Assert.Equal(1, ed.Ui(() => ed.Chips.tbcTabs.SelectedIndex));
                 Assert.Equal(sheet, ed.Palette.mciImg.strPath);
                 Assert.Equal(Editor.ChipColor(3, 2), ed.Screen(ed.Palette, Editor.Cell(3, 2)));
