@@ -49,14 +49,17 @@ namespace MapMaker
         {
             var mapImage = new Bitmap(filePath);
 
-            for (byte i = 0; i < mapImage.Width; i++)
+            // Only the part of the picture that the map holds is read.
+            for (byte i = 0; i < mapImage.Width && i < map.GetLength(0); i++)
             {
-                for (byte j = 0; j < mapImage.Height; j++)
+                for (byte j = 0; j < mapImage.Height && j < map.GetLength(1); j++)
                 {
                     // The map is indexed [x, y], so the first index is the pixel column.
                     map[i, j] = (byte)GetObstacleType(mapImage.GetPixel(i, j));
                 } // End inner for
             } // End outer for
+
+            mapImage.Dispose();
         }
 
         // Write the num map to a map file

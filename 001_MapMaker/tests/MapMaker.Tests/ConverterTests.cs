@@ -23,16 +23,31 @@ namespace MapMaker.Tests
                 bmp.SetPixel(7, 99, colours[3]);
                 bmp.Save(Path.Combine(dir, "map.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
             }
-            string cwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = dir;
-            try { Assembly.Load("Converter").GetType("MapMaker.Program").GetMethod("Main").Invoke(null, new object[] { new string[0] }); }
-            finally { Environment.CurrentDirectory = cwd; }
+            string[] Convert()
+            {
+                string cwd = Environment.CurrentDirectory;
+                Environment.CurrentDirectory = dir;
+                try { Assembly.Load("Converter").GetType("MapMaker.Program").GetMethod("Main").Invoke(null, new object[] { new string[0] }); }
+                finally { Environment.CurrentDirectory = cwd; }
+                return File.ReadAllText(Path.Combine(dir, "map.map")).Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+            }
 
-            string[] lines = File.ReadAllText(Path.Combine(dir, "map.map")).Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+            string[] lines = Convert();
             Assert.Equal(100, lines.Length);
             Assert.Equal("0;1;2;3;4;" + string.Concat(Enumerable.Repeat("4;", 95)), lines[0]);
             Assert.Equal(string.Concat(Enumerable.Repeat("4;", 7)) + "3;" + string.Concat(Enumerable.Repeat("4;", 92)), lines[99]);
             Assert.All(lines.Skip(1).Take(98), l => Assert.Equal(string.Concat(Enumerable.Repeat("4;", 100)), l));
+
+            // A picture wider than the map is read as far as the map goes.
+            using (var bmp = new Bitmap(120, 90, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+            {
+                using (var g = Graphics.FromImage(bmp)) g.Clear(Color.White);
+                bmp.SetPixel(99, 89, colours[2]);
+                bmp.Save(Path.Combine(dir, "map.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
+            }
+            lines = Convert();
+            Assert.Equal(100, lines.Length);
+            Assert.Equal(string.Concat(Enumerable.Repeat("4;", 99)) + "2;", lines[89]);
         }
     }
 }
