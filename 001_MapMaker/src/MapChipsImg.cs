@@ -51,6 +51,7 @@ namespace MapMaker
 
             //リソースを解放
             g.Dispose();
+            ia.Dispose();
 
             return canvas;
         }

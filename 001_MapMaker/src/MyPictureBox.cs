@@ -98,9 +98,12 @@ namespace MapMaker
             // Sets the final frame, then refreshes the main form's Graphics and sheet image so it
             // draws from this tab's sheet.
             this.rcARedZone = new RectAngle(poiMouseDown, this.pnlParent.PnlScrollOffset(Cursor.Position), Program.sysSystem.frmMapMainInstance.frmMapChipsInstance.tbcTabs.SelectedTab, false);
+            // The main form's old Graphics and sheet image are released as they are replaced.
+            Program.sysSystem.frmMapMainInstance.graMapMain.Dispose();
             Program.sysSystem.frmMapMainInstance.graMapMain = Program.sysSystem.frmMapMainInstance.picMapMain.CreateGraphics();
 
             //MapMainで使うPictureImageにもマップチップの変更を適用させる
+            Program.sysSystem.frmMapMainInstance.imgMapChips.Dispose();
             Program.sysSystem.frmMapMainInstance.imgMapChips = Image.FromFile(this.mciImg.strPath);
 
             Program.sysSystem.frmMapMainInstance.frmMapChipsInstance.frmMapChip_Paint(null, null);

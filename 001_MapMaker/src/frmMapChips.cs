@@ -49,9 +49,13 @@ namespace MapMaker
                 {
                     var sizSelectedSize = ((MyTabPage)tbcTabs.SelectedTab).pnlChild.picChild.rcARedZone;
                     // A copy tab gets a new blank bitmap on every paint, sized from the red zone,
-                    // which wipes the old frame before the tiles are redrawn.
+                    // which wipes the old frame before the tiles are redrawn. The old bitmap and
+                    // its Graphics are released.
+                    Image imgOld = currentPicBox.imgMapChips;
                     currentPicBox.imgMapChips = new Bitmap(sizSelectedSize.sizSize.Width, sizSelectedSize.sizSize.Height);
                     currentPicBox.Image = currentPicBox.imgMapChips;
+                    imgOld?.Dispose();
+                    currentPicBox.graMapChips.Dispose();
                     currentPicBox.graMapChips = Graphics.FromImage(currentPicBox.Image);
                     Graphics graTemp = currentPicBox.graMapChips;
                     DrawLayer((CopyPictureBox)((MyTabPage)tbcTabs.SelectedTab).pnlChild.picChild, ref graTemp, currentPicBox.rcARedZone.sizSizeTile);
@@ -59,9 +63,13 @@ namespace MapMaker
                 else
                 {
                     // A sheet tab reloads its image from file on every paint, which drops the
-                    // previous red frame before the new one is drawn.
+                    // previous red frame before the new one is drawn. The old image and its
+                    // Graphics are released.
+                    Image imgOld = currentPicBox.imgMapChips;
                     currentPicBox.imgMapChips = Image.FromFile(((MyTabPage)tbcTabs.SelectedTab).pnlChild.picChild.mciImg.strPath);
                     currentPicBox.Image = currentPicBox.imgMapChips;
+                    imgOld.Dispose();
+                    currentPicBox.graMapChips.Dispose();
                     currentPicBox.graMapChips = Graphics.FromImage(currentPicBox.Image);
                 }
             }
@@ -69,6 +77,7 @@ namespace MapMaker
             // The frame is drawn last so it lies above the tiles.
             var googlePen =new Pen(Color.Red, 2);
             RectAngle.drawRectAngle(currentPicBox.graMapChips, googlePen, currentPicBox.rcARedZone);
+            googlePen.Dispose();
         }
 
         /// <summary>
