@@ -240,6 +240,13 @@ namespace MapMaker.Tests
                 Assert.Equal(new Size(25, 25), ed.Main.mapMap.sizSize);
                 Assert.Equal(new[] { new Point(4, 4) }, Positions(ed.Main.lyrActive, 3, 3));
                 Assert.Equal(1, Count(ed.Main.lyrActive));
+
+                // Deleting the last columns leaves no selection past the field to copy from.
+                ed.ScrollRight();
+                ed.Select(21, 0, 24, 0);
+                ed.Menu("列を削除ToolStripMenuItem");
+                ed.Menu("コピー最前タイルToolStripMenuItem1");
+                Assert.Equal(new Point(0, 0), ed.Main.slcSelectController.rcASelectedArea.poiLUTile);
             }
         }
     
@@ -366,6 +373,9 @@ namespace MapMaker.Tests
                 ed.Menu("塗りつぶしToolStripMenuItem");
                 DragRightEdge(ed, 300);
                 Assert.Equal(9, ed.Main.mapMap.sizSize.Width);
+                // The selection left past the new edge goes back to the first cell, and copies from there.
+                ed.Menu("コピー最前タイルToolStripMenuItem1");
+                Assert.Equal(new Point(0, 0), ed.Main.slcSelectController.rcASelectedArea.poiLUTile);
                 DragRightEdge(ed, 500);
                 Assert.Equal(new[] { new Point(5, 5) }, Positions(ed.Main.lyrActive, 12, 2));
 
