@@ -325,7 +325,11 @@ namespace MapMaker
             frmForm.mapMap.sizSize = new Size(frmForm.mapMap.sizSize.Width, frmForm.mapMap.sizSize.Height - rcASelectedArea.sizSizeTile.Height);
             frmForm.mapWholeMap.sizSize = new Size(frmForm.mapWholeMap.sizSize.Width, frmForm.mapWholeMap.sizSize.Height - rcASelectedArea.sizSizeTile.Height);
             frmForm.picMapMain.Size = new Size(frmForm.mapMap.sizSize.Width * Program.sysSystem.intChipWidth, frmForm.mapMap.sizSize.Height * Program.sysSystem.intChipWidth);
+            // The smaller picture may pull the view's scroll back; the form's copy follows it.
+            frmForm.poiPnlScroll = new Point(-frmForm.pnlMapMain.AutoScrollPosition.X, -frmForm.pnlMapMain.AutoScrollPosition.Y);
             frmForm.mapMap.lyrWork = new Layer(frmForm.mapMap.sizSize);
+            // A selection no longer inside the field goes back to the first cell, as at the start.
+            if (frmForm.mapMap.sizSize.Height <= rcASelectedArea.poiRBTile.Y) rcASelectedArea = new RectAngle(new Point(0, 0), new Point(0, 0), null);
             frmForm.lyrActive = frmForm.mapMap.lyrLayers[frmForm.getClbLayersIndexFromKey(frmForm.clbLayers.CheckedItems.Cast<KeyValuePair>().Max().Key)];
             frmForm.DrawMap();
         }
@@ -367,7 +371,11 @@ namespace MapMaker
             frmForm.mapMap.sizSize = new Size(frmForm.mapMap.sizSize.Width - rcASelectedArea.sizSizeTile.Width, frmForm.mapMap.sizSize.Height);
             frmForm.mapWholeMap.sizSize = new Size(frmForm.mapWholeMap.sizSize.Width - rcASelectedArea.sizSizeTile.Width, frmForm.mapWholeMap.sizSize.Height);
             frmForm.picMapMain.Size = new Size(frmForm.mapMap.sizSize.Width * Program.sysSystem.intChipWidth, frmForm.mapMap.sizSize.Height * Program.sysSystem.intChipWidth);
+            // The smaller picture may pull the view's scroll back; the form's copy follows it.
+            frmForm.poiPnlScroll = new Point(-frmForm.pnlMapMain.AutoScrollPosition.X, -frmForm.pnlMapMain.AutoScrollPosition.Y);
             frmForm.mapMap.lyrWork = new Layer(frmForm.mapMap.sizSize);
+            // A selection no longer inside the field goes back to the first cell, as at the start.
+            if (frmForm.mapMap.sizSize.Width <= rcASelectedArea.poiRBTile.X) rcASelectedArea = new RectAngle(new Point(0, 0), new Point(0, 0), null);
             frmForm.lyrActive = frmForm.mapMap.lyrLayers[frmForm.getClbLayersIndexFromKey(frmForm.clbLayers.CheckedItems.Cast<KeyValuePair>().Max().Key)];
             frmForm.DrawMap();
         }
@@ -431,12 +439,12 @@ namespace MapMaker
         public void Paste()
         {
             // Paste stamps the chip area once at the selection's top-left corner, whatever the
-            // selection size. It is not clipped to the map edge.
+            // selection size. Cells past the map's right or bottom edge are dropped.
             Size rzSizeTile = ((MyTabPage)frmForm.frmMapChipsInstance.tbcTabs.SelectedTab).pnlChild.picChild.rcARedZone.sizSizeTile;
             MyPictureBox picSelectedTab = ((MyTabPage)frmForm.frmMapChipsInstance.tbcTabs.SelectedTab).pnlChild.picChild;
-            for (int k = 0; k < rzSizeTile.Width; k++)
+            for (int k = 0; k < rzSizeTile.Width & rcASelectedArea.poiLUTile.X + k < frmForm.mapMap.sizSize.Width; k++)
             {
-                for (int l = 0; l < rzSizeTile.Height; l++)
+                for (int l = 0; l < rzSizeTile.Height & rcASelectedArea.poiLUTile.Y + l < frmForm.mapMap.sizSize.Height; l++)
                 {
                     // 隊列貼り付けの場合
                     if (picSelectedTab.GetType() == typeof(CopyPictureBox))

@@ -70,6 +70,16 @@ namespace MapMaker.Tests
                 ed.Drag(pic, MouseButtons.Left, Editor.Cell(3, 3), Editor.Cell(4, 3));
                 Assert.Equal(new[] { new Point(1, 0) }, Positions(ed.Main.lyrActive, 3, 3));
                 Assert.Empty(Positions(ed.Main.lyrActive, 4, 3));
+
+                // Columns deleted while the view is scrolled right: the last column is erased.
+                ed.Tool("tsbDraw");
+                ed.ScrollRight();
+                ed.Drag(pic, MouseButtons.Left, Editor.Cell(24, 3));
+                ed.Select(8, 0, 11, 0);
+                ed.Menu("列を削除ToolStripMenuItem");
+                ed.Tool("tsbDelete");
+                ed.Drag(pic, MouseButtons.Left, Editor.Cell(20, 3));
+                Assert.Empty(Positions(ed.Main.lyrActive, 20, 3));
             }
         }
 
@@ -91,6 +101,16 @@ namespace MapMaker.Tests
                 ed.Drag(pic, MouseButtons.Left, Editor.Cell(3, 3));
                 Assert.Empty(Positions(ed.Main.lyrActive, 3, 3));
                 Assert.Equal(1, Count(ed.Main.lyrActive));
+
+                // Rows deleted while the view is scrolled down: the last row is erased.
+                ed.Tool("tsbDraw");
+                for (int i = 0; i < 5; i++) ed.Wheel(-120);
+                ed.Drag(pic, MouseButtons.Left, Editor.Cell(3, 24));
+                ed.Select(0, 8, 0, 11);
+                ed.Menu("行を削除ToolStripMenuItem");
+                ed.Tool("tsbDeleteAllTiles");
+                ed.Drag(pic, MouseButtons.Left, Editor.Cell(3, 20));
+                Assert.Empty(Positions(ed.Main.lyrActive, 3, 20));
             }
         }
     
@@ -191,6 +211,12 @@ namespace MapMaker.Tests
                 ed.Menu("切取り最前タイルToolStripMenuItem");
                 Assert.Empty(Positions(ed.Main.lyrActive, 10, 10));
                 Assert.Equal(new[] { new Point(2, 1) }, Positions(((CopyPictureBox)ed.Palette).lyrLayer, 1, 1));
+
+                // Pasted at the right edge, the copy's cells past it are dropped.
+                ed.ScrollRight();
+                ed.Select(24, 2, 24, 2);
+                ed.Menu("貼付けToolStripMenuItem");
+                Assert.Equal(new[] { new Point(5, 5) }, Positions(ed.Main.lyrActive, 24, 2));
             }
         }
 
@@ -214,6 +240,13 @@ namespace MapMaker.Tests
                 Assert.Equal(new Size(25, 25), ed.Main.mapMap.sizSize);
                 Assert.Equal(new[] { new Point(4, 4) }, Positions(ed.Main.lyrActive, 3, 3));
                 Assert.Equal(1, Count(ed.Main.lyrActive));
+
+                // Deleting the last columns leaves no selection past the field to copy from.
+                ed.ScrollRight();
+                ed.Select(21, 0, 24, 0);
+                ed.Menu("列を削除ToolStripMenuItem");
+                ed.Menu("コピー最前タイルToolStripMenuItem1");
+                Assert.Equal(new Point(0, 0), ed.Main.slcSelectController.rcASelectedArea.poiLUTile);
             }
         }
     
@@ -340,6 +373,9 @@ namespace MapMaker.Tests
                 ed.Menu("塗りつぶしToolStripMenuItem");
                 DragRightEdge(ed, 300);
                 Assert.Equal(9, ed.Main.mapMap.sizSize.Width);
+                // The selection left past the new edge goes back to the first cell, and copies from there.
+                ed.Menu("コピー最前タイルToolStripMenuItem1");
+                Assert.Equal(new Point(0, 0), ed.Main.slcSelectController.rcASelectedArea.poiLUTile);
                 DragRightEdge(ed, 500);
                 Assert.Equal(new[] { new Point(5, 5) }, Positions(ed.Main.lyrActive, 12, 2));
 
@@ -358,13 +394,17 @@ namespace MapMaker.Tests
             string sheet = Editor.MakeSheet();
             using (var ed = new Editor())
             {
+                // Dragged text is refused; a dropped file is taken.
+                var text = new DragEventArgs(new DataObject(DataFormats.Text, "a map"), 0, 700, 20, DragDropEffects.All, DragDropEffects.None);
                 ed.Ui(() =>
                 {
                     var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { sheet }), 0, 700, 20, DragDropEffects.All, DragDropEffects.None);
-                    foreach (var e in new[] { "OnDragEnter", "OnDragDrop" })
-                        typeof(Control).GetMethod(e, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ed.Chips, new object[] { drop });
+                    foreach (var (e, args) in new[] { ("OnDragEnter", text), ("OnDragEnter", drop), ("OnDragDrop", drop) })
+                        typeof(Control).GetMethod(e, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ed.Chips, new object[] { args });
                 });
+                Assert.Equal(DragDropEffects.None, text.Effect);
                 Assert.Equal(2, ed.Ui(() => ed.Chips.tbcTabs.TabCount));
+                Assert.Equal(new[] { "Page0", "Page1" }, ed.Ui(() => ed.Chips.tbcTabs.TabPages.Cast<TabPage>().Select(t => t.Text).ToArray()));
                 Assert.Equal(1, ed.Ui(() => ed.Chips.tbcTabs.SelectedIndex));
                 Assert.Equal(sheet, ed.Palette.mciImg.strPath);
                 Assert.Equal(Editor.ChipColor(3, 2), ed.Screen(ed.Palette, Editor.Cell(3, 2)));
@@ -413,6 +453,18 @@ namespace MapMaker.Tests
                 ed.Drag(pic, MouseButtons.Left, ed.View(50, 15 * 32 - 3), ed.View(50, 580));
                 Assert.Equal(new Size(18, 18), ed.Main.mapMap.sizSize);
                 Assert.Equal(new[] { new Point(4, 4) }, Positions(ed.Main.lyrActive, 2, 2));
+
+                // After columns, or rows, are inserted past the map's first 25.
+                ed.Select(0, 0, 9, 0);
+                ed.Menu("列を挿入ToolStripMenuItem");
+                ed.Drag(pic, MouseButtons.Left, ed.View(50, 18 * 32 - 3), ed.View(50, 600));
+                Assert.Equal(new Size(28, 19), ed.Main.mapMap.sizSize);
+                ed.Select(0, 0, 9, 0);
+                ed.Menu("列を削除ToolStripMenuItem");
+                ed.Select(0, 0, 0, 9);
+                ed.Menu("行を挿入ToolStripMenuItem");
+                DragRightEdge(ed, 600);
+                Assert.Equal(new Size(19, 29), ed.Main.mapMap.sizSize);
             }
         }
     }
