@@ -54,12 +54,14 @@ namespace CoreLib {
 		}
 		/// <summary>
 		/// Records the dequeued task in this worker's slot. When the queue is empty it clears the
-		/// slot, so AllIsDone can see the worker is idle.
+		/// slot, so AllIsDone can see the worker is idle; once AllIsDone has released the slots,
+		/// there is none to clear.
 		/// </summary>
 		private Task GetTask(int index){
 			lock(this){
 				if (head >= usage){
-					currentTasks[index] = null;
+					if (currentTasks != null)
+						currentTasks[index] = null;
 					return null;
 				}
 				currentTasks[index] = taskList[head];
@@ -132,6 +134,9 @@ namespace CoreLib {
 			while (true) {
 				Thread.Sleep(500);
 				lock (this) {
+					// Once all is done (perhaps latched by FinishAll), the category is done too.
+					if (AllIsDone)
+						return;
 					// Check if after re-adding, we should be completed
 					bool foundSomething = true;
 					foreach (Task t in currentTasks) {
@@ -169,23 +174,25 @@ namespace CoreLib {
 		/// </summary>
 		public bool AllIsDone {
 			get {
-				if (allIsDone)
-					return true;
-				if (head != usage)
-					return false;
-				bool nonefound = true;
-				foreach (Task t in currentTasks) {
-					if (t != null) {
-						nonefound = false;
+				lock (this) {
+					if (allIsDone)
+						return true;
+					if (head != usage)
+						return false;
+					bool nonefound = true;
+					foreach (Task t in currentTasks) {
+						if (t != null) {
+							nonefound = false;
+						}
 					}
+					if (nonefound) {
+						workers = null;
+						currentTasks = null;
+						allIsDone = true;
+						return true;
+					}
+					return false;
 				}
-				if (nonefound) {
-					workers = null;
-					currentTasks = null;
-					allIsDone = true;
-					return true;
-				}
-				return false;
 			}
 		}
 		private bool allIsDone = false;

@@ -16,9 +16,10 @@ namespace CoreLib.Tests
         {
             readonly string id;
             readonly ConcurrentQueue<string> done;
-            public Job(string id, ConcurrentQueue<string> done) : base(id) { this.id = id; this.done = done; }
+            readonly int time;
+            public Job(string id, ConcurrentQueue<string> done, int time = 20) : base(id) { this.id = id; this.done = done; this.time = time; }
             public override string Description => id;
-            public override void TaskOverride() { Thread.Sleep(20); done.Enqueue(id); }
+            public override void TaskOverride() { Thread.Sleep(time); done.Enqueue(id); }
         }
 
         [Fact]
@@ -42,6 +43,24 @@ namespace CoreLib.Tests
             Assert.Equal(12, done.Count);
             Assert.Equal(12, completed);
             Assert.Throws<Exception>(() => new Job("no dash", done));
+
+            // All is done before the workers of an empty queue ask for a task; a category is
+            // finished once FinishAll on another thread has seen all done.
+            var empty = new TaskQueue();
+            lock (empty)
+            {
+                empty.StartWork();
+                Assert.True(empty.AllIsDone);
+            }
+            var slow = new TaskQueue();
+            slow.Add(new Job("slow-1", done, 850));
+            slow.StartWork();
+            var finishAll = new Thread(slow.FinishAll);
+            finishAll.Start();
+            Thread.Sleep(200);
+            slow.FinishCategory("slow");
+            finishAll.Join();
+            Assert.True(slow.AllIsDone);
         }
 
         [Fact]
