@@ -29,7 +29,20 @@ namespace CoreLib.Io
 
 			// Stream-mode reads go through this buffer; the stream position advances, the position
 			// field does not.
-			stream.Read(buffer, 0, numBytes);
+			ReadFully(buffer, numBytes);
+		}
+
+		/// <summary>
+		/// Reads count bytes from the stream, in as many reads as it takes; throws at its end.
+		/// </summary>
+		[DebuggerHidden]
+		private void ReadFully(byte[] target, int count)
+		{
+			int read = 0, n;
+			while (read < count && (n = stream.Read(target, read, count - read)) > 0)
+				read += n;
+			if (read < count)
+				throw new EndOfStreamException();
 		}
 
 		public bool LoadedIntoMemory
@@ -52,7 +65,7 @@ namespace CoreLib.Io
 			// Keeps the current read offset, so loading mid-file does not rewind the reader.
 			int oldPos = (int) stream.Position;
 			stream.Position = 0;
-			stream.Read(data, 0, length);
+			ReadFully(data, length);
 			position = oldPos;
 
 			stream.Close();
@@ -182,7 +195,8 @@ namespace CoreLib.Io
 			{
 				return data[position++];
 			}
-			return (byte) stream.ReadByte();
+			FillBuffer(1);
+			return buffer[0];
 		}
 
 		[DebuggerHidden, CLSCompliant(false)]
@@ -192,7 +206,8 @@ namespace CoreLib.Io
 			{
 				return (sbyte) data[position++];
 			}
-			return (sbyte) stream.ReadByte();
+			FillBuffer(1);
+			return (sbyte) buffer[0];
 		}
 
 		[DebuggerHidden]
@@ -206,7 +221,7 @@ namespace CoreLib.Io
 			}
 			else
 			{
-				stream.Read(b, 0, count);
+				ReadFully(b, count);
 			}
 
 			return b;

@@ -47,6 +47,12 @@ namespace CoreLib.Tests
                     Assert.Equal(17, reader.Position);
                     Assert.Equal(9, reader.ReadByte());
                     Assert.Equal(18, reader.Length);
+                    if (!loadAll)
+                    {
+                        Assert.Throws<EndOfStreamException>(() => reader.ReadInt16());
+                        Assert.Throws<EndOfStreamException>(() => reader.ReadByte());
+                        Assert.Throws<EndOfStreamException>(() => reader.ReadBytes(2));
+                    }
                 }
         }
 
