@@ -25,8 +25,9 @@ namespace CoreLib.Io
         public static List<T> GetData(string path)
         {
             // File here resolves to a type with TryReadAllText, not System.IO.File's static
-            // methods. The parser below assumes initData was filled.
-            File.TryReadAllText(path, out initData);
+            // methods. A file that cannot be read throws, as nothing is left to parse.
+            if (File.TryReadAllText(path, out initData) != FileError.Success)
+                throw new Exception("error: " + path);
             position = 0;
 
             List<T> list = new List<T>();

@@ -112,9 +112,9 @@ namespace CoreLib.Io
 		public static List<string> ReadAndCleanLines(string path) 
 		{
 			List<string> textLines; 
-			// The returned error is ignored; a missing file leaves textLines null and the next
-			// line throws.
-			TryReadAllLines(path, out textLines);
+			// A file that cannot be read throws, naming it.
+			if (TryReadAllLines(path, out textLines) != FileError.Success)
+				throw new Exception("error: " + path);
 			// The result of ChangeTrim is discarded, so this only takes effect if ChangeTrim
 			// alters the string in place.
 			textLines.ForEach(s => FastString.ChangeTrim(s));

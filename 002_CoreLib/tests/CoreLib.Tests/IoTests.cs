@@ -176,6 +176,7 @@ namespace CoreLib.Tests
             Assert.Equal(new object[] { "second", -12, -0.5f }, rows[1].Values);
             Assert.Equal(-12, rows[2].Values[1]);
             Assert.Equal("second;-12;-0.5\r", CsvInterpreter<Row>.GetLine(2));
+            Assert.Contains(path + ".missing", Assert.Throws<Exception>(() => CsvInterpreter<Row>.GetData(path + ".missing")).Message);
         }
 
         [Fact]
