@@ -21,9 +21,9 @@ namespace CoreLib
            where ENUM : struct
         {
             // Looks up the field named by the enum value. A value with no named member, such as an
-            // undefined number or a combined flag set, gives a null FieldInfo.
+            // undefined number or a combined flag set, gives a null FieldInfo and so no attribute.
             FieldInfo fi = typeof(ENUM).GetField(item.ToString());
-            return (ATTR)Attribute.GetCustomAttribute(fi, typeof(ATTR));
+            return fi == null ? null : (ATTR)Attribute.GetCustomAttribute(fi, typeof(ATTR));
         }
 
         /// <summary>

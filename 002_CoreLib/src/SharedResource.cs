@@ -23,13 +23,16 @@ namespace CoreLib
 		
 		/// <summary>
 		/// Returns false while already checked out; a successful checkout lasts until Dispose
-		/// releases it.
+		/// releases it. The check and the checkout are one step, so of two threads only one gets it.
 		/// </summary>
 		public bool TryCheckOut()
 		{
-			if (InUse) return false;
-			InUse = true;
-			return true;
+			lock (this)
+			{
+				if (InUse) return false;
+				InUse = true;
+				return true;
+			}
 		}
 
 		public void Dispose()

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using CoreLib.Collections;
+using CoreLib.Graphics.Photoshop;
 using CoreLib.Numeric;
 using Xunit;
 
@@ -116,6 +117,28 @@ namespace CoreLib.Tests
             var strings = new List<string>();
             foreach (string s in mixed.GetEnumerator<object, string>()) strings.Add(s);
             Assert.Equal(new[] { "a", "b" }, strings);
+
+            Assert.Equal("mul ", BlendMode.Multiply.GetEnumAttribute<KeywordAttribute, BlendMode>().Keyword);
+            Assert.Null(((BlendMode)99).GetEnumAttribute<KeywordAttribute, BlendMode>());
+
+            // Two threads checking out one resource never hold it at once.
+            var shared = new SharedResource<object>();
+            int holders = 0, overlaps = 0;
+            ThreadStart use = () =>
+            {
+                for (int i = 0; i < 1000000; i++)
+                    if (shared.TryCheckOut())
+                    {
+                        if (Interlocked.Increment(ref holders) > 1) Interlocked.Increment(ref overlaps);
+                        Interlocked.Decrement(ref holders);
+                        shared.Dispose();
+                    }
+            };
+            var other = new Thread(use);
+            other.Start();
+            use();
+            other.Join();
+            Assert.Equal(0, overlaps);
         }
     }
 }
