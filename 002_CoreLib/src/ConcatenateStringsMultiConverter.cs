@@ -13,16 +13,16 @@ namespace CoreLib
         {
             string result = string.Empty;
             
-            // The parameter is the separator between items.
-            string separator = parameter.ToString();
+            // The parameter is the separator between items; with none, the items are joined as they are.
+            string separator = parameter?.ToString();
 
             foreach (var item in values)
             {
                 // The separator is added only once the result is non-empty, so leading items that
-                // render as empty strings add no separator.
+                // render as empty strings (or are null) add no separator.
                 if (result != string.Empty) result += separator;
 
-                result += item.ToString();
+                result += item?.ToString();
             }
 
             return result;

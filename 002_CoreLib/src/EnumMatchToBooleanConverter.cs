@@ -34,8 +34,9 @@ namespace CoreLib
 
             bool useValue = (bool)value;
 
-            // Unchecking gives back null rather than a different enum value.
-            if (useValue) return Enum.Parse(targetType, EnumName);
+            // Unchecking gives back null rather than a different enum value. The name is parsed
+            // ignoring case, as Convert matched it.
+            if (useValue) return Enum.Parse(targetType, EnumName, true);
 
             return null;
         }

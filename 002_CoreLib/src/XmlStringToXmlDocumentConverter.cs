@@ -11,9 +11,9 @@ namespace CoreLib
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string xml = value.ToString();
+            string xml = value?.ToString();
 
-            // An empty string gives null instead of a document.
+            // An empty string or no value gives null instead of a document.
             if (string.IsNullOrEmpty(xml)) return null;
 
             XmlDocument doc = new XmlDocument();
