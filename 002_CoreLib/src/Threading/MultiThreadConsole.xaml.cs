@@ -124,6 +124,9 @@ namespace CoreLib.Threading
         /// <returns>New console</returns>
         public ThreadConsole AddThreadConsole(Thread thread)
         {
+            // The console is made and shown on the window's own thread, whichever thread calls.
+            if (!Dispatcher.CheckAccess())
+                return Dispatcher.Invoke(() => AddThreadConsole(thread));
 
             // A thread gets at most one console; a repeated add for the same thread returns null
             // rather than a second console, so callers must allow for null.
@@ -150,6 +153,11 @@ namespace CoreLib.Threading
         /// <param name="thread">Thread tracking</param>
         public void RemoveThreadConsole(Thread thread)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(() => RemoveThreadConsole(thread));
+                return;
+            }
             ThreadConsole output = consoles.Find(item => item.TrackingThread == thread);
             // Mirrors AddThreadConsole by removing from the list and the panel alike.
             consoles.Remove(output);
@@ -259,9 +267,9 @@ namespace CoreLib.Threading
             Instance.Nothing();
 
         /// <summary>
-        /// Shuts down program with console.
+        /// Shuts down program with console, on the console's own thread.
         /// </summary>
         public static void Shutdown() =>
-            app.Shutdown();
+            app?.Dispatcher.Invoke(() => app.Shutdown());
     }
 }
