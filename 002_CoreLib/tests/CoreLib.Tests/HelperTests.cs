@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using CoreLib.Collections;
+using CoreLib.Graphics.Photoshop;
 using CoreLib.Numeric;
 using Xunit;
 
@@ -16,9 +17,10 @@ namespace CoreLib.Tests
         {
             readonly string id;
             readonly ConcurrentQueue<string> done;
-            public Job(string id, ConcurrentQueue<string> done) : base(id) { this.id = id; this.done = done; }
+            readonly int time;
+            public Job(string id, ConcurrentQueue<string> done, int time = 20) : base(id) { this.id = id; this.done = done; this.time = time; }
             public override string Description => id;
-            public override void TaskOverride() { Thread.Sleep(20); done.Enqueue(id); }
+            public override void TaskOverride() { Thread.Sleep(time); done.Enqueue(id); }
         }
 
         [Fact]
@@ -42,6 +44,24 @@ namespace CoreLib.Tests
             Assert.Equal(12, done.Count);
             Assert.Equal(12, completed);
             Assert.Throws<Exception>(() => new Job("no dash", done));
+
+            // All is done before the workers of an empty queue ask for a task; a category is
+            // finished once FinishAll on another thread has seen all done.
+            var empty = new TaskQueue();
+            lock (empty)
+            {
+                empty.StartWork();
+                Assert.True(empty.AllIsDone);
+            }
+            var slow = new TaskQueue();
+            slow.Add(new Job("slow-1", done, 850));
+            slow.StartWork();
+            var finishAll = new Thread(slow.FinishAll);
+            finishAll.Start();
+            Thread.Sleep(200);
+            slow.FinishCategory("slow");
+            finishAll.Join();
+            Assert.True(slow.AllIsDone);
         }
 
         [Fact]
@@ -97,6 +117,28 @@ namespace CoreLib.Tests
             var strings = new List<string>();
             foreach (string s in mixed.GetEnumerator<object, string>()) strings.Add(s);
             Assert.Equal(new[] { "a", "b" }, strings);
+
+            Assert.Equal("mul ", BlendMode.Multiply.GetEnumAttribute<KeywordAttribute, BlendMode>().Keyword);
+            Assert.Null(((BlendMode)99).GetEnumAttribute<KeywordAttribute, BlendMode>());
+
+            // Two threads checking out one resource never hold it at once.
+            var shared = new SharedResource<object>();
+            int holders = 0, overlaps = 0;
+            ThreadStart use = () =>
+            {
+                for (int i = 0; i < 1000000; i++)
+                    if (shared.TryCheckOut())
+                    {
+                        if (Interlocked.Increment(ref holders) > 1) Interlocked.Increment(ref overlaps);
+                        Interlocked.Decrement(ref holders);
+                        shared.Dispose();
+                    }
+            };
+            var other = new Thread(use);
+            other.Start();
+            use();
+            other.Join();
+            Assert.Equal(0, overlaps);
         }
     }
 }
