@@ -658,8 +658,7 @@ frmForm.PnlScrollUnOffset(new Point(frmForm.mapMap.sizSize.Width * Program.sysSy
 
                 // 全体レイヤーのサイズより、可変用サイズが大きかったら
                 if (frmForm.mapWholeMap.sizSize.Width < frmForm.mapMap.sizSize.Width) frmForm.mapWholeMap.sizSize = new Size(frmForm.mapMap.sizSize.Width, frmForm.mapWholeMap.sizSize.Height);
-                // A selection no longer inside the field goes back to the first cell, as at the start.
-                if (frmForm.mapMap.sizSize.Width <= frmForm.slcSelectController.rcASelectedArea.poiRBTile.X) frmForm.slcSelectController.rcASelectedArea = new RectAngle(new Point(0, 0), new Point(0, 0), null);
+                frmForm.slcSelectController.KeepSelectionInField();
             }
 
             // 状態フラグをオフにする
@@ -708,8 +707,7 @@ frmForm.PnlScrollUnOffset(new Point(frmForm.mapMap.sizSize.Width * Program.sysSy
 
                 // 全体レイヤーのサイズより、可変用サイズが大きかったら
                 if (frmForm.mapWholeMap.sizSize.Height < frmForm.mapMap.sizSize.Height) frmForm.mapWholeMap.sizSize = new Size(frmForm.mapWholeMap.sizSize.Width, frmForm.mapMap.sizSize.Height);
-                // A selection no longer inside the field goes back to the first cell, as at the start.
-                if (frmForm.mapMap.sizSize.Height <= frmForm.slcSelectController.rcASelectedArea.poiRBTile.Y) frmForm.slcSelectController.rcASelectedArea = new RectAngle(new Point(0, 0), new Point(0, 0), null);
+                frmForm.slcSelectController.KeepSelectionInField();
             }
 
             // 状態フラグをオフにする

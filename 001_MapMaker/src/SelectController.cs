@@ -328,10 +328,17 @@ namespace MapMaker
             // The smaller picture may pull the view's scroll back; the form's copy follows it.
             frmForm.poiPnlScroll = new Point(-frmForm.pnlMapMain.AutoScrollPosition.X, -frmForm.pnlMapMain.AutoScrollPosition.Y);
             frmForm.mapMap.lyrWork = new Layer(frmForm.mapMap.sizSize);
-            // A selection no longer inside the field goes back to the first cell, as at the start.
-            if (frmForm.mapMap.sizSize.Height <= rcASelectedArea.poiRBTile.Y) rcASelectedArea = new RectAngle(new Point(0, 0), new Point(0, 0), null);
+            KeepSelectionInField();
             frmForm.lyrActive = frmForm.mapMap.lyrLayers[frmForm.getClbLayersIndexFromKey(frmForm.clbLayers.CheckedItems.Cast<KeyValuePair>().Max().Key)];
             frmForm.DrawMap();
+        }
+        /// <summary>
+        /// A selection no longer inside the field, after it shrinks, goes back to the first cell,
+        /// as at the start.
+        /// </summary>
+        internal void KeepSelectionInField()
+        {
+            if (frmForm.mapMap.sizSize.Width <= rcASelectedArea.poiRBTile.X | frmForm.mapMap.sizSize.Height <= rcASelectedArea.poiRBTile.Y) rcASelectedArea = new RectAngle(new Point(0, 0), new Point(0, 0), null);
         }
         // -----------------------------------------------------------------------------------------------
         // Col削除処理
@@ -374,8 +381,7 @@ namespace MapMaker
             // The smaller picture may pull the view's scroll back; the form's copy follows it.
             frmForm.poiPnlScroll = new Point(-frmForm.pnlMapMain.AutoScrollPosition.X, -frmForm.pnlMapMain.AutoScrollPosition.Y);
             frmForm.mapMap.lyrWork = new Layer(frmForm.mapMap.sizSize);
-            // A selection no longer inside the field goes back to the first cell, as at the start.
-            if (frmForm.mapMap.sizSize.Width <= rcASelectedArea.poiRBTile.X) rcASelectedArea = new RectAngle(new Point(0, 0), new Point(0, 0), null);
+            KeepSelectionInField();
             frmForm.lyrActive = frmForm.mapMap.lyrLayers[frmForm.getClbLayersIndexFromKey(frmForm.clbLayers.CheckedItems.Cast<KeyValuePair>().Max().Key)];
             frmForm.DrawMap();
         }
