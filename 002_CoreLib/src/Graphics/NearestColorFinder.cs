@@ -23,28 +23,28 @@ namespace CoreLib.Graphics
         {
             if (!paletteMap.TryGetValue(color, out int resIndex))
             {
-                double num = Convert.ToDouble(color.R);
-                double num2 = Convert.ToDouble(color.G);
-                double num3 = Convert.ToDouble(color.B);
+                double red = Convert.ToDouble(color.R);
+                double green = Convert.ToDouble(color.G);
+                double blue = Convert.ToDouble(color.B);
                 // 500 exceeds the largest RGB distance (about 441.7), so any non-empty palette
                 // produces a match.
-                double num4 = 500.0;
+                double nearestDistance = 500.0;
                 for (int i = 0; i < palette.Length; i++)
                 {
-                    Color color2 = palette[i];
-                    double val = Convert.ToDouble(color2.R) - num;
-                    double val2 = Convert.ToDouble(color2.G) - num2;
-                    double val3 = Convert.ToDouble(color2.B) - num3;
-                    double num5 = Math.Sqrt(Math.Pow(val3, 2.0) + Math.Pow(val2, 2.0) + Math.Pow(val, 2.0));
-                    if (num5 == 0.0)
+                    Color candidate = palette[i];
+                    double redDifference = Convert.ToDouble(candidate.R) - red;
+                    double greenDifference = Convert.ToDouble(candidate.G) - green;
+                    double blueDifference = Convert.ToDouble(candidate.B) - blue;
+                    double distance = Math.Sqrt(Math.Pow(blueDifference, 2.0) + Math.Pow(greenDifference, 2.0) + Math.Pow(redDifference, 2.0));
+                    if (distance == 0.0)
                     {
                         resIndex = i;
                         break;
                     }
 
-                    if (num5 < num4)
+                    if (distance < nearestDistance)
                     {
-                        num4 = num5;
+                        nearestDistance = distance;
                         resIndex = i;
                     }
                 }
