@@ -162,15 +162,15 @@ namespace CoreLib.Io
         }
 
         /// <summary>
-        /// Returns line number val (0-based) of the loaded text, without the '\n'. It scans from
+        /// Returns line lineIndex (0-based) of the loaded text, without the '\n'. It scans from
         /// the start every call and does not move position. A '\r' before the '\n' stays in the
         /// result.
         /// </summary>
-        public static string GetLine(int val)
+        public static string GetLine(int lineIndex)
         {
             char t;
             int i = 0;
-            for (int j = 0; j < val; j++)
+            for (int j = 0; j < lineIndex; j++)
             {
                 while (i < length)
                 {
@@ -247,8 +247,8 @@ namespace CoreLib.Io
         {
             float num = 0f;
             float sign = 1f;
-            bool flag = true;
-            int i = 10;
+            bool beforePoint = true;
+            int divisor = 10;
             fixed (char* p = initData)
                 while (position < length)
                 {
@@ -265,18 +265,18 @@ namespace CoreLib.Io
                         case '7':
                         case '8':
                         case '9':
-                            if (flag)
+                            if (beforePoint)
                             {
                                 num = num * 10f + toNum(ref c);
                             }
                             else
                             {
-                                num += toNum(ref c) * (1f / i);
-                                i *= 10;
+                                num += toNum(ref c) * (1f / divisor);
+                                divisor *= 10;
                             }
                             break;
                         case '.':
-                            flag = false;
+                            beforePoint = false;
                             break;
                         case ';':
                             return sign * num;
