@@ -30,7 +30,6 @@ namespace CoreLib.Graphics
 
             // Builds an inverted grey ramp shared by every ImageData<T> with the same T: index 0
             // is white (255) and index 255 is black (0).
-            ColorPalette grayPalette;
             // A throwaway 8bpp indexed bitmap is created only to get a ColorPalette instance to
             // fill.
             var gray = new System.Drawing.Bitmap(1,1,PixelFormat.Format8bppIndexed);
@@ -41,7 +40,6 @@ namespace CoreLib.Graphics
                 int x = 255 - i;
                 grayPalette.Entries[i] = System.Drawing.Color.FromArgb(255, x, x, x);
             }
-            ImageData<T>.grayPalette = grayPalette;
 
         }
 

@@ -85,9 +85,8 @@ namespace CoreLib.Graphics
 		public static Region operator +(Region a, Region b)
 		{
 			Region result = new Region(a.Area + b.Area);
-			Point p;
-			foreach (Point point in a.data) { p = point; result.Add(p); }
-			foreach (Point point in b.data) { p = point; result.Add(p); }
+			foreach (Point point in a.data) result.Add(point);
+			foreach (Point point in b.data) result.Add(point);
 			return result;
 		}
 

@@ -81,22 +81,18 @@ namespace CoreLib.Io
 		[DebuggerHidden]
 		public void WriteBool(params bool[] b)
 		{
-			bool current;
 			foreach (var t in b)
 			{
-				current = t;
-				data.Add(current ? (byte) 1 : (byte) 0);
+				data.Add(t ? (byte) 1 : (byte) 0);
 			}
 		}
 
 		[DebuggerHidden]
 		public void WriteBytes(params byte[] buffer)
 		{
-			byte current;
 			foreach (var t in buffer)
 			{
-				current = t;
-				data.Add(current);
+				data.Add(t);
 			}
 		}
 

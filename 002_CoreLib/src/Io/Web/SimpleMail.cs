@@ -71,7 +71,7 @@ namespace CoreLib.Io.Web
 				else
 				{
 					byte[] byteData = new byte[bufferSize];
-					int temp = stream.Read(byteData, 0, byteData.Length);
+					stream.Read(byteData, 0, byteData.Length);
 					UTF8Encoding encoding = new UTF8Encoding();
 
 					return (encoding.GetString(byteData));
