@@ -15,7 +15,7 @@ namespace CoreLib.Numeric
             double average = 0.0;
             for (int i = 0; i < data.Length; i++)
                 average += data[i];
-            return average/(double)n;
+            return average/n;
         }
 
         public static double GetVariance(double[] data)
@@ -39,7 +39,7 @@ namespace CoreLib.Numeric
 
             // Divides by n, giving the population variance, not the sample variance; for {2, 4}
             // the mean is 3 and the variance is 1.
-            return sum/(double)n;
+            return sum/n;
         }
 
         public static double GetStandardDeviation(double[] data)

@@ -45,7 +45,7 @@ namespace CoreLib.Graphics.Photoshop
                 }
             }
 
-            Opacity = (byte)stream.ReadByte();
+            Opacity = stream.ReadByte();
             Clipping = (ClippingOption)stream.ReadByte();
 
             byte flags = stream.ReadByte();

@@ -35,10 +35,10 @@ namespace CoreLib.Graphics.Photoshop {
 			stream.Position += stream.ReadInt32BigEndian();
 		}
 		System.Collections.IEnumerator IEnumerable.GetEnumerator() {
-			return (IEnumerator)layers.GetEnumerator();
+			return layers.GetEnumerator();
 		}
 		public IEnumerator<Layer> GetEnumerator() {
-			return (IEnumerator<Layer>)layers.GetEnumerator();
+			return layers.GetEnumerator();
 		}
 		public Layer this[int index] {
 			get {
