@@ -12,7 +12,7 @@ namespace CoreLib.Graphics
 	/// Exactly one byte with no padding, so arrays of this struct map straight onto 8-bit pixel
 	/// rows.
 	/// </summary>
-	[StructLayout(LayoutKind.Explicit, Size = 1)]
+	[StructLayout(LayoutKind.Explicit, Size = DataSize)]
 	public struct GrayscaleData : IColorData, IEquatable<RgbData>, IEquatable<ArgbData>, IEquatable<GrayscaleData>
 	{
 		public const int DataSize = 1;
