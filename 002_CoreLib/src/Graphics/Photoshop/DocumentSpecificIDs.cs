@@ -20,7 +20,7 @@ namespace CoreLib.Graphics.Photoshop
         /// <summary>
         /// Fixed size, so nothing needs to be recounted before writing.
         /// </summary>
-        public override int MeasureLength() { return 4; }
+        public override int MeasureLength() { return Length; }
         public DocumentSpecificIDs(ByteReader stream) : base(stream) { Value = stream.ReadInt32BigEndian(); }
         public override void WriteDataInternal(BinaryStream stream) { stream.WriteInt32BigEndian(Value); }
         public override string ToString() { return ResourceName; }

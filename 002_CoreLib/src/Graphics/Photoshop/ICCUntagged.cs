@@ -16,7 +16,7 @@ namespace CoreLib.Graphics.Photoshop
 
         public bool Untagged;
 
-        public override int MeasureLength() { return 1; }
+        public override int MeasureLength() { return Length; }
         public ICCUntagged(ByteReader stream) : base(stream)
         {
             Untagged = stream.ReadBool();
