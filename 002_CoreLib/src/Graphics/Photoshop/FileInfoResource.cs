@@ -45,14 +45,14 @@ namespace CoreLib.Graphics.Photoshop
 
             while (stream.Position < endPos)
             {
-                byte obj = stream.ReadByte();
+                byte recordId = stream.ReadByte();
                 short len = stream.ReadInt16BigEndian();
                 string text = stream.ReadPascalString(len);
 
                 int value;
 
                 // Ids that are not in the known list are stored under 0.
-                switch (obj)
+                switch (recordId)
                 {
                     case Title:
                         value = Title;
