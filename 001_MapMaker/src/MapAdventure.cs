@@ -118,24 +118,24 @@ namespace MapMaker
             var networking = NetworkingManager.Instance;
             // On a client, or before the game logic exists, the reason is empty, so nothing is
             // logged.
-            if ((UnityEngine.Object)networking == null || !networking.IsServer || (UnityEngine.Object)GameLogic.instance == null)
+            if (networking == null || !networking.IsServer || GameLogic.instance == null)
                 return "";
             if (MapBattle.Active) return "a map battle is on";
-            if ((UnityEngine.Object)battle == null) return "no battle info";
+            if (battle == null) return "no battle info";
             if (battle.IsFinalBattle) return "the final battle";
             if (!string.IsNullOrEmpty(battle.bossName) &&
-                ((battle.enemies != null && battle.enemies.Any(e => (UnityEngine.Object)e != null && e.name == battle.bossName)) ||
-                 (battle.guaranteedEnemies != null && battle.guaranteedEnemies.Any(e => (UnityEngine.Object)e != null && e.name == battle.bossName)) ||
+                ((battle.enemies != null && battle.enemies.Any(e => e != null && e.name == battle.bossName)) ||
+                 (battle.guaranteedEnemies != null && battle.guaranteedEnemies.Any(e => e != null && e.name == battle.bossName)) ||
                  Mathf.Abs(battle.CalculatedBattlePointValue - battle.CalculatedBattlePointValueWithoutBoss) > 0.5f))
                 return "a boss battle";
             if (battle.isTownBattle) return "a town battle";
-            if ((UnityEngine.Object)battle.nextBattle != null) return "a chained battle";
+            if (battle.nextBattle != null) return "a chained battle";
             if ((battle.battleOverrideInfo != null && battle.battleOverrideInfo.ForceMap) ||
                 (over != null && over.ForceMap))
                 return "the battle brings its own map";
             if (portals.CurrentIsland == null || portals.OpeningIsland)
                 return "no island";
-            if ((UnityEngine.Object)GUIManager.instance == null || GUIManager.instance.CurrentGuiState == GUIState.PlayerInBattle)
+            if (GUIManager.instance == null || GUIManager.instance.CurrentGuiState == GUIState.PlayerInBattle)
                 return "a battle is on";
             // A null result from CannotShare means the map can be shared, so the encounter becomes
             // a map battle.

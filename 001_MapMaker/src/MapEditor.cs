@@ -1036,7 +1036,7 @@ public static class MapEditor
 		if (UnityEngine.Input.GetMouseButtonDown(1))
 			_rightPress = MouseOverPanel ? null : UnityEngine.Input.mousePosition;
 		else if (_rightPress != null
-			&& ((Vector3)UnityEngine.Input.mousePosition - _rightPress.Value).sqrMagnitude > ClickSlop * ClickSlop)
+			&& (UnityEngine.Input.mousePosition - _rightPress.Value).sqrMagnitude > ClickSlop * ClickSlop)
 			_rightPress = null;
 		if (!UnityEngine.Input.GetMouseButtonUp(1)) return false;
 		var press = _rightPress != null;

@@ -291,7 +291,7 @@ namespace MapMaker
                     var near = Enumerable.Range(0, turned.enemies.Length)
                         .Where(i => layout.TryGetValue((turned.enemies[i].q, turned.enemies[i].r), out var h) && !h.Impassable)
                         .OrderBy(i => main != null
-                            ? (float)MapFile.Distance(turned.enemies[i].q, turned.enemies[i].r, main.q, main.r)
+                            ? MapFile.Distance(turned.enemies[i].q, turned.enemies[i].r, main.q, main.r)
                             : Vector2.Distance(Flat(turned.enemies[i].q, turned.enemies[i].r), Flat(pc.q, pc.r)))
                         .DefaultIfEmpty(-1).First();
                     // No enemy spot stands on walkable ground in this turn, and a different lift
@@ -488,7 +488,7 @@ namespace MapMaker
             // An earlier map is set aside or put back before building, because the static fields
             // only track one placed map at a time.
             MakeWay();
-            try { MapBuilder.Build(turned, ((int, int)?)(p.AnchorX, p.AnchorY), (p.X, p.Y), p.Lift, room: true); }
+            try { MapBuilder.Build(turned, (p.AnchorX, p.AnchorY), (p.X, p.Y), p.Lift, room: true); }
             catch { MapBuilder.Discard(); throw; }                   // the cells it already put down go again
             _room = room;
             _roomIndex = p.Room;
