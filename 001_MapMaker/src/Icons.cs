@@ -112,11 +112,11 @@ namespace MapMaker
         private static Texture2D RenderProp(PropCatalog.Prop prop)
         {
             //which renderers a prop would leave behind: every level of an LOD group past the first
-            var high = new HashSet<Renderer>();
+            var lowDetail = new HashSet<Renderer>();
             foreach (var group in prop.Source.GetComponentsInChildren<LODGroup>(true))
                 foreach (var low in group.GetLODs().Skip(1))
                     foreach (var renderer in low.renderers)
-                        if (renderer != null) high.Add(renderer);
+                        if (renderer != null) lowDetail.Add(renderer);
 
             var holder = new GameObject("MapMaker prop icon") { hideFlags = HideFlags.HideAndDontSave };
             try
@@ -125,7 +125,7 @@ namespace MapMaker
                 foreach (var filter in MapBuilder.ShownMeshes(prop.Source))
                 {
                     var renderer = filter.GetComponent<MeshRenderer>();
-                    if (renderer == null || !renderer.enabled || high.Contains(renderer)) continue;
+                    if (renderer == null || !renderer.enabled || lowDetail.Contains(renderer)) continue;
                     var piece = new GameObject(filter.name) { layer = Layer, hideFlags = HideFlags.HideAndDontSave };
                     piece.transform.SetParent(holder.transform, false);
                     // Each piece keeps its offset from the prop's root, so the copied parts
@@ -140,8 +140,8 @@ namespace MapMaker
                 if (whole == null) return null;
 
                 //the camera is turned to face the prop's front, as PropCatalog.Front reports it.
-                (float footWidth, float footDepth, int breadth) = PropCatalog.Footprint(prop.Source);
-                int front = PropCatalog.Front(prop, footWidth, footDepth, breadth);
+                (float length, float width, int axis) = PropCatalog.Footprint(prop.Source);
+                int front = PropCatalog.Front(prop, length, width, axis);
                 // A negative front means no front was reported; the yaw then starts at 0. In both
                 // cases Turn adds 30 degrees.
                 float yaw = (front < 0 ? 0f : front + 180f) + Turn;

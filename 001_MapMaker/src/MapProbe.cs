@@ -67,8 +67,8 @@ namespace MapMaker
                         new Vector2(column.position.x, column.position.z))).First();
                     // This is the world-space gap from the first column to that hex's centre; only
                     // the first column is reported, as a sample for the whole room.
-                    var doneByEye = column.position - centre.transform.position;
-                    offset = $"{columns.Count} columns, e.g. '{column.name}' under '{column.parent.name}': offset to nearest hex ({F(doneByEye.x)}, {F(doneByEye.y)}, {F(doneByEye.z)}), "
+                    var gap = column.position - centre.transform.position;
+                    offset = $"{columns.Count} columns, e.g. '{column.name}' under '{column.parent.name}': offset to nearest hex ({F(gap.x)}, {F(gap.y)}, {F(gap.z)}), "
                            + $"rot {column.rotation.eulerAngles}, scale {column.lossyScale}";
                 }
                 result.Add($"{data.name}: root rot {prefab.transform.rotation.eulerAngles}, {cells.Length} hexes ({string.Join(", ", types)}), z {{" + string.Join(" ", heights) + "}, " + offset);

@@ -427,11 +427,11 @@ namespace MapMaker
                 if (to.Contains(at))
                 {
                     var ways = new List<(int, int)>();
-                    var back2 = back[at];
-                    while (!back2.Equals(from))
+                    var step = back[at];
+                    while (!step.Equals(from))
                     {
-                        ways.Add(back2);
-                        back2 = back[back2];
+                        ways.Add(step);
+                        step = back[step];
                     }
                     ways.Add(from);
                     return ways;
@@ -493,14 +493,14 @@ namespace MapMaker
             _room = room;
             _roomIndex = p.Room;
 
-            var room_cells = new HashSet<(int, int)>(room.Hexes.Where(h => h != null).Select(K));
+            var roomCells = new HashSet<(int, int)>(room.Hexes.Where(h => h != null).Select(K));
             var layout = turned.Layout();
             var height = Heights(layout, p.X, p.Y, p.Lift, Ground(rooms, p.Room,
                 MapBuilder.Grid.FastCells.First(c => c != null && c.Coordinates.X == p.AnchorX && c.Coordinates.Y == p.AnchorY).transform.position.y));
             var kept = rooms[p.Room - 1].connectionHex != null
-                ? Trail(layout, p.X, p.Y, height, room_cells, K(rooms[p.Room - 1].connectionHex),
+                ? Trail(layout, p.X, p.Y, height, roomCells, K(rooms[p.Room - 1].connectionHex),
                         room.connectionHex != null ? K(room.connectionHex) : ((int, int)?)null, Ring(room.connectionHex))
-                : room_cells;                                        // no way in: the room keeps all its hexes
+                : roomCells;                                         // no way in: the room keeps all its hexes
 
             var mapped = new HashSet<(int, int)>();
             foreach (var cell in MapBuilder.Cells)
