@@ -246,9 +246,9 @@ namespace MapMaker
             internal static string CannotShare()
             {
                 if (!ModNet.ModNetApi.Ready) return "Multiplayer isn't ready yet (a few seconds after joining).";
-                if (!ModNet.ModNetApi.EveryoneHas("com.belretec.mapmaker", "0.13.0"))
-                    return "Every player needs Map Maker 0.13.0 (not: " +
-                        string.Join(", ", ModNet.ModNetApi.Players.Where(p => !p.Has("com.belretec.mapmaker", "0.13.0")).Select(p => p.Name)) + ").";
+                if (!ModNet.ModNetApi.EveryoneHas(Plugin.PluginGuid, Plugin.PluginVersion))
+                    return "Every player needs Map Maker " + Plugin.PluginVersion + " (not: " +
+                        string.Join(", ", ModNet.ModNetApi.Players.Where(p => !p.Has(Plugin.PluginGuid, Plugin.PluginVersion)).Select(p => p.Name)) + ").";
                 return null;
             }
 
