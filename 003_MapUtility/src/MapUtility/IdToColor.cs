@@ -60,27 +60,27 @@ namespace MapUtility
         {
             if (addDefault)
             {
-                for (ushort num = 0; num < 4000; num++)
+                for (ushort id = 0; id < 4000; id++)
                 {
-                    int color = ((num & 0x200) >> 1) |
-                            ((num & 0x40) << 3) |
-                            ((num & 0x8) << 7) |
-                            ((num & 0x1) << 11) |
-                            ((num & 0x400) >> 6) |
-                            ((num & 0x80) >> 2) |
-                            ((num & 0x10) << 2) |
-                            ((num & 0x2) << 6) |
-                            ((num & 0x800) >> 11) |
-                            ((num & 0x100) >> 7) |
-                            ((num & 0x20) >> 3) |
-                            ((num & 0x4) << 1);
+                    int color = ((id & 0x200) >> 1) |
+                            ((id & 0x40) << 3) |
+                            ((id & 0x8) << 7) |
+                            ((id & 0x1) << 11) |
+                            ((id & 0x400) >> 6) |
+                            ((id & 0x80) >> 2) |
+                            ((id & 0x10) << 2) |
+                            ((id & 0x2) << 6) |
+                            ((id & 0x800) >> 11) |
+                            ((id & 0x100) >> 7) |
+                            ((id & 0x20) >> 3) |
+                            ((id & 0x4) << 1);
 
                     color = ((color & 0xF00) << 12) | ((color & 0xF0) << 8) | ((color & 0xF) << 4);
 
                     // Sets full alpha so that every generated color is opaque.
                     color |= unchecked((int)0xff000000);
 
-                    provinceColors.Add((RgbData)Color.FromArgb(color));
+                    provinceColors.Add(Color.FromArgb(color));
                 }
             }
         }
