@@ -369,30 +369,30 @@ namespace MapUtility
                 canvas.FillRectangle(x, y, l.Shift, l.Shift, l.DeepGrayscaleColor);
                 return;
             }
-            byte qq = l.DeepGrayscaleColor;
-            byte qE = r.DeepGrayscaleColor;
-            byte Qq = b.DeepGrayscaleColor;
-            byte QE = br.DeepGrayscaleColor;
-            if (qq == qE && qE == Qq && Qq == QE)
+            byte topLeft = l.DeepGrayscaleColor;
+            byte topRight = r.DeepGrayscaleColor;
+            byte bottomLeft = b.DeepGrayscaleColor;
+            byte bottomRight = br.DeepGrayscaleColor;
+            if (topLeft == topRight && topRight == bottomLeft && bottomLeft == bottomRight)
             {
-                canvas.FillRectangle(x, y, l.Shift, l.Shift, qq);
+                canvas.FillRectangle(x, y, l.Shift, l.Shift, topLeft);
                 return;
             }
             //Now for the fun part
             byte[,] c = new byte[2, l.Shift + 1];
             //Sets constant colors
-            c[0, 0] = qq;
-            c[0, l.Shift] = Qq;
-            c[1, l.Shift] = QE;
-            c[1, 0] = qE;
-            int diff = Qq - qq;
-            int diff2 = QE - qE;
+            c[0, 0] = topLeft;
+            c[0, l.Shift] = bottomLeft;
+            c[1, l.Shift] = bottomRight;
+            c[1, 0] = topRight;
+            int diff = bottomLeft - topLeft;
+            int diff2 = bottomRight - topRight;
             for (int _x = 1; _x < l.Shift; _x++)
             {
-                // Rounds to the nearest step. For example, qq=10, Qq=20 and Shift=4 give 12, 15
-                // and 17 at y=1, 2 and 3.
-                c[0, _x] = (Byte)(qq + ((diff * _x + .5) / l.Shift));
-                c[1, _x] = (Byte)(qE + ((diff2 * _x + .5) / l.Shift));
+                // Rounds to the nearest step. For example, topLeft=10, bottomLeft=20 and Shift=4
+                // give 12, 15 and 17 at y=1, 2 and 3.
+                c[0, _x] = (Byte)(topLeft + ((diff * _x + .5) / l.Shift));
+                c[1, _x] = (Byte)(topRight + ((diff2 * _x + .5) / l.Shift));
             }
             for (int __y = 0; __y < l.Shift; __y++)
             {
