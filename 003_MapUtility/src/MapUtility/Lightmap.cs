@@ -256,7 +256,7 @@ namespace MapUtility
                 // IsTypeOne, otherwise red.
                 if (!l.OwnerId.IsBorder)
                     return new ArgbData(0, 0xFF, 0xFF, 0xFF);
-                return (ArgbData)(l.OwnerId.IsTypeOne ? RgbData.Blue : RgbData.Red);
+                return l.OwnerId.IsTypeOne ? RgbData.Blue : RgbData.Red;
             });
         }
 

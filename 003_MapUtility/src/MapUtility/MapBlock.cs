@@ -198,22 +198,22 @@ namespace MapUtility
 					// the fourth. When the count is not a multiple of four, the last partly filled
 					// group is not stepped past.
 					case 0:
-						color = (GrayscaleData)(rawData[Offset] & 0x3F);
+						color = rawData[Offset] & 0x3F;
 						break;
 					case 1:
-						color = (GrayscaleData)(((rawData[Offset] >> 6) | (rawData[Offset + 1] << 2)) & 0x3F);
+						color = ((rawData[Offset] >> 6) | (rawData[Offset + 1] << 2)) & 0x3F;
 						break;
 					case 2:
-						color = (GrayscaleData)(((rawData[Offset + 1] >> 4) | (rawData[Offset + 2] << 4)) & 0x3F);
+						color = ((rawData[Offset + 1] >> 4) | (rawData[Offset + 2] << 4)) & 0x3F;
 						break;
 					case 3:
-						color = (GrayscaleData)((rawData[Offset + 2] >> 2) & 0x3F);
+						color = (rawData[Offset + 2] >> 2) & 0x3F;
 						Offset += 3;
 						break;
 					default:
 						throw new IndexOutOfRangeException("pos");
 				}
-				DrawnLeaves[i].GrayscaleColor = (byte)color;
+				DrawnLeaves[i].GrayscaleColor = color;
 
 				++pos;
 				if (pos == 4) pos = 0;

@@ -273,7 +273,7 @@ namespace MapUtility
             stream.WriteUInt16(ownerId);
             // The flag byte is always written so the reader can tell whether two more bytes
             // follow.
-            stream.WriteByte((byte)data);
+            stream.WriteByte(data);
             if(IsBorder)
                 stream.WriteUInt16(otherOwner);
         }
@@ -284,7 +284,7 @@ namespace MapUtility
             PixelOwnership po;
             po = new PixelOwnership();
             po.ownerId = stream.ReadUInt16();
-            po.data = (ByteFlag)stream.ReadByte();
+            po.data = stream.ReadByte();
 
             // Reads the neighbour only when the flag says border, mirroring Write; Length gives
             // the same 3 or 5.
