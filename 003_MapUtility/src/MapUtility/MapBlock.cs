@@ -90,10 +90,10 @@ namespace MapUtility
 					// list as the base.
 					bool isVertical = (((provID & 0x1)) != 0);
 					int baseProvince = ((provID >> 8) & 0x3F);
-					int offset = ((provID >> 1) & 0x3F); // 6 high bits
+					int neighbourIndex = ((provID >> 1) & 0x3F); // 6 high bits
 
 					ushort baseID = ProvinceIds[baseProvince - 4].ownerId;
-					ushort newID = Global.AdjacentTable[baseID, offset];
+					ushort newID = Global.AdjacentTable[baseID, neighbourIndex];
 
 					ProvinceIds.Add(new PixelOwnership(baseID, isVertical, newID));
 				}
@@ -124,10 +124,10 @@ namespace MapUtility
 					// The older layout packs the base index from bit 9 and a 4-bit neighbour
 					// index, with a plain id limit of 1100.
 					int baseProvince = ((provID >> 9) & 0x3F);
-					int offset = ((provID >> 1) & 15); // 4 higher bits
+					int neighbourIndex = ((provID >> 1) & 15); // 4 higher bits
 
 					ushort baseID = ProvinceIds[baseProvince - 4].ownerId;
-					ushort newID = Global.AdjacentTable[baseID, offset];
+					ushort newID = Global.AdjacentTable[baseID, neighbourIndex];
 
 					ProvinceIds.Add(new PixelOwnership(baseID, isVertical, newID));
 				}
@@ -340,8 +340,8 @@ namespace MapUtility
 			{
 				byte val = 0;
 				// The last byte holds only the remaining bits; unused high bits stay zero.
-				int num = (i == (total - 1) ? (bits.Count % 8 == 0 ? 8 : (bits.Count % 8)) : 8);
-				for (int j = 0; j < num; j++)
+				int bitsInThisByte = (i == (total - 1) ? (bits.Count % 8 == 0 ? 8 : (bits.Count % 8)) : 8);
+				for (int j = 0; j < bitsInThisByte; j++)
 				{
 					val |= (byte)((bits[i * 8 + j] ? 1 : 0) << j);
 				}
@@ -406,8 +406,8 @@ namespace MapUtility
 			for (int i = 0; i < total; i++)
 			{
 				byte val = 0;
-				int num = (i == (total - 1) ? (ownerIdPositions.Count % numInByte == 0 ? numInByte : (ownerIdPositions.Count % numInByte)) : numInByte);
-				for (int j = 0; j < num; j++)
+				int indexesInThisByte = (i == (total - 1) ? (ownerIdPositions.Count % numInByte == 0 ? numInByte : (ownerIdPositions.Count % numInByte)) : numInByte);
+				for (int j = 0; j < indexesInThisByte; j++)
 				{
 					val |= (byte)((ownerIdPositions[i * numInByte + j] & mask) << (j * width));
 				}
