@@ -17,12 +17,12 @@ namespace MapUtility
 		/// <summary>
 		/// Initializes a new instance of the <see cref="AdjacentReader"/> class.
 		/// </summary>
-		/// <param name="str">STR.</param>
-		public AdjacentReader(string str)
+		/// <param name="path">Path of the table file (adjacent.tbl).</param>
+		public AdjacentReader(string path)
 		{
 			List<int> startingIndexes = new List<int>(3000);
 			// start by getting the appropriate sections
-			using (var stream = new ByteReader(str, true))
+			using (var stream = new ByteReader(path, true))
 			{
 				// find the different positions
 				int last = 0;
