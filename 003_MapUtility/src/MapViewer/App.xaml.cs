@@ -128,9 +128,9 @@ namespace MapViewer
 			try
 			{
 				log.WriteLine("Misc data");
-				foreach (object obj in ex.Data)
+				foreach (object entry in ex.Data)
 				{
-					log.WriteLine(obj);
+					log.WriteLine(entry);
 				}
 			}
 			catch
@@ -289,22 +289,22 @@ Same as -extract(0,0,72,72,13,5), but also creates a default images.txt.
 						}
 
 						//Create default images.txt for importing
-						int num = Settings.HasFourLightmaps ? 8 : 4;
+						int numImages = Settings.HasFourLightmaps ? 8 : 4;
 						using (StreamWriter sw = new StreamWriter(Path.Combine(Shared.ExportedMapsDirectory, "images.txt")))
 						{
-							for (int x = 0; x < num; x++)
+							for (int x = 0; x < numImages; x++)
 							{
-								for (int y = 0; y < num; y++)
+								for (int y = 0; y < numImages; y++)
 								{
-									int x2 = x * Settings.SmallestLmWidth;
-									int y2 = y * Settings.SmallestLmHeight;
-									sw.WriteLine("map_{0}_{1}.png;{0};{1}", x2, y2);
+									int blockX = x * Settings.SmallestLmWidth;
+									int blockY = y * Settings.SmallestLmHeight;
+									sw.WriteLine("map_{0}_{1}.png;{0};{1}", blockX, blockY);
 								}
 							}
 						}
 						Global.Log.WriteLine("Successfully created default images.txt");
 
-						ExtractImages(0, 0, Settings.SmallestLmWidth, Settings.SmallestLmHeight, num, num);
+						ExtractImages(0, 0, Settings.SmallestLmWidth, Settings.SmallestLmHeight, numImages, numImages);
 					}
 
 					//Extract specified
