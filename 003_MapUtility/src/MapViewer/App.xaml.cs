@@ -402,7 +402,7 @@ Same as -extract(0,0,72,72,13,5), but also creates a default images.txt.
 					//Do colorscales layer
 					Console.Write("Extracting grayscale image...");
 					Global.Log.WriteLine("Extracting grayscale image.");
-					Bitmap b = (Bitmap)((ImageData)lm1.GetTrueGrayscaleLayer(xtotal, ytotal, imageSizeX, imageSizeY, false)).InternalBitmap;
+					Bitmap b = lm1.GetTrueGrayscaleLayer(xtotal, ytotal, imageSizeX, imageSizeY, false).InternalBitmap;
 					b.Save(string.Format(@"{2}\map_{0}_{1}.colorscales.png", xtotal, ytotal, Shared.ExportedMapsDirectory), System.Drawing.Imaging.ImageFormat.Png);
 					// Each bitmap is disposed right after saving so that a large export keeps
 					// memory bounded.
@@ -412,7 +412,7 @@ Same as -extract(0,0,72,72,13,5), but also creates a default images.txt.
 					//Do the province ownership graphics
 					Console.Write("Extracting province ownership image...");
 					Global.Log.WriteLine("Extracting id image.");
-					b = (Bitmap)((ImageData)lm1.GetColoring<RgbData>(xtotal, ytotal, imageSizeX, imageSizeY, Lightmap.ColorByProvinceId, false)).InternalBitmap;
+					b = lm1.GetColoring<RgbData>(xtotal, ytotal, imageSizeX, imageSizeY, Lightmap.ColorByProvinceId, false).InternalBitmap;
 					b.Save(string.Format(@"{2}\map_{0}_{1}.ProvID.png", xtotal, ytotal, Shared.ExportedMapsDirectory), System.Drawing.Imaging.ImageFormat.Png);
 					b.Dispose();
 					Console.WriteLine("Done!");
@@ -427,7 +427,7 @@ Same as -extract(0,0,72,72,13,5), but also creates a default images.txt.
 					// .tiles.png.
 					if (!tilesImage.RegionIsTransparent())
 					{
-						((ImageData)tilesImage).InternalBitmap.Data.Save(string.Format(@"{2}\map_{0}_{1}.tiles.png", xtotal, ytotal, Shared.ExportedMapsDirectory), ImageFormat.Png);
+						tilesImage.InternalBitmap.Data.Save(string.Format(@"{2}\map_{0}_{1}.tiles.png", xtotal, ytotal, Shared.ExportedMapsDirectory), ImageFormat.Png);
 					}
 					Console.WriteLine("Done!");
 
@@ -437,12 +437,12 @@ Same as -extract(0,0,72,72,13,5), but also creates a default images.txt.
 					//Do the borders
 					Console.Write("Extracting borders...");
 					Global.Log.WriteLine("Extracting border image.");
-					ImageData<ArgbData> bitmapimage = lm1.GetBorderLayer(xtotal, ytotal, imageSizeX, imageSizeY);
+					ImageData<ArgbData> borders = lm1.GetBorderLayer(xtotal, ytotal, imageSizeX, imageSizeY);
 					// The border layer can be null. In that case no borders file is written.
-					if ((object)bitmapimage != null)
+					if (borders != null)
 					{
-						((ImageData)bitmapimage).InternalBitmap.Data.Save(string.Format(@"{2}\map_{0}_{1}.borders.png", xtotal, ytotal, Shared.ExportedMapsDirectory), ImageFormat.Png);
-						((ImageData)bitmapimage).InternalBitmap.Data.Dispose();
+						borders.InternalBitmap.Data.Save(string.Format(@"{2}\map_{0}_{1}.borders.png", xtotal, ytotal, Shared.ExportedMapsDirectory), ImageFormat.Png);
+						borders.InternalBitmap.Data.Dispose();
 					}
 					Console.WriteLine("Done!");
 
