@@ -98,9 +98,9 @@ namespace MapViewer
         {
             get
             {
-                int num = zoom;
-                if (!MapUtility.Settings.HasFourLightmaps) num++;
-                switch (num)
+                int zoomLevel = zoom;
+                if (!MapUtility.Settings.HasFourLightmaps) zoomLevel++;
+                switch (zoomLevel)
                 {
                     case 1:
                         return LightmapOptions.LightMap4;
@@ -252,28 +252,26 @@ namespace MapViewer
 
             // Layers are written as separate PNGs named by zoom and section origin. For example,
             // zoom 2 at origin 80,0 gives Zoom_2_80_0.colorscales.png.
-            Bitmap bmp = light.GetTrueGrayscaleLayer(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight, false).InternalBitmap.Data;
+            Bitmap grayscaleBitmap = light.GetTrueGrayscaleLayer(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight, false).InternalBitmap.Data;
 
-            bmp.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.colorscales.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
+            grayscaleBitmap.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.colorscales.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
 
-            Bitmap bmp2 = light.GetColoring(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight, Lightmap.ColorByProvinceId, false).InternalBitmap.Data;
+            Bitmap idBitmap = light.GetColoring(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight, Lightmap.ColorByProvinceId, false).InternalBitmap.Data;
 
-            bmp2.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.ProvID.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
+            idBitmap.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.ProvID.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
 
             // The border layer may be null and is then not written.
-            ImageData<ArgbData> data = light.GetBorderLayer(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight);
-            if (data != null)
+            ImageData<ArgbData> borders = light.GetBorderLayer(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight);
+            if (borders != null)
             {
-                Bitmap bmp3 = data.InternalBitmap.Data;
-                bmp3.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.borders.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
+                borders.InternalBitmap.Data.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.borders.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
             }
 
-            ImageData<ArgbData> data2 = light.CreateTilesImage(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight);
+            ImageData<ArgbData> tiles = light.CreateTilesImage(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight);
             // The tiles layer is written only if it has something visible.
-            if (!data2.RegionIsTransparent())
+            if (!tiles.RegionIsTransparent())
             {
-                Bitmap bmp3 = data2.InternalBitmap.Data;
-                bmp3.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.tiles.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
+                tiles.InternalBitmap.Data.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.tiles.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
             }
         }
 
