@@ -290,7 +290,7 @@ Same as -extract(0,0,72,72,13,5), but also creates a default images.txt.
 
 						//Create default images.txt for importing
 						int numImages = Settings.HasFourLightmaps ? 8 : 4;
-						using (StreamWriter sw = new StreamWriter(Path.Combine(Shared.ExportedMapsDirectory, "images.txt")))
+						using (StreamWriter sw = new StreamWriter(Path.Combine(Shared.ExportedMapsDirectory, Global.ImageListingPath)))
 						{
 							for (int x = 0; x < numImages; x++)
 							{

@@ -227,8 +227,8 @@ namespace MapViewer
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            if (!System.IO.Directory.Exists("exported maps"))
-                System.IO.Directory.CreateDirectory("exported maps");
+            if (!System.IO.Directory.Exists(Shared.ExportedMapsDirectory))
+                System.IO.Directory.CreateDirectory(Shared.ExportedMapsDirectory);
 
             if (light == null)
             {
@@ -254,24 +254,24 @@ namespace MapViewer
             // zoom 2 at origin 80,0 gives Zoom_2_80_0.colorscales.png.
             Bitmap grayscaleBitmap = light.GetTrueGrayscaleLayer(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight, false).InternalBitmap.Data;
 
-            grayscaleBitmap.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.colorscales.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
+            grayscaleBitmap.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.colorscales.png", zoom, baseWidth * xShift, baseHeight * yShift, Shared.ExportedMapsDirectory), System.Drawing.Imaging.ImageFormat.Png);
 
             Bitmap idBitmap = light.GetColoring(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight, Lightmap.ColorByProvinceId, false).InternalBitmap.Data;
 
-            idBitmap.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.ProvID.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
+            idBitmap.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.ProvID.png", zoom, baseWidth * xShift, baseHeight * yShift, Shared.ExportedMapsDirectory), System.Drawing.Imaging.ImageFormat.Png);
 
             // The border layer may be null and is then not written.
             ImageData<ArgbData> borders = light.GetBorderLayer(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight);
             if (borders != null)
             {
-                borders.InternalBitmap.Data.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.borders.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
+                borders.InternalBitmap.Data.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.borders.png", zoom, baseWidth * xShift, baseHeight * yShift, Shared.ExportedMapsDirectory), System.Drawing.Imaging.ImageFormat.Png);
             }
 
             ImageData<ArgbData> tiles = light.CreateTilesImage(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight);
             // The tiles layer is written only if it has something visible.
             if (!tiles.RegionIsTransparent())
             {
-                tiles.InternalBitmap.Data.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.tiles.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
+                tiles.InternalBitmap.Data.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.tiles.png", zoom, baseWidth * xShift, baseHeight * yShift, Shared.ExportedMapsDirectory), System.Drawing.Imaging.ImageFormat.Png);
             }
         }
 
