@@ -43,8 +43,8 @@ namespace MapUtility
         {
             if(loadDefault)
             {
-                if(CoreLib.Io.File.Exists("ids.csv"))
-                    FromFile("ids.csv");
+                if(CoreLib.Io.File.Exists(IdToColor.IdMapPath))
+                    FromFile(IdToColor.IdMapPath);
                 else
                 {
                     ushort id;

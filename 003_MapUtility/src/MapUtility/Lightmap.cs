@@ -44,8 +44,8 @@ namespace MapUtility
         static Lightmap()
         {
             Scales = Colorscales.Black;
-            if (System.IO.File.Exists("ids.csv"))
-                idToColor = new IdToColor("ids.csv");
+            if (System.IO.File.Exists(IdToColor.IdMapPath))
+                idToColor = new IdToColor(IdToColor.IdMapPath);
             else
                 idToColor = new IdToColor(true);
         }

@@ -244,7 +244,7 @@ namespace MapViewer
                     return;
             }
 
-            if (!System.IO.File.Exists("ids.csv"))
+            if (!System.IO.File.Exists(IdToColor.IdMapPath))
             {
                 if (MessageBox.Show("There must be a file ids.csv in this folder. See the Map Editor specs for details. Do you want to use the default?", "Warning!", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
                     return;
