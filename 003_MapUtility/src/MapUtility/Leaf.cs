@@ -263,10 +263,10 @@ namespace MapUtility
 			var same = TopParent;
 
 			// check to make sure this y coord is in range
-			if (y >= same.wholeGrid.Height*32) return null;
+			if (y >= same.wholeGrid.Height * Global.BlockHeight) return null;
 
 			// check the x coordinate, see if it wraps this block
-			if (x >= same.wholeGrid.Width * 32) x -= same.wholeGrid.Width * 32;
+			if (x >= same.wholeGrid.Width * Global.BlockWidth) x -= same.wholeGrid.Width * Global.BlockWidth;
 
 			// get the grid indexes we need to check
 			int  rightX = same.X + 1;		if (rightX >= same.wholeGrid.Width) rightX = 0;

@@ -176,7 +176,7 @@ namespace MapUtility
                 captureHeight = Height - y;
             if (captureWidth <= 0 || captureHeight <= 0)
                 return null;
-            var ret = new ImageData<T>(captureWidth * 32, captureHeight * 32);
+            var ret = new ImageData<T>(captureWidth * Global.BlockWidth, captureHeight * Global.BlockHeight);
 
             for (int _x = 0; _x < captureWidth; _x++)
             {
@@ -185,7 +185,7 @@ namespace MapUtility
                     int f = x + _x;
                     int g = y + _y;
                     Blocks[g * Width + f].Decompress();
-                    DrawGenericLeafData(_x * 32, _y * 32, Blocks[g * Width + f], colorer, ret);
+                    DrawGenericLeafData(_x * Global.BlockWidth, _y * Global.BlockHeight, Blocks[g * Width + f], colorer, ret);
                     if (discardData)
                         Blocks[g * Width + f].DiscardData();
                 }
@@ -303,7 +303,7 @@ namespace MapUtility
                 captureHeight = Height - y;
             if (captureWidth <= 0 || captureHeight <= 0)
                 return null;
-            var ret = new ImageData<GrayscaleData>(captureWidth * 32, captureHeight * 32);
+            var ret = new ImageData<GrayscaleData>(captureWidth * Global.BlockWidth, captureHeight * Global.BlockHeight);
             for (int _x = 0; _x < captureWidth; _x++)
             {
                 for (int _y = 0; _y < captureHeight; _y++)
@@ -322,7 +322,7 @@ namespace MapUtility
                         Blocks[(g + 1) * Width + f].Decompress();
                         Blocks[(g + 1) * Width + h].Decompress();
                     }
-                    DrawLeaf(_x * 32, _y * 32, Blocks[g * Width + f], ret);
+                    DrawLeaf(_x * Global.BlockWidth, _y * Global.BlockHeight, Blocks[g * Width + f], ret);
                     // The neighbour blocks are discarded even when discardData is false; only the
                     // centre block follows that flag.
                     Blocks[g * Width + h].DiscardData();

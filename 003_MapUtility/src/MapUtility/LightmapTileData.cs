@@ -59,7 +59,7 @@ namespace MapUtility
         }
         public ImageData<ArgbData> CreateTilesImage(int xBlock, int yBlock, int width, int height)
         {
-            return CreateTilesImage(xBlock, yBlock, width, height, new ImageData<ArgbData>(width * 32, height * 32));
+            return CreateTilesImage(xBlock, yBlock, width, height, new ImageData<ArgbData>(width * Global.BlockWidth, height * Global.BlockHeight));
         }
         /// <summary>
         /// The whole canvas is cleared to transparent first. Requires that LoadTileData has run and
@@ -79,7 +79,7 @@ namespace MapUtility
                     Point p = tiles[xBlock + x, yBlock + y];
                     if (p.X == 0 && p.Y == 0)
                         continue;
-                    ImageData<ArgbData>.Copy(tilesPic, p.X * 32, p.Y * 32, canvas, x * 32, y * 32, 32, 32);
+                    ImageData<ArgbData>.Copy(tilesPic, p.X * Global.BlockWidth, p.Y * Global.BlockHeight, canvas, x * Global.BlockWidth, y * Global.BlockHeight, Global.BlockWidth, Global.BlockHeight);
                 }
             }
             return canvas;

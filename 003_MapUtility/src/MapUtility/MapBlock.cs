@@ -35,7 +35,7 @@ namespace MapUtility
 			this.rawData = rawData;
 		}
 		public MapBlock(ushort x, ushort y, Lightmap wholeGrid)
-			: base(5, (ushort)(x * 32), (ushort)(y * 32))
+			: base(5, (ushort)(x * Global.BlockWidth), (ushort)(y * Global.BlockHeight))
 		{
 			this.wholeGrid = wholeGrid;
 			X = x;
