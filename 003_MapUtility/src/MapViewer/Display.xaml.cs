@@ -348,8 +348,8 @@ namespace MapViewer
 
             // Each map cell is drawn as a 32x32 block, so every layer is baseWidth*32 by
             // baseHeight*32 pixels and all layers line up.
-            viewer.Width = tilesViewer.Width = gridViewer.Width = baseView.Width = baseWidth * 32;
-            viewer.Height = tilesViewer.Height = gridViewer.Height = baseView.Height = baseHeight * 32;
+            viewer.Width = tilesViewer.Width = gridViewer.Width = baseView.Width = baseWidth * Global.BlockWidth;
+            viewer.Height = tilesViewer.Height = gridViewer.Height = baseView.Height = baseHeight * Global.BlockHeight;
 
             sliderY.Maximum = sliderX.Maximum = (1 << (Zoom - 1)) - 1;
             // At zoom 1 there is only one section, so the shift sliders start hidden.
@@ -365,7 +365,7 @@ namespace MapViewer
             Global.Log.WriteLine("Updating grid");
             if (gridBmp == null)
             {
-                gridBmp = new ImageData<ArgbData>(baseWidth * 32, baseHeight * 32);
+                gridBmp = new ImageData<ArgbData>(baseWidth * Global.BlockWidth, baseHeight * Global.BlockHeight);
             }
 
             if (chkShowGrid.IsChecked.Value)
@@ -375,18 +375,18 @@ namespace MapViewer
                 {
                     for (int i = 0; i < baseWidth; i++)
                     {
-                        g.DrawLine(LinePen, i * 32, 0, i * 32, baseHeight * 32);
+                        g.DrawLine(LinePen, i * Global.BlockWidth, 0, i * Global.BlockWidth, baseHeight * Global.BlockHeight);
                     }
                     for (int i = 0; i < baseHeight; i++)
                     {
-                        g.DrawLine(LinePen, 0, i * 32, baseWidth * 32, i * 32);
+                        g.DrawLine(LinePen, 0, i * Global.BlockHeight, baseWidth * Global.BlockWidth, i * Global.BlockHeight);
                     }
                     // Column labels carry absolute map coordinates. For example, with baseWidth 40
                     // and XShift 1 the labels run 40..79.
                     int x = baseWidth * XShift;
                     for (int i = 0; i < baseWidth; i++)
                     {
-                        g.DrawString(x.ToString(), font, ColorBrush, i * 32, 0);
+                        g.DrawString(x.ToString(), font, ColorBrush, i * Global.BlockWidth, 0);
                         x++;
                     }
                     x = baseHeight * YShift;
@@ -396,7 +396,7 @@ namespace MapViewer
                     x++;
                     for (int i = 1; i < baseHeight; i++)
                     {
-                        g.DrawString(x.ToString(), font, ColorBrush, 0, i * 32);
+                        g.DrawString(x.ToString(), font, ColorBrush, 0, i * Global.BlockHeight);
                         x++;
                     }
                 }
@@ -423,7 +423,7 @@ namespace MapViewer
             // The tiles bitmap is made once and reused for each section.
             if (tilesBmp == null)
             {
-                tilesBmp = new ImageData<ArgbData>(baseWidth * 32, baseHeight * 32);
+                tilesBmp = new ImageData<ArgbData>(baseWidth * Global.BlockWidth, baseHeight * Global.BlockHeight);
             }
 
             light.LoadTileData();
