@@ -57,7 +57,7 @@ namespace MapUtility
         public static readonly bool HasFourLightmaps;
         /// <summary>
         /// Is the width of the offsets in lightmaps in the file header of provinces.bmp four bytes?
-        ///     (The alternative is two bytes)
+        ///     (The alternative is three bytes)
         /// </summary>
         public static readonly bool LmOffsetsAreFourBytes;
         /// <summary>
@@ -178,7 +178,7 @@ namespace MapUtility
                 }
                 else
                 {
-                    // Any width other than 4 means two-byte offsets.
+                    // Any width other than 4 means three-byte offsets.
                     LmOffsetsAreFourBytes = (intValue == 4);
                 }
 
