@@ -44,8 +44,8 @@ namespace MapUtility
         static Lightmap()
         {
             Scales = Colorscales.Black;
-            if (System.IO.File.Exists("ids.csv"))
-                idToColor = new IdToColor("ids.csv");
+            if (System.IO.File.Exists(IdToColor.IdMapPath))
+                idToColor = new IdToColor(IdToColor.IdMapPath);
             else
                 idToColor = new IdToColor(true);
         }
@@ -176,7 +176,7 @@ namespace MapUtility
                 captureHeight = Height - y;
             if (captureWidth <= 0 || captureHeight <= 0)
                 return null;
-            var ret = new ImageData<T>(captureWidth * 32, captureHeight * 32);
+            var ret = new ImageData<T>(captureWidth * Global.BlockWidth, captureHeight * Global.BlockHeight);
 
             for (int _x = 0; _x < captureWidth; _x++)
             {
@@ -185,7 +185,7 @@ namespace MapUtility
                     int f = x + _x;
                     int g = y + _y;
                     Blocks[g * Width + f].Decompress();
-                    DrawGenericLeafData(_x * 32, _y * 32, Blocks[g * Width + f], colorer, ret);
+                    DrawGenericLeafData(_x * Global.BlockWidth, _y * Global.BlockHeight, Blocks[g * Width + f], colorer, ret);
                     if (discardData)
                         Blocks[g * Width + f].DiscardData();
                 }
@@ -256,7 +256,7 @@ namespace MapUtility
                 // IsTypeOne, otherwise red.
                 if (!l.OwnerId.IsBorder)
                     return new ArgbData(0, 0xFF, 0xFF, 0xFF);
-                return (ArgbData)(l.OwnerId.IsTypeOne ? RgbData.Blue : RgbData.Red);
+                return l.OwnerId.IsTypeOne ? RgbData.Blue : RgbData.Red;
             });
         }
 
@@ -303,7 +303,7 @@ namespace MapUtility
                 captureHeight = Height - y;
             if (captureWidth <= 0 || captureHeight <= 0)
                 return null;
-            var ret = new ImageData<GrayscaleData>(captureWidth * 32, captureHeight * 32);
+            var ret = new ImageData<GrayscaleData>(captureWidth * Global.BlockWidth, captureHeight * Global.BlockHeight);
             for (int _x = 0; _x < captureWidth; _x++)
             {
                 for (int _y = 0; _y < captureHeight; _y++)
@@ -322,7 +322,7 @@ namespace MapUtility
                         Blocks[(g + 1) * Width + f].Decompress();
                         Blocks[(g + 1) * Width + h].Decompress();
                     }
-                    DrawLeaf(_x * 32, _y * 32, Blocks[g * Width + f], ret);
+                    DrawLeaf(_x * Global.BlockWidth, _y * Global.BlockHeight, Blocks[g * Width + f], ret);
                     // The neighbour blocks are discarded even when discardData is false; only the
                     // centre block follows that flag.
                     Blocks[g * Width + h].DiscardData();
@@ -369,30 +369,30 @@ namespace MapUtility
                 canvas.FillRectangle(x, y, l.Shift, l.Shift, l.DeepGrayscaleColor);
                 return;
             }
-            byte qq = l.DeepGrayscaleColor;
-            byte qE = r.DeepGrayscaleColor;
-            byte Qq = b.DeepGrayscaleColor;
-            byte QE = br.DeepGrayscaleColor;
-            if (qq == qE && qE == Qq && Qq == QE)
+            byte topLeft = l.DeepGrayscaleColor;
+            byte topRight = r.DeepGrayscaleColor;
+            byte bottomLeft = b.DeepGrayscaleColor;
+            byte bottomRight = br.DeepGrayscaleColor;
+            if (topLeft == topRight && topRight == bottomLeft && bottomLeft == bottomRight)
             {
-                canvas.FillRectangle(x, y, l.Shift, l.Shift, qq);
+                canvas.FillRectangle(x, y, l.Shift, l.Shift, topLeft);
                 return;
             }
             //Now for the fun part
             byte[,] c = new byte[2, l.Shift + 1];
             //Sets constant colors
-            c[0, 0] = qq;
-            c[0, l.Shift] = Qq;
-            c[1, l.Shift] = QE;
-            c[1, 0] = qE;
-            int diff = Qq - qq;
-            int diff2 = QE - qE;
+            c[0, 0] = topLeft;
+            c[0, l.Shift] = bottomLeft;
+            c[1, l.Shift] = bottomRight;
+            c[1, 0] = topRight;
+            int diff = bottomLeft - topLeft;
+            int diff2 = bottomRight - topRight;
             for (int _x = 1; _x < l.Shift; _x++)
             {
-                // Rounds to the nearest step. For example, qq=10, Qq=20 and Shift=4 give 12, 15
-                // and 17 at y=1, 2 and 3.
-                c[0, _x] = (Byte)(qq + ((diff * _x + .5) / l.Shift));
-                c[1, _x] = (Byte)(qE + ((diff2 * _x + .5) / l.Shift));
+                // Rounds to the nearest step. For example, topLeft=10, bottomLeft=20 and Shift=4
+                // give 12, 15 and 17 at y=1, 2 and 3.
+                c[0, _x] = (Byte)(topLeft + ((diff * _x + .5) / l.Shift));
+                c[1, _x] = (Byte)(topRight + ((diff2 * _x + .5) / l.Shift));
             }
             for (int __y = 0; __y < l.Shift; __y++)
             {

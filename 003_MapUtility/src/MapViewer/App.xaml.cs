@@ -128,9 +128,9 @@ namespace MapViewer
 			try
 			{
 				log.WriteLine("Misc data");
-				foreach (object obj in ex.Data)
+				foreach (object entry in ex.Data)
 				{
-					log.WriteLine(obj);
+					log.WriteLine(entry);
 				}
 			}
 			catch
@@ -289,22 +289,22 @@ Same as -extract(0,0,72,72,13,5), but also creates a default images.txt.
 						}
 
 						//Create default images.txt for importing
-						int num = Settings.HasFourLightmaps ? 8 : 4;
-						using (StreamWriter sw = new StreamWriter(Path.Combine(Shared.ExportedMapsDirectory, "images.txt")))
+						int numImages = Settings.HasFourLightmaps ? 8 : 4;
+						using (StreamWriter sw = new StreamWriter(Path.Combine(Shared.ExportedMapsDirectory, Global.ImageListingPath)))
 						{
-							for (int x = 0; x < num; x++)
+							for (int x = 0; x < numImages; x++)
 							{
-								for (int y = 0; y < num; y++)
+								for (int y = 0; y < numImages; y++)
 								{
-									int x2 = x * Settings.SmallestLmWidth;
-									int y2 = y * Settings.SmallestLmHeight;
-									sw.WriteLine("map_{0}_{1}.png;{0};{1}", x2, y2);
+									int blockX = x * Settings.SmallestLmWidth;
+									int blockY = y * Settings.SmallestLmHeight;
+									sw.WriteLine("map_{0}_{1}.png;{0};{1}", blockX, blockY);
 								}
 							}
 						}
 						Global.Log.WriteLine("Successfully created default images.txt");
 
-						ExtractImages(0, 0, Settings.SmallestLmWidth, Settings.SmallestLmHeight, num, num);
+						ExtractImages(0, 0, Settings.SmallestLmWidth, Settings.SmallestLmHeight, numImages, numImages);
 					}
 
 					//Extract specified
@@ -402,7 +402,7 @@ Same as -extract(0,0,72,72,13,5), but also creates a default images.txt.
 					//Do colorscales layer
 					Console.Write("Extracting grayscale image...");
 					Global.Log.WriteLine("Extracting grayscale image.");
-					Bitmap b = (Bitmap)((ImageData)lm1.GetTrueGrayscaleLayer(xtotal, ytotal, imageSizeX, imageSizeY, false)).InternalBitmap;
+					Bitmap b = lm1.GetTrueGrayscaleLayer(xtotal, ytotal, imageSizeX, imageSizeY, false).InternalBitmap;
 					b.Save(string.Format(@"{2}\map_{0}_{1}.colorscales.png", xtotal, ytotal, Shared.ExportedMapsDirectory), System.Drawing.Imaging.ImageFormat.Png);
 					// Each bitmap is disposed right after saving so that a large export keeps
 					// memory bounded.
@@ -412,7 +412,7 @@ Same as -extract(0,0,72,72,13,5), but also creates a default images.txt.
 					//Do the province ownership graphics
 					Console.Write("Extracting province ownership image...");
 					Global.Log.WriteLine("Extracting id image.");
-					b = (Bitmap)((ImageData)lm1.GetColoring<RgbData>(xtotal, ytotal, imageSizeX, imageSizeY, Lightmap.ColorByProvinceId, false)).InternalBitmap;
+					b = lm1.GetColoring<RgbData>(xtotal, ytotal, imageSizeX, imageSizeY, Lightmap.ColorByProvinceId, false).InternalBitmap;
 					b.Save(string.Format(@"{2}\map_{0}_{1}.ProvID.png", xtotal, ytotal, Shared.ExportedMapsDirectory), System.Drawing.Imaging.ImageFormat.Png);
 					b.Dispose();
 					Console.WriteLine("Done!");
@@ -427,7 +427,7 @@ Same as -extract(0,0,72,72,13,5), but also creates a default images.txt.
 					// .tiles.png.
 					if (!tilesImage.RegionIsTransparent())
 					{
-						((ImageData)tilesImage).InternalBitmap.Data.Save(string.Format(@"{2}\map_{0}_{1}.tiles.png", xtotal, ytotal, Shared.ExportedMapsDirectory), ImageFormat.Png);
+						tilesImage.InternalBitmap.Data.Save(string.Format(@"{2}\map_{0}_{1}.tiles.png", xtotal, ytotal, Shared.ExportedMapsDirectory), ImageFormat.Png);
 					}
 					Console.WriteLine("Done!");
 
@@ -437,12 +437,12 @@ Same as -extract(0,0,72,72,13,5), but also creates a default images.txt.
 					//Do the borders
 					Console.Write("Extracting borders...");
 					Global.Log.WriteLine("Extracting border image.");
-					ImageData<ArgbData> bitmapimage = lm1.GetBorderLayer(xtotal, ytotal, imageSizeX, imageSizeY);
+					ImageData<ArgbData> borders = lm1.GetBorderLayer(xtotal, ytotal, imageSizeX, imageSizeY);
 					// The border layer can be null. In that case no borders file is written.
-					if ((object)bitmapimage != null)
+					if (borders != null)
 					{
-						((ImageData)bitmapimage).InternalBitmap.Data.Save(string.Format(@"{2}\map_{0}_{1}.borders.png", xtotal, ytotal, Shared.ExportedMapsDirectory), ImageFormat.Png);
-						((ImageData)bitmapimage).InternalBitmap.Data.Dispose();
+						borders.InternalBitmap.Data.Save(string.Format(@"{2}\map_{0}_{1}.borders.png", xtotal, ytotal, Shared.ExportedMapsDirectory), ImageFormat.Png);
+						borders.InternalBitmap.Data.Dispose();
 					}
 					Console.WriteLine("Done!");
 

@@ -98,9 +98,9 @@ namespace MapViewer
         {
             get
             {
-                int num = zoom;
-                if (!MapUtility.Settings.HasFourLightmaps) num++;
-                switch (num)
+                int zoomLevel = zoom;
+                if (!MapUtility.Settings.HasFourLightmaps) zoomLevel++;
+                switch (zoomLevel)
                 {
                     case 1:
                         return LightmapOptions.LightMap4;
@@ -227,8 +227,8 @@ namespace MapViewer
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
         {
-            if (!System.IO.Directory.Exists("exported maps"))
-                System.IO.Directory.CreateDirectory("exported maps");
+            if (!System.IO.Directory.Exists(Shared.ExportedMapsDirectory))
+                System.IO.Directory.CreateDirectory(Shared.ExportedMapsDirectory);
 
             if (light == null)
             {
@@ -244,7 +244,7 @@ namespace MapViewer
                     return;
             }
 
-            if (!System.IO.File.Exists("ids.csv"))
+            if (!System.IO.File.Exists(IdToColor.IdMapPath))
             {
                 if (MessageBox.Show("There must be a file ids.csv in this folder. See the Map Editor specs for details. Do you want to use the default?", "Warning!", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
                     return;
@@ -252,28 +252,26 @@ namespace MapViewer
 
             // Layers are written as separate PNGs named by zoom and section origin. For example,
             // zoom 2 at origin 80,0 gives Zoom_2_80_0.colorscales.png.
-            Bitmap bmp = light.GetTrueGrayscaleLayer(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight, false).InternalBitmap.Data;
+            Bitmap grayscaleBitmap = light.GetTrueGrayscaleLayer(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight, false).InternalBitmap.Data;
 
-            bmp.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.colorscales.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
+            grayscaleBitmap.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.colorscales.png", zoom, baseWidth * xShift, baseHeight * yShift, Shared.ExportedMapsDirectory), System.Drawing.Imaging.ImageFormat.Png);
 
-            Bitmap bmp2 = light.GetColoring(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight, Lightmap.ColorByProvinceId, false).InternalBitmap.Data;
+            Bitmap idBitmap = light.GetColoring(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight, Lightmap.ColorByProvinceId, false).InternalBitmap.Data;
 
-            bmp2.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.ProvID.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
+            idBitmap.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.ProvID.png", zoom, baseWidth * xShift, baseHeight * yShift, Shared.ExportedMapsDirectory), System.Drawing.Imaging.ImageFormat.Png);
 
             // The border layer may be null and is then not written.
-            ImageData<ArgbData> data = light.GetBorderLayer(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight);
-            if (data != null)
+            ImageData<ArgbData> borders = light.GetBorderLayer(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight);
+            if (borders != null)
             {
-                Bitmap bmp3 = data.InternalBitmap.Data;
-                bmp3.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.borders.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
+                borders.InternalBitmap.Data.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.borders.png", zoom, baseWidth * xShift, baseHeight * yShift, Shared.ExportedMapsDirectory), System.Drawing.Imaging.ImageFormat.Png);
             }
 
-            ImageData<ArgbData> data2 = light.CreateTilesImage(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight);
+            ImageData<ArgbData> tiles = light.CreateTilesImage(baseWidth * xShift, baseHeight * yShift, baseWidth, baseHeight);
             // The tiles layer is written only if it has something visible.
-            if (!data2.RegionIsTransparent())
+            if (!tiles.RegionIsTransparent())
             {
-                Bitmap bmp3 = data2.InternalBitmap.Data;
-                bmp3.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.tiles.png", zoom, baseWidth * xShift, baseHeight * yShift, "exported maps"), System.Drawing.Imaging.ImageFormat.Png);
+                tiles.InternalBitmap.Data.Save(string.Format(@"{3}\Zoom_{0}_{1}_{2}.tiles.png", zoom, baseWidth * xShift, baseHeight * yShift, Shared.ExportedMapsDirectory), System.Drawing.Imaging.ImageFormat.Png);
             }
         }
 
@@ -350,8 +348,8 @@ namespace MapViewer
 
             // Each map cell is drawn as a 32x32 block, so every layer is baseWidth*32 by
             // baseHeight*32 pixels and all layers line up.
-            viewer.Width = tilesViewer.Width = gridViewer.Width = baseView.Width = baseWidth * 32;
-            viewer.Height = tilesViewer.Height = gridViewer.Height = baseView.Height = baseHeight * 32;
+            viewer.Width = tilesViewer.Width = gridViewer.Width = baseView.Width = baseWidth * Global.BlockWidth;
+            viewer.Height = tilesViewer.Height = gridViewer.Height = baseView.Height = baseHeight * Global.BlockHeight;
 
             sliderY.Maximum = sliderX.Maximum = (1 << (Zoom - 1)) - 1;
             // At zoom 1 there is only one section, so the shift sliders start hidden.
@@ -367,7 +365,7 @@ namespace MapViewer
             Global.Log.WriteLine("Updating grid");
             if (gridBmp == null)
             {
-                gridBmp = new ImageData<ArgbData>(baseWidth * 32, baseHeight * 32);
+                gridBmp = new ImageData<ArgbData>(baseWidth * Global.BlockWidth, baseHeight * Global.BlockHeight);
             }
 
             if (chkShowGrid.IsChecked.Value)
@@ -377,18 +375,18 @@ namespace MapViewer
                 {
                     for (int i = 0; i < baseWidth; i++)
                     {
-                        g.DrawLine(LinePen, i * 32, 0, i * 32, baseHeight * 32);
+                        g.DrawLine(LinePen, i * Global.BlockWidth, 0, i * Global.BlockWidth, baseHeight * Global.BlockHeight);
                     }
                     for (int i = 0; i < baseHeight; i++)
                     {
-                        g.DrawLine(LinePen, 0, i * 32, baseWidth * 32, i * 32);
+                        g.DrawLine(LinePen, 0, i * Global.BlockHeight, baseWidth * Global.BlockWidth, i * Global.BlockHeight);
                     }
                     // Column labels carry absolute map coordinates. For example, with baseWidth 40
                     // and XShift 1 the labels run 40..79.
                     int x = baseWidth * XShift;
                     for (int i = 0; i < baseWidth; i++)
                     {
-                        g.DrawString(x.ToString(), font, ColorBrush, i * 32, 0);
+                        g.DrawString(x.ToString(), font, ColorBrush, i * Global.BlockWidth, 0);
                         x++;
                     }
                     x = baseHeight * YShift;
@@ -398,7 +396,7 @@ namespace MapViewer
                     x++;
                     for (int i = 1; i < baseHeight; i++)
                     {
-                        g.DrawString(x.ToString(), font, ColorBrush, 0, i * 32);
+                        g.DrawString(x.ToString(), font, ColorBrush, 0, i * Global.BlockHeight);
                         x++;
                     }
                 }
@@ -425,7 +423,7 @@ namespace MapViewer
             // The tiles bitmap is made once and reused for each section.
             if (tilesBmp == null)
             {
-                tilesBmp = new ImageData<ArgbData>(baseWidth * 32, baseHeight * 32);
+                tilesBmp = new ImageData<ArgbData>(baseWidth * Global.BlockWidth, baseHeight * Global.BlockHeight);
             }
 
             light.LoadTileData();
