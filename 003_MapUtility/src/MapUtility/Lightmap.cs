@@ -182,12 +182,12 @@ namespace MapUtility
             {
                 for (int _y = 0; _y < captureHeight; _y++)
                 {
-                    int f = x + _x;
-                    int g = y + _y;
-                    Blocks[g * Width + f].Decompress();
-                    DrawGenericLeafData(_x * Global.BlockWidth, _y * Global.BlockHeight, Blocks[g * Width + f], colorer, ret);
+                    int blockX = x + _x;
+                    int blockY = y + _y;
+                    Blocks[blockY * Width + blockX].Decompress();
+                    DrawGenericLeafData(_x * Global.BlockWidth, _y * Global.BlockHeight, Blocks[blockY * Width + blockX], colorer, ret);
                     if (discardData)
-                        Blocks[g * Width + f].DiscardData();
+                        Blocks[blockY * Width + blockX].DiscardData();
                 }
             }
             return ret;
@@ -308,31 +308,31 @@ namespace MapUtility
             {
                 for (int _y = 0; _y < captureHeight; _y++)
                 {
-                    int f = x + _x;
-                    int g = y + _y;
-                    Blocks[g * Width + f].Decompress();
+                    int blockX = x + _x;
+                    int blockY = y + _y;
+                    Blocks[blockY * Width + blockX].Decompress();
                     // Uses the right-hand neighbour block, wrapping to column 0 at the last
                     // column. DrawLeaf needs the right, bottom and bottom-right blocks
                     // decompressed so that neighbour lookups across block edges resolve.
-                    int h = (f < Width - 1) ? f + 1 : 0;
+                    int rightBlockX = (blockX < Width - 1) ? blockX + 1 : 0;
                     //Get the rightmiddle and bottommiddle
-                    Blocks[g * Width + h].Decompress();
-                    if (g + 1 < Height)
+                    Blocks[blockY * Width + rightBlockX].Decompress();
+                    if (blockY + 1 < Height)
                     {
-                        Blocks[(g + 1) * Width + f].Decompress();
-                        Blocks[(g + 1) * Width + h].Decompress();
+                        Blocks[(blockY + 1) * Width + blockX].Decompress();
+                        Blocks[(blockY + 1) * Width + rightBlockX].Decompress();
                     }
-                    DrawLeaf(_x * Global.BlockWidth, _y * Global.BlockHeight, Blocks[g * Width + f], ret);
+                    DrawLeaf(_x * Global.BlockWidth, _y * Global.BlockHeight, Blocks[blockY * Width + blockX], ret);
                     // The neighbour blocks are discarded even when discardData is false; only the
                     // centre block follows that flag.
-                    Blocks[g * Width + h].DiscardData();
-                    if (g + 1 < Height)
+                    Blocks[blockY * Width + rightBlockX].DiscardData();
+                    if (blockY + 1 < Height)
                     {
-                        Blocks[(g + 1) * Width + f].DiscardData();
-                        Blocks[(g + 1) * Width + h].DiscardData();
+                        Blocks[(blockY + 1) * Width + blockX].DiscardData();
+                        Blocks[(blockY + 1) * Width + rightBlockX].DiscardData();
                     }
                     if (discardData)
-                        Blocks[g * Width + f].DiscardData();
+                        Blocks[blockY * Width + blockX].DiscardData();
                 }
             }
             return ret;
