@@ -88,7 +88,6 @@ namespace MapMaker {
             List<Tile> tilTilesLeft = i_lyrLayer.celCells[((i_intX == 0) ? 0 : i_intX - 1), i_intY].tilTiles;
             List<Tile> tilTilesUp = i_lyrLayer.celCells[i_intX, ((i_intY == 0) ? 0 : i_intY - 1)].tilTiles;
             List<Tile> tilTilesLeftUp = i_lyrLayer.celCells[((i_intX == 0) ? 0 : i_intX - 1), ((i_intY == 0) ? 0 : i_intY - 1)].tilTiles;
-            Tile tilTilesNo1 = new Tile(null, new Point(0, 0));
             // Variant codes: 0 = no side neighbours, 1 = vertical neighbour only, 2 = horizontal
             // neighbour only, 3 = both sides but not the diagonal (inner corner), 4 = both sides
             // and the diagonal (solid fill). The diagonal is checked only when both sides match.
@@ -125,7 +124,6 @@ namespace MapMaker {
             List<Tile> tilTilesRight = i_lyrLayer.celCells[((i_intX == i_sizRedZone.Width - 1) ? i_intX : i_intX + 1), i_intY].tilTiles;
             List<Tile> tilTilesUp = i_lyrLayer.celCells[i_intX, ((i_intY == 0) ? 0 : i_intY - 1)].tilTiles;
             List<Tile> tilTilesRightUp = i_lyrLayer.celCells[((i_intX == i_sizRedZone.Width - 1) ? i_intX : i_intX + 1), ((i_intY == 0) ? 0 : i_intY - 1)].tilTiles;
-            Tile tilTilesNo1 = new Tile(null, new Point(0, 0));
             if (ExistSameFlexTileInCell(tilTilesRight, i_mciImg, i_intX, i_intY)
                 & ExistSameFlexTileInCell(tilTilesUp, i_mciImg, i_intX, i_intY)) {
                 if (ExistSameFlexTileInCell(tilTilesRightUp, i_mciImg, i_intX, i_intY)) { return 4; } else { return 3; }
@@ -160,7 +158,6 @@ namespace MapMaker {
             List<Tile> tilTilesLeft = i_lyrLayer.celCells[((i_intX == 0) ? 0 : i_intX - 1), i_intY].tilTiles;
             List<Tile> tilTilesDown = i_lyrLayer.celCells[i_intX, ((i_intY == i_sizRedZone.Height - 1) ? i_intY : i_intY + 1)].tilTiles;
             List<Tile> tilTilesLeftDown = i_lyrLayer.celCells[((i_intX == 0) ? 0 : i_intX - 1), ((i_intY == i_sizRedZone.Height - 1) ? i_intY : i_intY + 1)].tilTiles;
-            Tile tilTilesNo1 = new Tile(null, new Point(0, 0));
             if (ExistSameFlexTileInCell(tilTilesLeft, i_mciImg, i_intX, i_intY)
                 & ExistSameFlexTileInCell(tilTilesDown, i_mciImg, i_intX, i_intY)) {
                 if (ExistSameFlexTileInCell(tilTilesLeftDown, i_mciImg, i_intX, i_intY)) { return 4; } else { return 3; }
@@ -195,7 +192,6 @@ namespace MapMaker {
             List<Tile> tilTilesRight = i_lyrLayer.celCells[((i_intX == i_sizRedZone.Width - 1) ? i_intX : i_intX + 1), i_intY].tilTiles;
             List<Tile> tilTilesDown = i_lyrLayer.celCells[i_intX, ((i_intY == i_sizRedZone.Height - 1) ? i_intY : i_intY + 1)].tilTiles;
             List<Tile> tilTilesRightDown = i_lyrLayer.celCells[((i_intX == i_sizRedZone.Width - 1) ? i_intX : i_intX + 1), ((i_intY == i_sizRedZone.Height - 1) ? i_intY : i_intY + 1)].tilTiles;
-            Tile tilTilesNo1 = new Tile(null, new Point(0, 0));
             if (ExistSameFlexTileInCell(tilTilesRight, i_mciImg, i_intX, i_intY)
                 & ExistSameFlexTileInCell(tilTilesDown, i_mciImg, i_intX, i_intY)) {
                 if (ExistSameFlexTileInCell(tilTilesRightDown, i_mciImg, i_intX, i_intY)) { return 4; } else { return 3; }

@@ -92,7 +92,6 @@ namespace MapMaker {
             List<Tile> tilTilesLeft = i_lyrLayer.celCells[((i_intX == 0) ? 0 : i_intX - 1), i_intY].tilTiles;
             List<Tile> tilTilesUp = i_lyrLayer.celCells[i_intX, ((i_intY == 0) ? 0 : i_intY - 1)].tilTiles;
             List<Tile> tilTilesLeftUp = i_lyrLayer.celCells[((i_intX == 0) ? 0 : i_intX - 1), ((i_intY == 0) ? 0 : i_intY - 1)].tilTiles;
-            Tile tilTilesNo1 = new Tile(null,new Point(0, 0));
             // Truth table: (side A, side B) → 0 none, 1 vertical only, 2 horizontal only, 3 or 4
             // both. 4 also needs the diagonal, so an L-shaped group shows an inner corner (3)
             // rather than a filled one.
@@ -129,7 +128,6 @@ namespace MapMaker {
             List<Tile> tilTilesRight = i_lyrLayer.celCells[((i_intX == frmForm.mapMap.sizSize.Width - 1) ? i_intX : i_intX + 1), i_intY].tilTiles;
             List<Tile> tilTilesUp = i_lyrLayer.celCells[i_intX, ((i_intY == 0) ? 0 : i_intY - 1)].tilTiles;
             List<Tile> tilTilesRightUp = i_lyrLayer.celCells[((i_intX == frmForm.mapMap.sizSize.Width - 1) ? i_intX : i_intX + 1), ((i_intY == 0) ? 0 : i_intY - 1)].tilTiles;
-            Tile tilTilesNo1 = new Tile(null, new Point(0, 0));
             if (ExistSameFlexTileInCell(tilTilesRight, i_mciImg, i_intX, i_intY)
                 & ExistSameFlexTileInCell(tilTilesUp, i_mciImg, i_intX, i_intY)) {
                 if (ExistSameFlexTileInCell(tilTilesRightUp, i_mciImg, i_intX, i_intY)) { return 4; } else { return 3; }
@@ -164,7 +162,6 @@ namespace MapMaker {
             // whenever the cell itself holds the same flex tile.
             List<Tile> tilTilesDown = i_lyrLayer.celCells[i_intX, ((i_intY == frmForm.mapMap.sizSize.Height - 1) ? i_intY : i_intY + 1)].tilTiles;
             List<Tile> tilTilesLeftDown = i_lyrLayer.celCells[((i_intX == 0) ? 0 : i_intX - 1), ((i_intY == frmForm.mapMap.sizSize.Height - 1) ? i_intY : i_intY + 1)].tilTiles;
-            Tile tilTilesNo1 = new Tile(null , new Point(0, 0));
             if (ExistSameFlexTileInCell(tilTilesLeft, i_mciImg, i_intX, i_intY)
                 & ExistSameFlexTileInCell(tilTilesDown, i_mciImg, i_intX, i_intY)) {
                 if (ExistSameFlexTileInCell(tilTilesLeftDown, i_mciImg, i_intX, i_intY)) { return 4; } else { return 3; }
@@ -199,7 +196,6 @@ namespace MapMaker {
             List<Tile> tilTilesRight = i_lyrLayer.celCells[((i_intX == frmForm.mapMap.sizSize.Width - 1) ? i_intX : i_intX + 1), i_intY].tilTiles;
             List<Tile> tilTilesDown = i_lyrLayer.celCells[i_intX, ((i_intY == frmForm.mapMap.sizSize.Height - 1) ? i_intY : i_intY + 1)].tilTiles;
             List<Tile> tilTilesRightDown = i_lyrLayer.celCells[((i_intX == frmForm.mapMap.sizSize.Width - 1) ? i_intX : i_intX + 1), ((i_intY == frmForm.mapMap.sizSize.Height - 1) ? i_intY : i_intY + 1)].tilTiles;
-            Tile tilTilesNo1 = new Tile(null, new Point(0, 0));
             if (ExistSameFlexTileInCell(tilTilesRight, i_mciImg, i_intX, i_intY)
                 & ExistSameFlexTileInCell(tilTilesDown, i_mciImg, i_intX, i_intY)) {
                 if (ExistSameFlexTileInCell(tilTilesRightDown, i_mciImg, i_intX, i_intY)) { return 4; } else { return 3; }

@@ -444,7 +444,6 @@ namespace MapMaker
                 // turned into a list index and then used to index lyrLayers, which assumes list
                 // order and layer order match.
                 lyrActive = mapMap.lyrLayers[getMaxLayersSelectedKeyIndex()];
-                int i = getMaxLayersSelectedKeyIndex();
                 DrawMap();
             }
         }
