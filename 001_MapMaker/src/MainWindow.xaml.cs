@@ -29,10 +29,10 @@ namespace MapMaker
             canvas.Children.Clear();
             // The extra half tile makes room for odd rows, which are shifted right by half a hex;
             // 10 columns give 10.5 * 132 = 1386.
-            canvas.Width = ((double)width + 0.5D) * hexWidth;
+            canvas.Width = (width + 0.5D) * hexWidth;
             // Rows overlap by half a hex, so height rows need (height + 1) half-heights; 20 rows
             // give 21 * 39 = 819.
-            canvas.Height = (height + 1) * ((int)(hexHeight / 2));
+            canvas.Height = (height + 1) * (hexHeight / 2);
 
             string BasePath = "pack://application:,,,/images/";
             string ImagePath = BasePath + "gras.png";

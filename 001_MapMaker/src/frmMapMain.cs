@@ -406,7 +406,7 @@ namespace MapMaker
         public int getClbLayersIndexFromKey(int i_intKey)
         {
             for (int i = 0; i <= intLayerIndexMax; i++)
-                if ((KeyValuePair)clbLayers.Items[i] != null)
+                if (clbLayers.Items[i] != null)
                     if (((KeyValuePair)clbLayers.Items[i]).Key == i_intKey)
                         return i;
 
@@ -422,7 +422,7 @@ namespace MapMaker
             //ClickListのIndexは常に0から始まり、Listに値が入っているときは必ず連続して入っているので
             //Key同インデックスを走査すればいい
             for (int i = 0; i <= intLayerIndexMax; i++)
-                if ((KeyValuePair)clbLayers.Items[i] != null)
+                if (clbLayers.Items[i] != null)
                     if (((KeyValuePair)clbLayers.Items[i_intIndex]).Key == i)
                         return ((KeyValuePair)clbLayers.Items[i_intIndex]).Key;
 
