@@ -284,7 +284,7 @@ namespace MapMaker
         {
             Image img = null;
             DrawArea drwra;
-            Point poi1, poi2;
+            Point poiTilePos, poiTilePosCrd;
             Rectangle rcTarget;
 
             for (int x = 0; x <= Program.sysSystem.frmMapMainInstance.mapMap.sizSize.Width - 1; x++)
@@ -316,13 +316,13 @@ namespace MapMaker
                                     Common.OffsetEX(new Point(0, 0), x * Program.sysSystem.intChipWidth, y * Program.sysSystem.intChipWidth),
                                     Common.OffsetEX(new Point(0, 0), x * Program.sysSystem.intChipWidth, y * Program.sysSystem.intChipWidth), this);
 
-                                poi1 = i_lyrLayer.celCells[x, y].tilTiles[i].poiPosition;
+                                poiTilePos = i_lyrLayer.celCells[x, y].tilTiles[i].poiPosition;
                                 // A tile's position is a cell index in the chip sheet, so it is
                                 // scaled to pixels for the source rectangle. For example, (3,2)
                                 // with chip 32 gives (96,64).
-                                poi2 = new Point(poi1.X * Program.sysSystem.intChipWidth, poi1.Y * Program.sysSystem.intChipWidth);
+                                poiTilePosCrd = new Point(poiTilePos.X * Program.sysSystem.intChipWidth, poiTilePos.Y * Program.sysSystem.intChipWidth);
 
-                                rcTarget = new RectAngle(poi2, poi2).ToRectangle();
+                                rcTarget = new RectAngle(poiTilePosCrd, poiTilePosCrd).ToRectangle();
 
                                 graMapMainBuff.DrawImage(img, drwra.ToRectangle(), rcTarget, GraphicsUnit.Pixel);
                             }
@@ -517,13 +517,13 @@ namespace MapMaker
                         {
                             for (int y = 0; y <= (draDrawArea.sizSize.Height / Program.sysSystem.intChipWidth) - 1; y++)
                             {
-                                var cityX = draDrawArea.poiLUTile.X + x;
-                                var cityY = draDrawArea.poiLUTile.Y + y;
+                                var cellX = draDrawArea.poiLUTile.X + x;
+                                var cellY = draDrawArea.poiLUTile.Y + y;
 
                                 // Cells past any field edge are dropped, so a stamp hanging off
                                 // the map is clipped rather than failing.
-                                if (0 <= cityX & cityX < mapMap.sizSize.Width & 0 <= cityY & cityY < mapMap.sizSize.Height)
-                                    mapMap.lyrWork.celCells[cityX, cityY].tilTiles.Add(new Tile(picTmp.mciImg, Common.OffsetEX(picTmp.rcARedZone.poiLUTile, x, y)));
+                                if (0 <= cellX & cellX < mapMap.sizSize.Width & 0 <= cellY & cellY < mapMap.sizSize.Height)
+                                    mapMap.lyrWork.celCells[cellX, cellY].tilTiles.Add(new Tile(picTmp.mciImg, Common.OffsetEX(picTmp.rcARedZone.poiLUTile, x, y)));
                             }
                         }
                     }
@@ -565,12 +565,12 @@ namespace MapMaker
                 {
                     for (int y = 0; y <= (draDrawArea.sizSize.Height / Program.sysSystem.intChipWidth) - 1; y++)
                     {
-                        var cityX = draDrawArea.poiLUTile.X + x;
-                        var cityY = draDrawArea.poiLUTile.Y + y;
+                        var cellX = draDrawArea.poiLUTile.X + x;
+                        var cellY = draDrawArea.poiLUTile.Y + y;
 
-                        if (0 <= cityX & cityX < mapMap.sizSize.Width & 0 <= cityY & cityY < mapMap.sizSize.Height)
+                        if (0 <= cellX & cellX < mapMap.sizSize.Width & 0 <= cellY & cellY < mapMap.sizSize.Height)
                             for (int i = 0; i <= i_picActive.lyrLayer.celCells[x, y].tilTiles.Count - 1; i++)
-                                mapMap.lyrWork.celCells[cityX, cityY].tilTiles.Add(i_picActive.lyrLayer.celCells[x, y].tilTiles[i].Clone());
+                                mapMap.lyrWork.celCells[cellX, cellY].tilTiles.Add(i_picActive.lyrLayer.celCells[x, y].tilTiles[i].Clone());
                     }
                 }
                 //再描画
@@ -709,11 +709,11 @@ namespace MapMaker
                         {
                             for (int y = 0; y <= (draDrawArea.sizSize.Height / Program.sysSystem.intChipWidth) - 1; y++)
                             {
-                                var cityX = draDrawArea.poiLUTile.X + x;
-                                var cityY = draDrawArea.poiLUTile.Y + y;
+                                var cellX = draDrawArea.poiLUTile.X + x;
+                                var cellY = draDrawArea.poiLUTile.Y + y;
 
-                                if (0 <= cityX & cityX < mapMap.sizSize.Width & 0 <= cityY & cityY < mapMap.sizSize.Height)
-                                    mapMap.lyrWork.celCells[cityX, cityY].tilTiles.Add(new Tile(picTmp.mciImg, Common.OffsetEX(picTmp.rcARedZone.poiLUTile, x, y)));
+                                if (0 <= cellX & cellX < mapMap.sizSize.Width & 0 <= cellY & cellY < mapMap.sizSize.Height)
+                                    mapMap.lyrWork.celCells[cellX, cellY].tilTiles.Add(new Tile(picTmp.mciImg, Common.OffsetEX(picTmp.rcARedZone.poiLUTile, x, y)));
                             }
                         }
                     }
@@ -745,12 +745,12 @@ namespace MapMaker
                 {
                     for (int y = 0; y <= (draDrawArea.sizSize.Height / Program.sysSystem.intChipWidth) - 1; y++)
                     {
-                        var cityX = draDrawArea.poiLUTile.X + x;
-                        var cityY = draDrawArea.poiLUTile.Y + y;
+                        var cellX = draDrawArea.poiLUTile.X + x;
+                        var cellY = draDrawArea.poiLUTile.Y + y;
 
-                        if (0 <= cityX & cityX < mapMap.sizSize.Width & 0 <= cityY & cityY < mapMap.sizSize.Height)
+                        if (0 <= cellX & cellX < mapMap.sizSize.Width & 0 <= cellY & cellY < mapMap.sizSize.Height)
                             for (int i = 0; i <= i_picActive.lyrLayer.celCells[x, y].tilTiles.Count - 1; i++)
-                                mapMap.lyrWork.celCells[cityX, cityY].tilTiles.Add(i_picActive.lyrLayer.celCells[x, y].tilTiles[i].Clone());
+                                mapMap.lyrWork.celCells[cellX, cellY].tilTiles.Add(i_picActive.lyrLayer.celCells[x, y].tilTiles[i].Clone());
                     }
                 }
             }
