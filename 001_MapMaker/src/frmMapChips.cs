@@ -22,10 +22,10 @@ namespace MapMaker
             // window made first, Mono shows the tab (it left it blank, taking no clicks).
             _ = tbcTabs.Handle;
 
-            var d  = new MyTabPage(this.tbcTabs, this.intMaxTabPageIndex, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Properties.Settings.Default.strMapChipsPath), i_frmMapMainInstance);
+            var tbpPage = new MyTabPage(this.tbcTabs, this.intMaxTabPageIndex, System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Properties.Settings.Default.strMapChipsPath), i_frmMapMainInstance);
             
-            tbcTabs.TabPages.Add(d);
-            tbcTabs.SelectedTab = d;
+            tbcTabs.TabPages.Add(tbpPage);
+            tbcTabs.SelectedTab = tbpPage;
             intMaxTabPageIndex++;
             this.AutoScroll = true;
         }
@@ -47,12 +47,12 @@ namespace MapMaker
                 // This is an exact type check, so only copy tabs take this branch.
                 if(tbcTabs.SelectedTab.GetType() == typeof(CopyTabPage))
                 {
-                    var sizSelectedSize = ((MyTabPage)tbcTabs.SelectedTab).pnlChild.picChild.rcARedZone;
+                    var rcARedZone = ((MyTabPage)tbcTabs.SelectedTab).pnlChild.picChild.rcARedZone;
                     // A copy tab gets a new blank bitmap on every paint, sized from the red zone,
                     // which wipes the old frame before the tiles are redrawn. The old bitmap and
                     // its Graphics are released.
                     Image imgOld = currentPicBox.imgMapChips;
-                    currentPicBox.imgMapChips = new Bitmap(sizSelectedSize.sizSize.Width, sizSelectedSize.sizSize.Height);
+                    currentPicBox.imgMapChips = new Bitmap(rcARedZone.sizSize.Width, rcARedZone.sizSize.Height);
                     currentPicBox.Image = currentPicBox.imgMapChips;
                     imgOld?.Dispose();
                     currentPicBox.graMapChips.Dispose();
@@ -75,9 +75,9 @@ namespace MapMaker
             }
 
             // The frame is drawn last so it lies above the tiles.
-            var googlePen =new Pen(Color.Red, 2);
-            RectAngle.drawRectAngle(currentPicBox.graMapChips, googlePen, currentPicBox.rcARedZone);
-            googlePen.Dispose();
+            var rdPen =new Pen(Color.Red, 2);
+            RectAngle.drawRectAngle(currentPicBox.graMapChips, rdPen, currentPicBox.rcARedZone);
+            rdPen.Dispose();
         }
 
         /// <summary>
@@ -129,10 +129,10 @@ namespace MapMaker
         /// </summary>
         private void frmMapChips_DragDrop(object sender, DragEventArgs e)
         {
-            var d = new MyTabPage(this.tbcTabs, this.intMaxTabPageIndex, ((string[])e.Data.GetData(DataFormats.FileDrop, false))[0], Program.sysSystem.frmMapMainInstance);
+            var tbpPage = new MyTabPage(this.tbcTabs, this.intMaxTabPageIndex, ((string[])e.Data.GetData(DataFormats.FileDrop, false))[0], Program.sysSystem.frmMapMainInstance);
 
-            tbcTabs.TabPages.Add(d);
-            tbcTabs.SelectedTab = d;
+            tbcTabs.TabPages.Add(tbpPage);
+            tbcTabs.SelectedTab = tbpPage;
             intMaxTabPageIndex++;
         }
 
