@@ -82,9 +82,9 @@ namespace MapMaker
             // and exists.
             for (int intLayerIndex = 0; intLayerIndex <= Program.sysSystem.frmMapMainInstance.intLayerIndexMax; intLayerIndex++)
             {
-                foreach (KeyValuePair strLayerKey in Program.sysSystem.frmMapMainInstance.clbLayers.CheckedItems)
+                foreach (KeyValuePair kvpLayer in Program.sysSystem.frmMapMainInstance.clbLayers.CheckedItems)
                 {
-                    if (Program.sysSystem.frmMapMainInstance.getClbLayersIndexFromKey(strLayerKey.Key)==intLayerIndex)
+                    if (Program.sysSystem.frmMapMainInstance.getClbLayersIndexFromKey(kvpLayer.Key)==intLayerIndex)
                     {
                         if (Program.sysSystem.frmMapMainInstance.mapMap.lyrLayers[intLayerIndex] != null) DrawLayer(Program.sysSystem.frmMapMainInstance.mapMap.lyrLayers[intLayerIndex]);
                     }
@@ -115,8 +115,8 @@ namespace MapMaker
                             Point poiTilePos = i_lyrLayer.celCells[X, Y].tilTiles[tilIndex].poiPosition;
                             // The sheet position is in tiles; the source rectangle is one snapped
                             // tile at that position.
-                            Point pouTilePosCrd = new Point(poiTilePos.X * Program.sysSystem.intChipWidth, poiTilePos.Y * Program.sysSystem.intChipWidth);
-                            Rectangle rctMapChipsSource = new RectAngle(pouTilePosCrd, pouTilePosCrd).ToRectangle();
+                            Point poiTilePosCrd = new Point(poiTilePos.X * Program.sysSystem.intChipWidth, poiTilePos.Y * Program.sysSystem.intChipWidth);
+                            Rectangle rctMapChipsSource = new RectAngle(poiTilePosCrd, poiTilePosCrd).ToRectangle();
 
                             graMap.DrawImage(img, daSourceArea.ToRectangle(), rctMapChipsSource, GraphicsUnit.Pixel);
                         }
