@@ -177,47 +177,47 @@ namespace MapMaker
             // stay where they are.
             for(int i=0;i<frmForm.mapMap.lyrLayers.Count;i++)
             {
-                Layer lyrOldMap = new Layer(new Size(frmForm.mapMap.sizSize.Width, frmForm.mapMap.sizSize.Height + rcASelectedArea.sizSizeTile.Height));
+                Layer lyrMap = new Layer(new Size(frmForm.mapMap.sizSize.Width, frmForm.mapMap.sizSize.Height + rcASelectedArea.sizSizeTile.Height));
                 // The loop walks from the bottom of the new layer down to the row just below the
                 // selection. It reads from the old layer at j minus the selection height.
                 for (int j = frmForm.mapMap.sizSize.Height + rcASelectedArea.sizSizeTile.Height - 1; rcASelectedArea.poiRBTile.Y < j; j--)
                 {
                     for (int k = 0; k < frmForm.mapMap.sizSize.Width; k++)
-                        lyrOldMap.celCells[k, j] = frmForm.mapMap.lyrLayers[i].celCells[k, j - rcASelectedArea.sizSizeTile.Height];
+                        lyrMap.celCells[k, j] = frmForm.mapMap.lyrLayers[i].celCells[k, j - rcASelectedArea.sizSizeTile.Height];
                 }
                 // The inserted rows cover exactly the selection's own rows and get fresh empty
                 // cells.
                 for (int j = rcASelectedArea.poiRBTile.Y; rcASelectedArea.poiLUTile.Y <= j; j--)
                 {
                     for (int k = 0; k < frmForm.mapMap.sizSize.Width; k++)
-                        lyrOldMap.celCells[k, j] = new Cell();
-                }
-                for (int j = rcASelectedArea.poiLUTile.Y - 1; 0 <= j; j--)
-                {
-                    for (int k = 0; k < frmForm.mapMap.sizSize.Width; k++)
-                        lyrOldMap.celCells[k, j] = frmForm.mapMap.lyrLayers[i].celCells[k, j];
-                }
-                // The new layer replaces the old one in the list, so any outside reference to the
-                // old layer object is left stale.
-                frmForm.mapMap.lyrLayers[i] = lyrOldMap;
-
-                Layer lyrMap = new Layer(new Size(frmForm.mapWholeMap.sizSize.Width, frmForm.mapWholeMap.sizSize.Height + rcASelectedArea.sizSizeTile.Height));
-                for (int j = frmForm.mapWholeMap.sizSize.Height + rcASelectedArea.sizSizeTile.Height - 1; rcASelectedArea.poiRBTile.Y < j; j--)
-                {
-                    for (int k = 0; k < frmForm.mapWholeMap.sizSize.Width; k++)
-                        lyrMap.celCells[k, j] = frmForm.mapWholeMap.lyrLayers[i].celCells[k, j - rcASelectedArea.sizSizeTile.Height];
-                }
-                for (int j = rcASelectedArea.poiRBTile.Y; rcASelectedArea.poiLUTile.Y <= j; j--)
-                {
-                    for (int k = 0; k < frmForm.mapWholeMap.sizSize.Width; k++)
                         lyrMap.celCells[k, j] = new Cell();
                 }
                 for (int j = rcASelectedArea.poiLUTile.Y - 1; 0 <= j; j--)
                 {
-                    for (int k = 0; k < frmForm.mapWholeMap.sizSize.Width; k++)
-                        lyrMap.celCells[k, j] = frmForm.mapWholeMap.lyrLayers[i].celCells[k, j];
+                    for (int k = 0; k < frmForm.mapMap.sizSize.Width; k++)
+                        lyrMap.celCells[k, j] = frmForm.mapMap.lyrLayers[i].celCells[k, j];
                 }
-                frmForm.mapWholeMap.lyrLayers[i] = lyrMap;
+                // The new layer replaces the old one in the list, so any outside reference to the
+                // old layer object is left stale.
+                frmForm.mapMap.lyrLayers[i] = lyrMap;
+
+                Layer lyrWholeMap = new Layer(new Size(frmForm.mapWholeMap.sizSize.Width, frmForm.mapWholeMap.sizSize.Height + rcASelectedArea.sizSizeTile.Height));
+                for (int j = frmForm.mapWholeMap.sizSize.Height + rcASelectedArea.sizSizeTile.Height - 1; rcASelectedArea.poiRBTile.Y < j; j--)
+                {
+                    for (int k = 0; k < frmForm.mapWholeMap.sizSize.Width; k++)
+                        lyrWholeMap.celCells[k, j] = frmForm.mapWholeMap.lyrLayers[i].celCells[k, j - rcASelectedArea.sizSizeTile.Height];
+                }
+                for (int j = rcASelectedArea.poiRBTile.Y; rcASelectedArea.poiLUTile.Y <= j; j--)
+                {
+                    for (int k = 0; k < frmForm.mapWholeMap.sizSize.Width; k++)
+                        lyrWholeMap.celCells[k, j] = new Cell();
+                }
+                for (int j = rcASelectedArea.poiLUTile.Y - 1; 0 <= j; j--)
+                {
+                    for (int k = 0; k < frmForm.mapWholeMap.sizSize.Width; k++)
+                        lyrWholeMap.celCells[k, j] = frmForm.mapWholeMap.lyrLayers[i].celCells[k, j];
+                }
+                frmForm.mapWholeMap.lyrLayers[i] = lyrWholeMap;
             }
             // The sizes are updated only after every layer has been copied, because the loops
             // above read the old sizes.
@@ -433,9 +433,9 @@ namespace MapMaker
                 if (item.Name == "Copy") frmForm.frmMapChipsInstance.tbcTabs.TabPages.Remove(item);
 
             // 新しいCopyTabPageを作成
-            CopyTabPage tabPage1 = new CopyTabPage(frmForm.frmMapChipsInstance.tbcTabs, frmForm.frmMapChipsInstance.intMaxTabPageIndex, frmForm, i_bolAllTile, i_bolCut);
-            frmForm.frmMapChipsInstance.tbcTabs.TabPages.Add(tabPage1);
-            frmForm.frmMapChipsInstance.tbcTabs.SelectedTab = tabPage1;
+            CopyTabPage tbpCopy = new CopyTabPage(frmForm.frmMapChipsInstance.tbcTabs, frmForm.frmMapChipsInstance.intMaxTabPageIndex, frmForm, i_bolAllTile, i_bolCut);
+            frmForm.frmMapChipsInstance.tbcTabs.TabPages.Add(tbpCopy);
+            frmForm.frmMapChipsInstance.tbcTabs.SelectedTab = tbpCopy;
             // The index counter goes up even when the old copy tab was replaced, so tab indexes
             // are not reused.
             frmForm.frmMapChipsInstance.intMaxTabPageIndex++;
