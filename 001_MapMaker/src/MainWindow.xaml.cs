@@ -17,10 +17,10 @@ namespace MapMaker
 
         private void mnuNewMap_Click(object sender, RoutedEventArgs e)
         {
-            DrawpMap(10, 20, cnvMap);
+            DrawMap(10, 20, cnvMap);
         }
 
-        private void DrawpMap(int width, int height, Canvas canvas)
+        private void DrawMap(int width, int height, Canvas canvas)
         {
             int hexWidth = 132;
             int hexHeight = 78;
