@@ -86,10 +86,10 @@ namespace MapMaker
 
         public static void Main(string[] args)
         {
-            var m = new byte[100, 100];
+            var map = new byte[100, 100];
 
-            MakeNumMap(m, "map.bmp");
-            WriteNumMap(m, "map.map");
+            MakeNumMap(map, "map.bmp");
+            WriteNumMap(map, "map.map");
         }
     }
 }
