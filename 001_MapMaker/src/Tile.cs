@@ -13,9 +13,9 @@ namespace MapMaker
         public bool bolPreDeleteFlg { get; set; }
         public MapChipsImg mciFlexMapChipsImg { get; set; } = null;
 
-        public Tile(MapChipsImg i_mciImgPath, Point i_poiPosition)
+        public Tile(MapChipsImg i_mciMapChipsImg, Point i_poiPosition)
         {
-            mciMapChipsImg = i_mciImgPath;
+            mciMapChipsImg = i_mciMapChipsImg;
             poiPosition = i_poiPosition;
             bolPreDeleteFlg = false;
         }
