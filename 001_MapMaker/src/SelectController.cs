@@ -342,7 +342,7 @@ namespace MapMaker
         }
         // -----------------------------------------------------------------------------------------------
         // Col削除処理
-        public void DeleteRCol()
+        public void DeleteCol()
         {
             // This is the column version of DeleteRow. Columns right of the selection shift left
             // by its width.

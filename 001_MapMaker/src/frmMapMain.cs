@@ -972,7 +972,7 @@ namespace MapMaker
 
         private void 列を削除ToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            slcSelectController.DeleteRCol();
+            slcSelectController.DeleteCol();
         }
 
         private void 塗りつぶしToolStripMenuItem_Click(object sender, EventArgs e)
